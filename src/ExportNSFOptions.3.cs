@@ -1,0 +1,774 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Windows.Forms;
+
+namespace PelteTor
+{
+    public partial class ExportNSFOptions
+    {
+        /// <summary>
+        /// NoInlining keeps this method as its own frame; the JIT never merges it into a caller.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void ExportViewToFile(string strNotesView)
+        {
+            try
+            {
+                string csv_data = "";
+                // Only the delimited-file format writes to this path; the other formats build one
+                // path per contact inside the loop.
+                string _nameOfFile = exportFolderPath + StringTable.StringDecoder.GetString(1828);
+
+                // With no open database, nothing is exported and no message is shown.
+                if (database != null)
+                {
+                    // GetView yields null for a view name the database does not hold. The next
+                    // line then throws, and the outer handler shows the message.
+                    Domino.NotesView View = database.GetView(strNotesView);
+                    Domino.NotesViewEntryCollection collection = View.AllEntries;
+                    // The bar's range and fEntriesCount come from the full collection count and
+                    // are set only when the view holds more than 100 entries. Invoke moves the
+                    // work onto the thread that owns the control.
+                    if (collection.Count > 100)
+                        exportProgressBar.Invoke((MethodInvoker)delegate
+                            {
+                                // fEntriesCount is written on the UI thread together with the bar
+                                // maximum, so both hold the same count.
+                                fOptMode.fEntriesCount = collection.Count;
+                                exportProgressBar.Value = 0;
+                                exportProgressBar.Minimum = 0;
+
+                                exportProgressBar.Maximum = fOptMode.fEntriesCount;
+                            });
+
+                    // Formats are told apart by ordinal string equality on exportFormat. The
+                    // output file is opened only for this format and is closed only for it after
+                    // the loop. An exportFormat that matches none of the branches writes nothing
+                    // per row, but the progress bar still advances.
+                    if (exportFormat == StringTable.StringDecoder.GetString(626))
+                    {
+                        // StreamWriter(path) creates the file or overwrites an existing one of the
+                        // same name.
+                        OutputFile = new StreamWriter(_nameOfFile);
+
+                        csv_data = StringTable.StringDecoder.GetString(1856);
+                        // The header ends with Environment.NewLine, the same ending every data row
+                        // gets.
+                        csv_data = csv_data + Environment.NewLine;
+
+                        OutputFile.Write(csv_data);
+                    }
+
+                    int noOfRows = 0;
+
+                    // When SoftwareAs equals the value at 3294, at most 30 entries are exported: a
+                    // view of 45 entries gives 30 rows, one of 12 gives 12. Any other SoftwareAs
+                    // exports every entry.
+                    if (SoftwareAs == StringTable.StringDecoder.GetString(3294))
+                    {
+                        if (collection.Count > 30)
+                        {
+                            noOfRows = 30;
+                        }
+                        else
+                        { 
+                            noOfRows = collection.Count;
+                        } 
+                    }
+                    else
+                    {
+                        noOfRows = collection.Count;
+                    }
+
+                    // Controls may only be touched on the thread that created them. From another
+                    // thread the work is handed to AddItemToMessageList through Invoke. On the UI
+                    // thread, currentProgress is added to the list directly, refreshed, and the
+                    // last row is scrolled into view.
+                    if (exportProgressBar.InvokeRequired)
+                        exportProgressBar.Invoke(new MethodInvoker(AddItemToMessageList));
+                    else
+                        if (currentProgress != null)
+                        {
+                            messageList.AddObject(currentProgress);
+                            messageList.RefreshObject(currentProgress);
+                            messageList.EnsureVisible(messageList.GetItemCount() - 1);
+                        }
+
+                    // Entry positions in a NotesViewEntryCollection start at 1, so the loop runs
+                    // from 1 to noOfRows inclusive. An empty view runs no iterations, and a file
+                    // export then holds only the header line.
+                    for (int rowCount = 1; rowCount <= noOfRows; rowCount++)
+                    {
+                        string _body = "";                   
+                        // Each row has its own handler, so a failure in one entry is reported and
+                        // the loop goes on with the next. The progress update at the end of the
+                        // body is skipped for that row.
+                        try
+                        {
+                            Domino.NotesViewEntry _notesViewEntry = collection.GetNthEntry(rowCount);
+                            string txtAbbreviation = "";
+                            string txtCompanyName = "";
+                            string txtJobTitle = "";
+                            string txtDepartment = "";
+                            string txtAddress = "";
+                            string txtNotes = "";
+                            string txtCsvField1 = "";
+                            string txtCsvField2 = "";
+                            string txtspouse = "";
+                            string txtchildren = "";
+                            string txtBusinessPhone = "";
+                            string txtBusinessFax = "";
+                            string txtcario = "";
+                            string txtbusiness2 = "";
+                            string txthphone = "";
+                            string txthfax = "";
+                            string txtpersonalhomepage = "";
+                            string txtWZipCode = "";
+                            string txtWCountry = "";
+                            string txtHomezip = "";
+                            string txtHomecountry = "";
+                            string txtbirthday = "";
+                            string txtemail = "";
+                            string txtemail1answame = "";
+                            string txtFullName = "";
+                            string txtCsvField3 = "";
+                            string txtTDDPhone1 = "";
+                            string txtCsvField4 = "";
+                            string txtCsvField5 = "";
+                            string txtPager = "";
+                            string txtanniversary = "";
+                            string txtCsvField6 = "";
+                            string txtCsvField7 = "";
+                            string txtCsvField8 = "";
+                            string txtCsvField9 = "";
+                            string txtMiddleinitial = "";
+                            string txtlastname = "";
+                            string txtCsvField10 = "";
+                            string txtWstreet = "";
+                            string txtWCity = "";
+                            string txtWState = "";
+                            string txthStreet = "";
+                            string txthCity = "";
+                            string txthState = "";
+                            string txtfirstname = "";
+                            string txtCInitial = "";
+                            string txtClastname = "";
+                            string txtHAddress = "";
+                            string txtCsvField11 = "";
+                            string txtCsvField12 = "";
+                            string txtOAddress = "";
+                            string txtWAddress = "";
+                            string txtCsvField13 = "";
+                            string txtAttachments = "";
+                            // Every output below reads from this one document, so fields and
+                            // attachments always come from the same entry.
+                            Domino.NotesDocument nDoc = _notesViewEntry.Document;
+                            if (_notesViewEntry != null)
+                            {
+                                // If any read throws, the fields after it stay empty and the row
+                                // is still exported with whatever was read before the failure.
+                                try
+                                {
+                                    // _body only reaches the contact outputs; the delimited row
+                                    // built below has no column for it.
+                                    _body = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(1752)));
+                                    // In every edition except the one matching the value at 662,
+                                    // demoContenetText is put in front of the body text.
+                                    if (SoftwareAs != StringTable.StringDecoder.GetString(662))
+                                        _body = demoContenetText + _body;
+                                    txtAbbreviation = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3306)));
+                                    txtCompanyName = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3328)));
+
+                                    txtJobTitle = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3354)));
+                                    txtDepartment = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3374)));
+                                    txtAddress = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(1602)));
+                                    txtNotes = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3398)));
+                                    txtCsvField1 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3416)));
+                                    txtCsvField2 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3438)));
+                                    txtspouse = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3456)));
+                                    txtchildren = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3472)));
+                                    txtBusinessPhone = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3492)));
+                                    txtBusinessFax = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3530)));
+                                    txtcario = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3574)));
+                                    txtbusiness2 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3608)));
+                                    txthphone = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3638)));
+                                    txthfax = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3664)));
+                                    txtpersonalhomepage = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3704)));
+                                    txtWZipCode = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3722)));
+                                    txtWCountry = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3744)));
+                                    txtHomezip = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3774)));
+                                    txtHomecountry = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3784)));
+                                    txtbirthday = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3802)));
+                                    txtemail = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3822)));
+                                    txtemail1answame = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3834)));
+                                    txtFullName = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3860)));
+                                    txtCsvField3 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3880)));
+                                    txtTDDPhone1 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3914)));
+                                    txtCsvField4 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3938)));
+                                    txtCsvField5 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3962)));
+                                    txtPager = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3986)));
+                                    txtanniversary = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4008)));
+                                    txtCsvField6 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4034)));
+                                    txtCsvField7 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4068)));
+                                    txtCsvField8 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4092)));
+                                    txtCsvField9 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4116)));
+                                    txtMiddleinitial = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4150)));
+                                    txtlastname = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4164)));
+                                    txtCsvField10 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4180)));
+                                    txtWstreet = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4204)));
+                                    txtWCity = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4246)));
+                                    txtWState = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4270)));
+                                    txthStreet = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4296)));
+                                    txthCity = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4326)));
+                                    txthState = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4338)));
+                                    txtfirstname = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4352)));
+                                    txtCInitial = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4374)));
+                                    txtClastname = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4404)));
+                                    txtHAddress = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4424)));
+                                    txtCsvField11 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4450)));
+                                    txtCsvField12 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4476)));
+
+                                    txtOAddress = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4518)));
+                                    txtWAddress = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4552)));
+                                    txtCsvField13 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4586)));
+                                    txtAttachments = "";
+                                }
+                                catch (Exception)
+                                { 
+                                }
+                            }
+                            if (exportFormat == StringTable.StringDecoder.GetString(626))
+                            {
+                                // Each row opens and closes with the piece at 4616, and fields are
+                                // joined by the piece at 4622. The 53 fields must keep the order
+                                // of the header line written before the loop. txtAttachments and
+                                // _body are not part of the row.
+                                csv_data = StringTable.StringDecoder.GetString(4616) + txtAbbreviation + StringTable.StringDecoder.GetString(4622);
+
+                                csv_data = csv_data + txtCompanyName + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtJobTitle + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtDepartment + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtAddress + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtNotes + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtCsvField1 + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtCsvField2 + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtspouse + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtchildren + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtBusinessPhone + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtBusinessFax + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtcario + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtbusiness2 + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txthphone + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txthfax + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtpersonalhomepage + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtWZipCode + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtWCountry + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtHomezip + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtHomecountry + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtbirthday + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtemail + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtemail1answame + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtFullName + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtCsvField3 + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtTDDPhone1 + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtCsvField4 + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtCsvField5 + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtPager + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtanniversary + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtCsvField6 + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtCsvField7 + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtCsvField8 + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtCsvField9 + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtMiddleinitial + StringTable.StringDecoder.GetString(4622);
+
+                                csv_data = csv_data + txtlastname + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtCsvField10 + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtWstreet + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtWCity + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtWState + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txthStreet + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txthCity + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txthState + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtfirstname + StringTable.StringDecoder.GetString(4622);
+
+                                csv_data = csv_data + txtCInitial + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtClastname + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtHAddress + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtCsvField11 + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtCsvField12 + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtOAddress + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtWAddress + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + txtCsvField13 + StringTable.StringDecoder.GetString(4616);
+                                csv_data = csv_data + Environment.NewLine;
+                                OutputFile.Write(csv_data);
+                                // Invoke runs the delegate synchronously, so the captured loop
+                                // variable still holds this row's number when the label is set.
+                                // The total shown is collection.Count, not noOfRows. With the
+                                // 30-row limit on a 120-entry view, the last update pairs 30 with
+                                // 120.
+                                statusLabel.Invoke(new MethodInvoker(delegate() { statusLabel.Text = StringTable.StringDecoder.GetString(7068) + rowCount + StringTable.StringDecoder.GetString(7172) + collection.Count; }));
+                            }
+                            else if (exportFormat == StringTable.StringDecoder.GetString(370))
+                            {
+                                Aspose.Email.Mapi.MapiContact contact = new Aspose.Email.Mapi.MapiContact();
+                                if (txtAbbreviation != "")
+                                    contact.NameInfo.Nickname = txtAbbreviation;
+                                if (txtCompanyName != "")
+                                    contact.ProfessionalInfo.CompanyName = txtCompanyName;
+                                if (txtJobTitle != "")
+                                    contact.ProfessionalInfo.Title = txtJobTitle;
+                                if (txtDepartment != "")
+                                    contact.ProfessionalInfo.DepartmentName = txtDepartment;
+                                if (txtAddress != "")
+                                    contact.PhysicalAddresses.HomeAddress.Address = txtAddress;
+                                if (txtNotes != "")
+                                    contact.Body = txtNotes;
+                                if (txtspouse != "")
+                                    contact.PersonalInfo.SpouseName = txtspouse;
+                                // Split keeps surrounding spaces: "Ann, Bob" gives "Ann" and "
+                                // Bob".
+                                if (txtchildren != "")
+                                    contact.PersonalInfo.Children = txtchildren.Split(',');
+                                if (txtBusinessPhone != "")
+                                    contact.Telephones.BusinessTelephoneNumber = txtBusinessPhone;
+                                if (txtBusinessFax != "")
+                                    contact.ElectronicAddresses.BusinessFax.FaxNumber = txtBusinessFax;
+                                if (txtcario != "")
+                                    contact.Telephones.CarTelephoneNumber = txtcario;
+                                if (txtbusiness2 != "")
+                                    contact.Telephones.Business2TelephoneNumber = txtbusiness2;
+                                if (txthphone != "")
+                                    contact.Telephones.HomeTelephoneNumber = txthphone;
+                                if (txthfax != "")
+                                    contact.ElectronicAddresses.HomeFax.FaxNumber = txthfax;
+                                if (txtpersonalhomepage != "")
+                                    contact.PersonalInfo.PersonalHomePage = txtpersonalhomepage;
+                                if (txtWZipCode != "")
+                                    contact.PhysicalAddresses.WorkAddress.PostalCode = txtWZipCode;
+                                if (txtWCountry != "")
+                                    contact.PhysicalAddresses.WorkAddress.Country = txtWCountry;
+                                if (txtHomezip != "")
+                                    contact.PhysicalAddresses.HomeAddress.PostalCode = txtHomezip;
+                                if (txtHomecountry != "")
+                                    contact.PhysicalAddresses.HomeAddress.Country = txtHomecountry;
+                                // DateTime.Parse uses the current culture. Text it cannot read
+                                // throws to the per-row handler, so this contact is not added at
+                                // all, including the fields already set.
+                                if (txtbirthday != "")
+                                    contact.Events.Birthday = DateTime.Parse(txtbirthday);
+                                if (txtemail != "")
+                                    contact.ElectronicAddresses.Email1.DisplayName = txtemail;
+                                if (txtemail1answame != "")
+                                    contact.ElectronicAddresses.Email1.EmailAddress = txtemail1answame;
+                                if (txtFullName != "")
+                                    contact.NameInfo.GivenName = txtFullName;
+                                if (txtTDDPhone1 != "")
+                                    contact.Telephones.TtyTddPhoneNumber = txtTDDPhone1;
+                                if (txtPager != "")
+                                    contact.Telephones.PagerTelephoneNumber = txtPager;
+                                // Parsed the same way as the birthday, so an unreadable
+                                // anniversary also drops the whole contact.
+                                if (txtanniversary != "")
+                                    contact.Events.WeddingAnniversary = DateTime.Parse(txtanniversary);
+                                if (txtMiddleinitial != "")
+                                    contact.NameInfo.Initials = txtMiddleinitial;
+                                if (txtlastname != "")
+                                    contact.NameInfo.Surname = txtlastname;
+                                if (txtWstreet != "")
+                                    contact.PhysicalAddresses.WorkAddress.Street = txtWstreet;
+                                if (txtWCity != "")
+                                    contact.PhysicalAddresses.WorkAddress.City = txtWCity;
+                                if (txtWState != "")
+                                    contact.PhysicalAddresses.WorkAddress.StateOrProvince = txtWState;
+                                if (txthStreet != "")
+                                    contact.PhysicalAddresses.HomeAddress.Street = txthStreet;
+                                if (txthCity != "")
+                                    contact.PhysicalAddresses.HomeAddress.City = txthCity;
+                                if (txthState != "")
+                                    contact.PhysicalAddresses.HomeAddress.StateOrProvince = txthState;
+                                // Set after txtFullName, so when both are filled the given name
+                                // comes from txtfirstname. The same later-wins order holds for
+                                // Initials (txtCInitial over txtMiddleinitial), Surname
+                                // (txtClastname over txtlastname) and the home Address
+                                // (txtHAddress over txtAddress); reordering these lines changes
+                                // which Notes field ends up in the contact.
+                                if (txtfirstname != "")
+                                    contact.NameInfo.GivenName = txtfirstname;
+                                if (txtCInitial != "")
+                                    contact.NameInfo.Initials = txtCInitial;
+                                if (txtClastname != "")
+                                    contact.NameInfo.Surname = txtClastname;
+                                if (txtHAddress != "")
+                                    contact.PhysicalAddresses.HomeAddress.Address = txtHAddress;
+
+                                if (txtOAddress != "")
+                                    contact.PhysicalAddresses.OtherAddress.Address = txtOAddress;
+                                if (txtWAddress != "")
+                                    contact.PhysicalAddresses.WorkAddress.Address = txtWAddress;
+                                // Comes after the txtNotes assignment, so a non-empty _body
+                                // replaces the notes text as the contact body.
+                                if (_body != "")
+                                    contact.Body = _body;
+                                // Every item whose name equals the value at 1764 is treated as an
+                                // attachment reference. Only the first value of each such item is
+                                // taken as the attachment name.
+                                if (nDoc.HasEmbedded == true)
+                                {
+                                    // Items comes back through COM as an object array whose
+                                    // elements are NotesItem objects.
+                                    object[] embeddedObjects = (object[])nDoc.Items;
+                                    foreach (Domino.NotesItem item in embeddedObjects)
+                                    {
+                                        if (item.Name.Equals(StringTable.StringDecoder.GetString(1764)))
+                                        {
+                                            object[] itValues = (object[])item.Values;
+                                            txtAttachments = txtAttachments + itValues[0].ToString() + StringTable.StringDecoder.GetString(1778);
+                                            // Each row gets its own folder under tempPath, named
+                                            // by the row number, so same-named attachments of
+                                            // different contacts do not overwrite each other.
+                                            // tempPath is joined without a separator: for row 7
+                                            // the folder is tempPath followed directly by 7.
+                                            string _fileAppend = tempPath + rowCount.ToString();
+                                            Directory.CreateDirectory(_fileAppend);
+                                            // Path.GetFileName keeps only the last part of the
+                                            // stored name, so the extracted file lands directly in
+                                            // the row folder. Two attachments with the same name
+                                            // in one contact are written to the same file.
+                                            string _filepath = _fileAppend + StringTable.StringDecoder.GetString(822) + Path.GetFileName(itValues[0].ToString());
+                                            Domino.NotesEmbeddedObject EmbObj = nDoc.GetAttachment(itValues[0].ToString());
+                                            EmbObj.ExtractFile(_filepath);
+                                            // A file that cannot be read is left out, and the
+                                            // contact is still stored without it.
+                                            try
+                                            {
+                                                contact.Attachments.Add(_filepath, File.ReadAllBytes(_filepath));
+                                            }
+                                            catch
+                                            {
+                                            }
+                                        }
+                                    }
+                                }
+                                // This format writes no file per contact; the contact is added to
+                                // lastFolder.
+                                lastFolder.AddMapiMessageItem(contact);
+                                statusLabel.Invoke(new MethodInvoker(delegate() { statusLabel.Text = StringTable.StringDecoder.GetString(7068) + rowCount + StringTable.StringDecoder.GetString(7172) + collection.Count; }));
+                            }
+                            else if (exportFormat == StringTable.StringDecoder.GetString(472))
+                            {
+                                // Falls back to the first name when the full name is empty. If
+                                // both are empty, the file name is told apart only by the row
+                                // number.
+                                string vFullName = txtFullName;
+                                if (vFullName == "")
+                                        vFullName = txtfirstname;
+                                vFullName = RemoveSpecialCharacters(vFullName);
+                               
+                                // The row number in the name keeps files unique within one run,
+                                // even when several contacts share a name.
+                                string msgpath = exportFolderPath + StringTable.StringDecoder.GetString(822) + vFullName + StringTable.StringDecoder.GetString(1784) + rowCount.ToString() + StringTable.StringDecoder.GetString(1790);
+                                // Past 250 characters, the name part is cut to its first 50
+                                // characters. The folder, the row number and the extension stay as
+                                // they are.
+                                if (msgpath.Length > 250)
+                                {
+                                    msgpath = exportFolderPath + StringTable.StringDecoder.GetString(822) + vFullName.Substring(0, 50) + StringTable.StringDecoder.GetString(1784) + rowCount.ToString() + StringTable.StringDecoder.GetString(1790);
+                                }
+                                
+                                // This mapping repeats the folder branch field for field, with the
+                                // same later-wins order. Keep all three copies alike when one
+                                // changes.
+                                Aspose.Email.Mapi.MapiContact contact = new Aspose.Email.Mapi.MapiContact();
+                                if (txtAbbreviation != "")
+                                    contact.NameInfo.Nickname = txtAbbreviation;
+                                if (txtCompanyName != "")
+                                    contact.ProfessionalInfo.CompanyName = txtCompanyName;
+                                if (txtJobTitle != "")
+                                    contact.ProfessionalInfo.Title = txtJobTitle;
+                                if (txtDepartment != "")
+                                    contact.ProfessionalInfo.DepartmentName = txtDepartment;
+                                if (txtAddress != "")
+                                    contact.PhysicalAddresses.HomeAddress.Address = txtAddress;
+                                if (txtNotes != "")
+                                    contact.Body = txtNotes;
+                                if (txtspouse != "")
+                                    contact.PersonalInfo.SpouseName = txtspouse;
+                                if (txtchildren != "")
+                                    contact.PersonalInfo.Children = txtchildren.Split(',');
+                                if (txtBusinessPhone != "")
+                                    contact.Telephones.BusinessTelephoneNumber = txtBusinessPhone;
+                                if (txtBusinessFax != "")
+                                    contact.ElectronicAddresses.BusinessFax.FaxNumber = txtBusinessFax;
+                                if (txtcario != "")
+                                    contact.Telephones.CarTelephoneNumber = txtcario;
+                                if (txtbusiness2 != "")
+                                    contact.Telephones.Business2TelephoneNumber = txtbusiness2;
+                                if (txthphone != "")
+                                    contact.Telephones.HomeTelephoneNumber = txthphone;
+                                if (txthfax != "")
+                                    contact.ElectronicAddresses.HomeFax.FaxNumber = txthfax;
+                                if (txtpersonalhomepage != "")
+                                    contact.PersonalInfo.PersonalHomePage = txtpersonalhomepage;
+                                if (txtWZipCode != "")
+                                    contact.PhysicalAddresses.WorkAddress.PostalCode = txtWZipCode;
+                                if (txtWCountry != "")
+                                    contact.PhysicalAddresses.WorkAddress.Country = txtWCountry;
+                                if (txtHomezip != "")
+                                    contact.PhysicalAddresses.HomeAddress.PostalCode = txtHomezip;
+                                if (txtHomecountry != "")
+                                    contact.PhysicalAddresses.HomeAddress.Country = txtHomecountry;
+                                if (txtbirthday != "")
+                                    contact.Events.Birthday = DateTime.Parse(txtbirthday);
+                                if (txtemail != "")
+                                    contact.ElectronicAddresses.Email1.DisplayName = txtemail;
+                                if (txtemail1answame != "")
+                                    contact.ElectronicAddresses.Email1.EmailAddress = txtemail1answame;
+                                if (txtFullName != "")
+                                    contact.NameInfo.GivenName = txtFullName;
+                                if (txtTDDPhone1 != "")
+                                    contact.Telephones.TtyTddPhoneNumber = txtTDDPhone1;
+                                if (txtPager != "")
+                                    contact.Telephones.PagerTelephoneNumber = txtPager;
+                                if (txtanniversary != "")
+                                    contact.Events.WeddingAnniversary = DateTime.Parse(txtanniversary);
+                                if (txtMiddleinitial != "")
+                                    contact.NameInfo.Initials = txtMiddleinitial;
+                                if (txtlastname != "")
+                                    contact.NameInfo.Surname = txtlastname;
+                                if (txtWstreet != "")
+                                    contact.PhysicalAddresses.WorkAddress.Street = txtWstreet;
+                                if (txtWCity != "")
+                                    contact.PhysicalAddresses.WorkAddress.City = txtWCity;
+                                if (txtWState != "")
+                                    contact.PhysicalAddresses.WorkAddress.StateOrProvince = txtWState;
+                                if (txthStreet != "")
+                                    contact.PhysicalAddresses.HomeAddress.Street = txthStreet;
+                                if (txthCity != "")
+                                    contact.PhysicalAddresses.HomeAddress.City = txthCity;
+                                if (txthState != "")
+                                    contact.PhysicalAddresses.HomeAddress.StateOrProvince = txthState;
+                                // Later-wins as in the folder branch: the first name replaces the
+                                // full name set above.
+                                if (txtfirstname != "")
+                                    contact.NameInfo.GivenName = txtfirstname;
+                                if (txtCInitial != "")
+                                    contact.NameInfo.Initials = txtCInitial;
+                                if (txtClastname != "")
+                                    contact.NameInfo.Surname = txtClastname;
+                                if (txtHAddress != "")
+                                    contact.PhysicalAddresses.HomeAddress.Address = txtHAddress;
+
+                                if (txtOAddress != "")
+                                    contact.PhysicalAddresses.OtherAddress.Address = txtOAddress;
+                                if (txtWAddress != "")
+                                    contact.PhysicalAddresses.WorkAddress.Address = txtWAddress;
+                                // A non-empty _body replaces txtNotes here as well.
+                                if (_body != "")
+                                    contact.Body = _body;
+
+                                if (nDoc.HasEmbedded == true)
+                                {
+                                    object[] embeddedObjects = (object[])nDoc.Items;
+                                    foreach (Domino.NotesItem item in embeddedObjects)
+                                    {
+                                        if (item.Name.Equals(StringTable.StringDecoder.GetString(1764)))
+                                        {
+                                            object[] itValues = (object[])item.Values;
+                                            txtAttachments = txtAttachments + itValues[0].ToString() + StringTable.StringDecoder.GetString(1778);
+                                            string _fileAppend = tempPath + rowCount.ToString();
+                                            Directory.CreateDirectory(_fileAppend);
+                                            string _filepath = _fileAppend + StringTable.StringDecoder.GetString(822) + Path.GetFileName(itValues[0].ToString());
+                                            Domino.NotesEmbeddedObject EmbObj = nDoc.GetAttachment(itValues[0].ToString());
+                                            EmbObj.ExtractFile(_filepath);
+                                            try
+                                            {
+                                                contact.Attachments.Add(_filepath, File.ReadAllBytes(_filepath));
+                                            }
+                                            catch
+                                            {
+                                            }
+                                        }
+                                    }
+                                }
+                                // One MSG file per contact at msgpath.
+                                contact.Save(msgpath, Aspose.Email.Mapi.ContactSaveFormat.Msg);
+
+                                statusLabel.Invoke(new MethodInvoker(delegate() { statusLabel.Text = StringTable.StringDecoder.GetString(7068) + rowCount.ToString() + StringTable.StringDecoder.GetString(7172) + collection.Count; }));
+
+
+                            }
+                            else if (exportFormat == StringTable.StringDecoder.GetString(590))
+                            {
+                                string vFullName = txtFullName;
+                                if (vFullName == "")
+                                    vFullName = txtfirstname;
+                                vFullName = RemoveSpecialCharacters(vFullName);
+                                // Same naming and 250-character rule as the MSG branch, with the
+                                // extension piece at 4632 in place of the one at 1790.
+                                string msgpath = exportFolderPath + StringTable.StringDecoder.GetString(822) + vFullName + StringTable.StringDecoder.GetString(1784) + rowCount.ToString() + StringTable.StringDecoder.GetString(4632);
+
+                                if (msgpath.Length > 250)
+                                {
+                                    msgpath = exportFolderPath + StringTable.StringDecoder.GetString(822) + vFullName.Substring(0, 50) + StringTable.StringDecoder.GetString(1784) + rowCount.ToString() + StringTable.StringDecoder.GetString(4632);
+                                }
+
+                                // Same mapping and order as the other two contact branches.
+                                Aspose.Email.Mapi.MapiContact contact = new Aspose.Email.Mapi.MapiContact();
+                                if (txtAbbreviation != "")
+                                    contact.NameInfo.Nickname = txtAbbreviation;
+                                if (txtCompanyName != "")
+                                    contact.ProfessionalInfo.CompanyName = txtCompanyName;
+                                if (txtJobTitle != "")
+                                    contact.ProfessionalInfo.Title = txtJobTitle;
+                                if (txtDepartment != "")
+                                    contact.ProfessionalInfo.DepartmentName = txtDepartment;
+                                if (txtAddress != "")
+                                    contact.PhysicalAddresses.HomeAddress.Address = txtAddress;
+                                if (txtNotes != "")
+                                    contact.Body = txtNotes;
+                                if (txtspouse != "")
+                                    contact.PersonalInfo.SpouseName = txtspouse;
+                                if (txtchildren != "")
+                                    contact.PersonalInfo.Children = txtchildren.Split(',');
+                                if (txtBusinessPhone != "")
+                                    contact.Telephones.BusinessTelephoneNumber = txtBusinessPhone;
+                                if (txtBusinessFax != "")
+                                    contact.ElectronicAddresses.BusinessFax.FaxNumber = txtBusinessFax;
+                                if (txtcario != "")
+                                    contact.Telephones.CarTelephoneNumber = txtcario;
+                                if (txtbusiness2 != "")
+                                    contact.Telephones.Business2TelephoneNumber = txtbusiness2;
+                                if (txthphone != "")
+                                    contact.Telephones.HomeTelephoneNumber = txthphone;
+                                if (txthfax != "")
+                                    contact.ElectronicAddresses.HomeFax.FaxNumber = txthfax;
+                                if (txtpersonalhomepage != "")
+                                    contact.PersonalInfo.PersonalHomePage = txtpersonalhomepage;
+                                if (txtWZipCode != "")
+                                    contact.PhysicalAddresses.WorkAddress.PostalCode = txtWZipCode;
+                                if (txtWCountry != "")
+                                    contact.PhysicalAddresses.WorkAddress.Country = txtWCountry;
+                                if (txtHomezip != "")
+                                    contact.PhysicalAddresses.HomeAddress.PostalCode = txtHomezip;
+                                if (txtHomecountry != "")
+                                    contact.PhysicalAddresses.HomeAddress.Country = txtHomecountry;
+                                if (txtbirthday != "")
+                                    contact.Events.Birthday = DateTime.Parse(txtbirthday);
+                                if (txtemail != "")
+                                    contact.ElectronicAddresses.Email1.DisplayName = txtemail;
+                                if (txtemail1answame != "")
+                                    contact.ElectronicAddresses.Email1.EmailAddress = txtemail1answame;
+                                if (txtFullName != "")
+                                    contact.NameInfo.GivenName = txtFullName;
+                                if (txtTDDPhone1 != "")
+                                    contact.Telephones.TtyTddPhoneNumber = txtTDDPhone1;
+                                if (txtPager != "")
+                                    contact.Telephones.PagerTelephoneNumber = txtPager;
+                                if (txtanniversary != "")
+                                    contact.Events.WeddingAnniversary = DateTime.Parse(txtanniversary);
+                                if (txtMiddleinitial != "")
+                                    contact.NameInfo.Initials = txtMiddleinitial;
+                                if (txtlastname != "")
+                                    contact.NameInfo.Surname = txtlastname;
+                                if (txtWstreet != "")
+                                    contact.PhysicalAddresses.WorkAddress.Street = txtWstreet;
+                                if (txtWCity != "")
+                                    contact.PhysicalAddresses.WorkAddress.City = txtWCity;
+                                if (txtWState != "")
+                                    contact.PhysicalAddresses.WorkAddress.StateOrProvince = txtWState;
+                                if (txthStreet != "")
+                                    contact.PhysicalAddresses.HomeAddress.Street = txthStreet;
+                                if (txthCity != "")
+                                    contact.PhysicalAddresses.HomeAddress.City = txthCity;
+                                if (txthState != "")
+                                    contact.PhysicalAddresses.HomeAddress.StateOrProvince = txthState;
+                                // Later-wins as in the other branches: the first name replaces the
+                                // full name set above.
+                                if (txtfirstname != "")
+                                    contact.NameInfo.GivenName = txtfirstname;
+                                if (txtCInitial != "")
+                                    contact.NameInfo.Initials = txtCInitial;
+                                if (txtClastname != "")
+                                    contact.NameInfo.Surname = txtClastname;
+                                if (txtHAddress != "")
+                                    contact.PhysicalAddresses.HomeAddress.Address = txtHAddress;
+
+                                if (txtOAddress != "")
+                                    contact.PhysicalAddresses.OtherAddress.Address = txtOAddress;
+                                if (txtWAddress != "")
+                                    contact.PhysicalAddresses.WorkAddress.Address = txtWAddress;
+                                if (_body != "")
+                                    contact.Body = _body;
+
+                                if (nDoc.HasEmbedded == true)
+                                {
+                                    object[] embeddedObjects = (object[])nDoc.Items;
+                                    foreach (Domino.NotesItem item in embeddedObjects)
+                                    {
+                                        if (item.Name.Equals(StringTable.StringDecoder.GetString(1764)))
+                                        {
+                                            object[] itValues = (object[])item.Values;
+                                            txtAttachments = txtAttachments + itValues[0].ToString() + StringTable.StringDecoder.GetString(1778);
+                                            string _fileAppend = tempPath + rowCount.ToString();
+                                            Directory.CreateDirectory(_fileAppend);
+                                            string _filepath = _fileAppend + StringTable.StringDecoder.GetString(822) + Path.GetFileName(itValues[0].ToString());
+                                            Domino.NotesEmbeddedObject EmbObj = nDoc.GetAttachment(itValues[0].ToString());
+                                            EmbObj.ExtractFile(_filepath);
+                                            try
+                                            {
+                                                contact.Attachments.Add(_filepath, File.ReadAllBytes(_filepath));
+                                            }
+                                            catch
+                                            {
+                                            }
+                                        }
+                                    }
+                                }
+                                // Saved as vCard instead of MSG; apart from the format and the
+                                // extension, this branch matches the MSG one.
+                                contact.Save(msgpath, Aspose.Email.Mapi.ContactSaveFormat.VCard);
+
+                                statusLabel.Invoke(new MethodInvoker(delegate() { statusLabel.Text = StringTable.StringDecoder.GetString(7068) + rowCount.ToString() + StringTable.StringDecoder.GetString(7172) + collection.Count; }));
+
+
+                            }
+                            // From another thread only the bar value is set. On the UI thread, the
+                            // currentProgress row in the list is also refreshed.
+                            if (exportProgressBar.InvokeRequired)
+                                exportProgressBar.Invoke(new MethodInvoker(delegate
+                                {
+                                    exportProgressBar.Value = rowCount;
+                                }));
+                            else
+                            {
+                                exportProgressBar.Value = rowCount;
+                                if (currentProgress != null)
+                                {
+                                    messageList.RefreshObject(currentProgress);
+                                }
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            // MessageBox.Show blocks the calling thread until the user closes it,
+                            // so the export pauses on each failed row.
+                            MessageBox.Show(ex.Message.ToString());
+                        }
+                    }
+                    // Closed only for the format that opened it.
+                    if (exportFormat == StringTable.StringDecoder.GetString(626))
+                    {
+                        OutputFile.Close();
+                    }
+                }
+            }
+            catch (Exception exx)
+            {
+                // Errors outside the per-row handler end the whole export after the message is
+                // closed.
+                MessageBox.Show(exx.Message.ToString());
+            }
+        }
+    }
+}

@@ -1,0 +1,620 @@
+using System;
+using System.ComponentModel;
+using System.Data;
+using System.Text;
+using System.Windows.Forms;
+using System.Text.RegularExpressions;
+using Aspose.Email.Mapi;
+using Aspose.Email.Storage.Pst;
+using Aspose.Email;
+using System.Threading;
+using System.IO;
+using System.Security.Principal;
+
+namespace PelteTor
+{
+    public partial class ExportNSFOptions : Form
+    {
+        private static string ReadBytesAsText(byte[] data)
+        {
+            using (MemoryStream stream = new MemoryStream(data))
+            {
+                using (StreamReader reader = new StreamReader(stream))
+                {
+                    // The reader detects the encoding from a byte-order mark and uses UTF-8
+                    // otherwise.
+                    return reader.ReadToEnd();
+                }
+            }
+        }
+
+        public void GetMessageHeader(Mime tempmime, MapiMessage msg)
+        {
+            MimeEntity[] MimeEntities = tempmime.MimeEntities;
+            if (MimeEntities != null)
+            {
+                int ecount = MimeEntities.Length;
+                // Every entity is visited, so a later entity's sender and subject overwrite an
+                // earlier one's, while recipients from all entities accumulate.
+                for (int k = 0; k < ecount; k++)
+                {
+                    if (MimeEntities[k].From != null)
+                    {
+                        try
+                        {
+                            AddressList from = MimeEntities[k].From;
+                            for (int i = 0; i < from.Count; i++)
+                            {
+                                if (from[i] != null)
+                                {
+                                    try
+                                    {
+                                        // The cast throws for address entries that are not single
+                                        // mailboxes; the empty catch skips that entry and goes on
+                                        // with the rest of the list.
+                                        MailboxAddress m = (MailboxAddress)from[i];
+                                        if (m != null)
+                                        {
+                                            // Each mailbox in the list overwrites the sender, so
+                                            // the last readable From address wins.
+                                            msg.SenderName = m.DisplayName;
+                                            msg.SenderEmailAddress = m.EmailAddress;
+                                        }
+                                    }
+                                    catch (Exception ex)
+                                    {
+
+                                    }
+                                }
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+
+                        }
+                    }
+                    if (MimeEntities[k].Cc != null)
+                    {
+                        try
+                        {
+                            AddressList Cc = MimeEntities[k].Cc;
+                            for (int i = 0; i < Cc.Count; i++)
+                            {
+                                if (Cc[i] != null)
+                                {
+                                    try
+                                    {
+                                        MailboxAddress m = (MailboxAddress)Cc[i];
+                                        if (m != null)
+                                        {
+                                            msg.Recipients.Add(m.EmailAddress, m.DisplayName, MapiRecipientType.MAPI_CC);
+                                        }
+                                    }
+                                    catch (Exception ex)
+                                    {
+
+                                    }
+                                }
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+
+                        }
+                    }
+                    if (MimeEntities[k].Bcc != null)
+                    {
+                        try
+                        {
+                            AddressList Bcc = MimeEntities[k].Bcc;
+                            for (int i = 0; i < Bcc.Count; i++)
+                            {
+                                if (Bcc[i] != null)
+                                {
+                                    try
+                                    {
+                                        MailboxAddress m = (MailboxAddress)Bcc[i];
+                                        if (m != null)
+                                        {
+                                            msg.Recipients.Add(m.EmailAddress, m.DisplayName, MapiRecipientType.MAPI_BCC);
+                                        }
+                                    }
+                                    catch (Exception ex)
+                                    {
+
+                                    }
+                                }
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+
+                        }
+                    }
+                    if (MimeEntities[k].To != null)
+                    {
+                        try
+                        {
+                            AddressList To = MimeEntities[k].To;
+                            for (int i = 0; i < To.Count; i++)
+                            {
+                                if (To[i] != null)
+                                {
+                                    try
+                                    {
+                                        MailboxAddress m = (MailboxAddress)To[i];
+                                        if (m != null)
+                                        {
+                                            msg.Recipients.Add(m.EmailAddress, m.DisplayName, MapiRecipientType.MAPI_TO);
+                                        }
+                                    }
+                                    catch (Exception ex)
+                                    {
+
+                                    }
+                                }
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+
+                        }
+                    }
+                    if (MimeEntities[k].Subject != null)
+                    {
+                        msg.Subject = MimeEntities[k].Subject;
+                    }
+                }
+                // Both the delivery and submit times take the main entity's date, and they are set
+                // only when the entity array is not null.
+                msg.DeliveryTime = tempmime.MainEntity.Date;
+                msg.ClientSubmitTime = tempmime.MainEntity.Date;
+            }
+        }
+
+
+        public void AddMail(string emlPath)
+        {
+            // Nothing is parsed or added until a target folder exists; with no folder the call
+            // does nothing.
+            if (lastFolder != null)
+            {
+                Mime tempmime = Mime.Parse(emlPath);
+                MimeEntity[] MimeEntities = tempmime.MimeEntities;
+                MapiMessage msg = new MapiMessage();
+                if (MimeEntities != null)
+                {
+                    // Header copying and the read flag are best effort: any exception leaves the
+                    // message with whatever fields were set before the failure.
+                    try
+                    {
+                        GetMessageHeader(tempmime, msg);
+                        msg.SetMessageFlags(MapiMessageFlags.MSGFLAG_READ);
+                    }
+                    catch
+                    {
+
+                    }
+                    int acount = tempmime.Attachments.Length;
+                    for (int i = 0; i < acount; i++)
+                    {
+                        // Attachments without a content-disposition file name are skipped.
+                        if (tempmime.Attachments[i].ContentDisposition_FileName != null)
+                        {
+                            try
+                            {
+                                // If adding the decoded data throws, the encoded form is tried
+                                // under the same file name; if both fail, the attachment is
+                                // dropped and the remaining ones are still processed.
+                                msg.Attachments.Add(tempmime.Attachments[i].ContentDisposition_FileName, tempmime.Attachments[i].Data);
+                            }
+                            catch
+                            {
+                                try
+                                {
+                                    msg.Attachments.Add(tempmime.Attachments[i].ContentDisposition_FileName, tempmime.Attachments[i].DataEncoded);
+                                }
+                                catch
+                                {
+
+                                }
+                            }
+                        }
+                    }
+                    try
+                    {
+                        if (tempmime.BodyHtml != null)
+                        {
+                            msg.SetBodyContent(tempmime.BodyHtml, BodyContentType.Html);
+                        }
+                        else if (tempmime.BodyText != null)
+                        {
+                            // Text that has no HTML part but contains a closing-tag marker is
+                            // stored as RTF rather than plain text, so the test only decides which
+                            // body type the text is passed as.
+                            if (tempmime.BodyText.Contains("</"))
+                            {
+                                msg.SetBodyContent(tempmime.BodyText, BodyContentType.Rtf);
+                            }
+                            else
+                            {
+                                msg.SetBodyContent(tempmime.BodyText, BodyContentType.PlainText);
+                            }
+                        }
+                        else
+                        {
+                            // With neither an HTML nor a text body, every entity that carries data
+                            // is read as text and set as an RTF body in turn, so the last entity
+                            // with data decides the final body.
+                            int kcount = tempmime.MimeEntities.Length;
+                            if (kcount > 0)
+                            {
+                                for (int i = 0; i < kcount; i++)
+                                {
+                                    MimeEntity mime = tempmime.MimeEntities[i];
+                                    if (mime.Data != null)
+                                    {
+                                        byte[] b = mime.Data;
+                                        msg.SetBodyContent(ReadBytesAsText(b), BodyContentType.Rtf);
+                                    }
+                                }
+                            }
+                        }
+                    }
+                    catch
+                    {
+
+                    }
+                }
+                // The message is added to the folder even when the parsed file had no entities, so
+                // an empty message can be written.
+                lastFolder.AddMessage(msg);
+            }
+        }
+
+        public string RemoveSpecialCharacters(string str)
+        {
+            // Runs of backslash, quote, angle bracket, ampersand, slash, percent and hash become
+            // one space each; for example "a<>b/c" gives "a b c".
+            return Regex.Replace(str, "[\\\\'\"<>&/%#]+", " ", RegexOptions.Compiled);
+        }
+
+        private static string DecodeBase64Text(string value)
+        {
+            var keyBytes = Convert.FromBase64String(value);
+            return Encoding.UTF8.GetString(keyBytes);
+        }
+        private static string FirstElementToString(object x)
+        {
+            if (x == null)
+            {
+                // A null argument returns an empty string instead of throwing.
+                return "";
+            }
+            else
+            {
+                // A non-null argument must be an object array with at least one element, or the
+                // cast or index throws.
+                return ((object[])x)[0].ToString();
+            }
+        }
+
+        public TreeNode GetNodeFromPath(TreeNodeCollection nodes, string path)
+        {
+            TreeNode aNode = null;
+
+            foreach (TreeNode tn in nodes)
+            {
+                // The match is on the full path, which is joined with the tree's path separator,
+                // so the path must use that separator.
+                if (tn.FullPath == path)  //this is the base case, the node's full path matches, we return it and break the recursion
+                    return tn;
+
+                // The search is depth-first in order, returning the first node whose full path
+                // matches.
+                if (tn.Nodes.Count > 0)   //if the node has children, send the recursion down a level for its children               
+                    aNode = GetNodeFromPath(tn.Nodes, path);
+
+                if (aNode != null) //if the recursive call returns any non null value, break the recursion and return the found node, recursion trickles up
+                    return aNode;
+            }
+
+            return null; //the node can't be found, we have exhausted all the children levels already, return null
+        }
+        private void OnNumberTextChanged(object sender , EventArgs e)
+        {
+            try
+            {
+                // An empty box is allowed; negative numbers reset the box to its default and
+                // return focus to it.
+                if (numberTextBox.Text != "" && Convert.ToInt32(numberTextBox.Text) < 0)
+                {
+                    MessageBox.Show(DecodeBase64Text("ITMwMjQtTWljcm9zb2Z0IENvcnBvcmF0aW9uIFN1Yi4iIGRpc3BsYXku"), DecodeBase64Text("Q29udmVydGVy"));
+                    numberTextBox.Text = DecodeBase64Text("MA==");
+                    numberTextBox.Focus();
+                }
+            }
+            catch
+            {
+                MessageBox.Show(DecodeBase64Text("UGxlYXNlIEVudGVyIG9ubHkgUG9zaXRpdmUgTnVtYmVyICE="), DecodeBase64Text("Q29udmVydGVy"));
+                numberTextBox.Text = DecodeBase64Text("MA==");
+                numberTextBox.Focus();
+            }
+        }
+        private void OnBrowseClicked(object sender, EventArgs e)
+        {
+            DialogResult result = folderBrowserDialog.ShowDialog();
+            if (result == DialogResult.OK)
+            {
+                outputFolder = folderBrowserDialog.SelectedPath.ToString();
+
+                // The path is shown only when not empty; the output folder is updated even when
+                // empty.
+                if (outputFolder != "")
+                {
+                    folderPathTextBox.Text = outputFolder;
+                }
+            }
+        }
+        private void SelectFormatFive(object sender, EventArgs e)
+        {
+            exportFormat = DecodeBase64Text("TUJPWA==");
+        }
+        private void SelectFormatFour(object sender, EventArgs e)
+        {
+            exportFormat = DecodeBase64Text("QXBwbGUgTWFpbCBCb3g=");
+        }
+
+        private void SelectFormatSix(object sender, EventArgs e)
+        {
+            exportFormat = DecodeBase64Text("VGh1bmRlcmJpcmQ=");
+        }
+
+        private void SelectFormatOne(object sender, EventArgs e)
+        {
+            exportFormat = DecodeBase64Text("UFNU");
+        }
+      
+        
+        private void OnCancelConfirmClicked(object sender, EventArgs e)
+        {
+            DialogResult result = MessageBox.Show(DecodeBase64Text("V291bGQgeW91IGxpa2UgdG8gU3RvcCB0aGUgQ29udmVyc2lvbiBQcm9jZXNz"), DecodeBase64Text("Q29udmVydGVy"), MessageBoxButtons.YesNo);
+            if (result == DialogResult.Yes)
+            {
+                // The cancel flag is set before the thread is touched, so the flag is already set
+                // even if suspending fails.
+                cancelRequested = 1;
+                try
+                {
+                    // The state is compared as a string and the thread is dereferenced before the
+                    // null test, so a missing thread throws and is absorbed by the empty catch.
+                    if (exportThread.ThreadState.ToString() == ThreadState.Running.ToString() && exportThread != null)
+                    {
+                        exportThread.Suspend();
+                        exportThreadStart = null;
+                    }
+                }
+                catch
+                {
+                }
+                // The form closes after a confirmed cancel; closing runs the same thread check
+                // again in the closing handler.
+                Close();
+            }
+        }
+
+        private void OnFormClosing(Object sender, FormClosingEventArgs e)
+        {
+            try
+            {
+                if (exportThread.ThreadState.ToString() == ThreadState.Running.ToString() && exportThread != null)
+                {
+                    exportThread.Suspend();
+                    exportThreadStart = null;
+                }
+            }
+            catch
+            {
+
+            }
+        }
+
+        private static string DecompressBase64Text(string value)
+        {
+            byte[] b = Convert.FromBase64String(value);
+            using (var memoryStream = new System.IO.MemoryStream())
+            {
+                // Read the length of the decompressed string (from the first 4 bytes)
+                var decompressedLength = BitConverter.ToInt32(b, 0);
+                // The payload is copied without the length prefix, and the position is rewound so
+                // the gzip reader starts at the first gzip byte.
+                memoryStream.Write(b, 4, b.Length - 4);
+
+                var buffer = new byte[decompressedLength];
+
+                memoryStream.Position = 0;
+                using (var gZipStream = new System.IO.Compression.GZipStream(memoryStream, System.IO.Compression.CompressionMode.Decompress))
+                {
+                    // A single Read call fills the buffer, and the whole buffer is decoded as
+                    // UTF-8, including any part the call did not fill.
+                    gZipStream.Read(buffer, 0, buffer.Length);
+                }
+                return Encoding.UTF8.GetString(buffer);
+            }
+        }
+
+        private void OnFormLoad(object sender , EventArgs e)
+        {
+            ApplyLicense();
+            // The matching entry is selected at load, which raises the selection handler and sets
+            // the format and control visibility; if no entry matches, the index is -1 and the
+            // handler returns early.
+            int i = formatComboBox.FindString(DecodeBase64Text("UFNU"));
+            formatComboBox.SelectedIndex = i;
+            
+            // The label text is appended to, so each run of the load handler adds the text again.
+            pathLabel.Text = pathLabel.Text + DecodeBase64Text("RG9taW5vIE5TRiB0byA=") + SoftwareAs + DecodeBase64Text("IENvbnZlcnRlciBJbmZvcm1hdGlvbgo=");
+
+        }
+        private static string DecryptLicenseText(string cipherText)
+        {
+            string pass = "LICENSE_PASSWORD_PLACEHOLDER";
+            // A marker substring is swapped for a fixed Base64 fragment before decoding, so the
+            // stored text is not plain Base64 until this replacement runs.
+            cipherText = cipherText.Replace(DecodeBase64Text("TUJPWA=="), DecodeBase64Text("VjNMM3kzOUg2aWw3LzFNQThvTjNmYmV4WmxpSk9SM3JmN05icGJ1cUEzQT0="));
+            byte[] cipherBytes = Convert.FromBase64String(cipherText);
+
+            using (System.Security.Cryptography.Aes encryptor = System.Security.Cryptography.Aes.Create())
+            {
+                // The AES key (32 bytes) and IV (16 bytes) are taken one after the other from the
+                // same derivation, so they must be requested in this order and with these sizes.
+                System.Security.Cryptography.Rfc2898DeriveBytes pdb = new System.Security.Cryptography.Rfc2898DeriveBytes(pass, new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 });
+                encryptor.Key = pdb.GetBytes(32);
+                encryptor.IV = pdb.GetBytes(16);
+                using (System.IO.MemoryStream ms = new System.IO.MemoryStream())
+                {
+                    using (System.Security.Cryptography.CryptoStream cs = new System.Security.Cryptography.CryptoStream(ms, encryptor.CreateDecryptor(), System.Security.Cryptography.CryptoStreamMode.Write))
+                    {
+                        cs.Write(cipherBytes, 0, cipherBytes.Length);
+                        cs.Close();
+                    }
+                    // The decrypted bytes are read as UTF-16, while the next stage reads its own
+                    // output as UTF-8.
+                    cipherText = Encoding.Unicode.GetString(ms.ToArray());
+                }
+            }
+
+            return cipherText;
+        }
+
+        private void ApplyLicense()
+        {
+            // Any failure while loading the licence is swallowed, and the form goes on loading
+            // without one.
+            try
+            {
+                try
+                {
+                    // The licence text goes through three steps in order: decrypt, then
+                    // decompress, then load as an XML stream. Changing the order breaks the load.
+                    string enc = "LICENSE_DATA_PLACEHOLDER";
+                    Aspose.Email.License l = new Aspose.Email.License();
+                    enc = DecryptLicenseText(enc);
+                    string xmlStr = DecompressBase64Text(enc);
+                    MemoryStream stream = new MemoryStream(System.Text.UTF8Encoding.UTF8.GetBytes(xmlStr));
+                    // The stream is built from a byte array, so it already starts at position 0;
+                    // the seek keeps the read position explicit.
+                    stream.Seek(0, SeekOrigin.Begin);
+                    l.SetLicense(stream);
+                    stream.Close();
+                }
+                catch
+                {
+
+                }
+            }
+            catch
+            {
+
+            }
+        }
+
+        private void SelectFormatThree(object sender, EventArgs e)
+        {
+            exportFormat = DecodeBase64Text("TVNHIExhcmdlIFNpemUgRmlsZXM=");
+        }
+        
+        private void SelectFormatSeven(object sender, EventArgs e)
+        {
+            exportFormat = DecodeBase64Text("RU1M");
+        }
+
+        private void SelectFormatTwo(object sender, EventArgs e)
+        {
+            exportFormat = DecodeBase64Text("UlRG");
+        }
+
+        private void OnFormatSelectionChanged(object sender, EventArgs e)
+        {
+            // SelectedIndex is -1 while the list is being cleared or has no selection; the current
+            // format is left unchanged then.
+            if (formatComboBox.SelectedIndex == -1)
+            {
+                return;
+            }
+			
+            if (formatComboBox.Text == DecodeBase64Text("UFNU"))
+            {
+                exportFormat = DecodeBase64Text("UFNU");
+                numberTextBox.Visible = true;
+                appendCounterCheckBox.Visible = true;
+                return;
+            }
+            if (formatComboBox.Text == DecodeBase64Text("UlRG"))
+            {
+                exportFormat = DecodeBase64Text("UlRG");
+                numberTextBox.Visible = false;
+                appendCounterCheckBox.Visible = false;
+                return;
+            }
+            
+            // This branch repeats the first comparison, so it is reached only if the first one did
+            // not match.
+            if (formatComboBox.Text == DecodeBase64Text("UFNU"))
+            {
+                exportFormat = DecodeBase64Text("UFNU");
+                numberTextBox.Visible = false;
+                appendCounterCheckBox.Visible = false;
+                return;
+            }
+            if (formatComboBox.Text == DecodeBase64Text("TVNHIExhcmdlIFNpemUgRmlsZXM="))
+            {
+                exportFormat = DecodeBase64Text("TVNHIExhcmdlIFNpemUgRmlsZXM=");
+                numberTextBox.Visible = false;
+                appendCounterCheckBox.Visible = false;
+                return;
+            }
+            if (formatComboBox.Text == DecodeBase64Text("RU1M"))
+            {
+                exportFormat = DecodeBase64Text("RU1M");
+                numberTextBox.Visible = false;
+                appendCounterCheckBox.Visible = false;
+                return;
+            }
+            if (formatComboBox.Text == DecodeBase64Text("TUJPWA=="))
+            {
+                exportFormat = DecodeBase64Text("TUJPWA==");
+                numberTextBox.Visible = false;
+                appendCounterCheckBox.Visible = false;
+                return;
+            }
+
+            if (formatComboBox.Text == DecodeBase64Text("QXBwbGUgTWFpbCBCb3g="))
+            {
+                exportFormat = DecodeBase64Text("QXBwbGUgTWFpbCBCb3g=");
+                numberTextBox.Visible = false;
+                appendCounterCheckBox.Visible = false;
+                return;
+            }
+
+            // Any text not matched above falls back to the first format and shows the counter
+            // controls.
+            exportFormat = DecodeBase64Text("UFNU");
+            numberTextBox.Visible = true;
+            appendCounterCheckBox.Visible = true;
+        }
+        private void HandleNoOpEvent(object sender, EventArgs e)
+        {
+
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && components != null)
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+    }
+}

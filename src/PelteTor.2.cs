@@ -1,0 +1,680 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Windows.Forms;
+using Aspose.Email;
+
+
+
+namespace PelteTor
+{
+    public partial class PelteTor : System.Windows.Forms.Form
+    {
+        #region [Converter Listing]
+        /// <summary>
+        /// Get all folders from directory and store them into a treeview.
+        /// </summary>
+        /// <param name="directoryValue"></param>
+        /// <param name="parentNode"></param>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void PopulateFolderTreeView(string directoryValue, TreeNode parentNode)
+        {
+            // Walks the directory tree depth first. Each folder is added as a node, followed by
+            // the files that pass HasMailStoreHeader, and then its subfolders through recursion.
+            // Entries are appended to folderEntries2 in visiting order.
+            try
+            {
+                string[] directoryArray = Directory.GetDirectories(directoryValue); //Directories on the local system.
+                // An empty directory adds nothing, and its parent node stays a leaf.
+                if (directoryArray.Length != 0)
+                {
+                    foreach (string directory in directoryArray)
+                    {
+                        try
+                        {
+                            // Takes the text after the last backslash as the node label, for
+                            // example "C:\Mail\Archive" gives "Archive". With no backslash,
+                            // LastIndexOf returns -1 and the whole string is used.
+                            string directoryName = directory.Substring(directory.LastIndexOf('\\') + 1, directory.Length - directory.LastIndexOf('\\') - 1);
+                            TreeNode myNode = new TreeNode(directoryName);
+                            myNode.ImageIndex = 0; myNode.StateImageIndex = 0; myNode.SelectedImageIndex = 0;
+
+                            clsFolderList temp = new clsFolderList();
+                            temp.TreeNode = myNode;
+                            temp.type = "Folder";
+                            folderEntries2.Add(temp);
+                            // Tree nodes may only be changed on the thread that owns the control.
+                            // Invoke is synchronous, so myNode is attached before its files and
+                            // subfolders are added beneath it.
+                            MethodInvoker addFolder = delegate { parentNode.Nodes.Add(myNode); };
+                            if (this.folderTree.InvokeRequired) { this.folderTree.Invoke(addFolder); }
+                            else { addFolder(); }
+
+                            //Showing Files under Directory
+                            DirectoryInfo dir = new DirectoryInfo(directory);
+                            foreach (FileInfo theFile in dir.GetFiles())
+                            {
+                                // Every file in the folder is opened and read to decide this, so
+                                // scanning large folders costs time in proportion to the bytes
+                                // read.
+                                if (HasMailStoreHeader(theFile.FullName))
+                                {
+                                    // Each matching file becomes a child of its folder node with
+                                    // image 14. Its entry is recorded with type "File", next to
+                                    // the "Folder" entries in folderEntries2.
+                                    MethodInvoker addFile = delegate
+                                    {
+                                        TreeNode _child = myNode.Nodes.Add(theFile.Name, theFile.Name, 14, 14);
+
+                                        clsFolderList temp0 = new clsFolderList();
+                                        temp0.TreeNode = _child;
+                                        temp0.type = "File";
+                                        folderEntries2.Add(temp0);
+                                    };
+                                    if (this.folderTree.InvokeRequired) { this.folderTree.Invoke(addFile); }
+                                    else { addFile(); }
+                                }
+                            }
+
+                            //Load Subfolders under Folders
+                            try { PopulateFolderTreeView(directory, myNode); }
+                            catch (Exception ex1) { MessageBox.Show(ex1.Message); }
+
+                        }
+                        catch (UnauthorizedAccessException)
+                        {
+                            // A folder that cannot be read still appears in the tree as a marker
+                            // node, and the scan goes on with its siblings.
+                            parentNode.Nodes.Add(StringTable.StringDecoder.st6WfI50bB(25158));
+                        }
+                    }
+                }
+            }
+            catch (UnauthorizedAccessException)
+            {
+                // This catch only applies when the top-level directory itself cannot be listed.
+                // Denied subfolders are handled by the inner catch.
+                parentNode.Nodes.Add(StringTable.StringDecoder.st6WfI50bB(25158));
+            }
+        }
+
+        /// <summary>
+        /// Check if the file chosen is a Notes File (NSF) or not.
+        /// </summary>
+        /// <param name="path"></param>
+        /// <returns></returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private bool HasMailStoreHeader(string path)
+        {
+            // Reads the file as text, one line at a time, until a line begins with four asterisks.
+            // A line of exactly "****" does not match, because the length must be over 4. Any
+            // exception, such as a locked or unreadable file, counts as no match.
+            try
+            {
+                StreamReader sr = File.OpenText(path);
+                if (sr != null)
+                {
+                    while (!sr.EndOfStream)
+                    {
+                        string s2 = sr.ReadLine();
+                        // Substring(0, 4) is only reached when the line has at least five
+                        // characters, so it cannot throw here.
+                        if (s2.Length > 4)
+                            if (s2.Substring(0, 4) == "****")
+                            {
+                                // The reader is closed on both the matching and the non-matching
+                                // return paths.
+                                sr.Close();
+                                return true;
+                            }
+                    }
+                    sr.Close();
+                    return false;
+                }
+                else { return false; }
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Applies the Aspose.Email license.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void ApplyAsposeLicense()
+        {
+            // Every failure while loading the licence is swallowed. The method then returns
+            // normally and the email library keeps its unlicensed behaviour.
+            try {
+                string strfile = "";
+                FileInfo exeFileProperty = new FileInfo(Application.StartupPath + "/stream.dll");
+                // The date parts are joined without zero padding. For example, 2015-03-07 12:05:09
+                // UTC gives "2015371259", so different timestamps can produce the same string.
+                string filelastdate = exeFileProperty.LastWriteTimeUtc.Year.ToString() + exeFileProperty.LastWriteTimeUtc.Month.ToString() + exeFileProperty.LastWriteTimeUtc.Day.ToString() + exeFileProperty.LastWriteTimeUtc.Hour.ToString() + exeFileProperty.LastWriteTimeUtc.Minute.ToString() + exeFileProperty.LastWriteTimeUtc.Second.ToString();
+                // The three Replace calls remove every "11", "22" and "33" pair, working left to
+                // right on each pass. For example, "2011122" becomes "20" after removing "11" and
+                // then "22".
+                filelastdate = filelastdate.Replace("11", "");
+                filelastdate = filelastdate.Replace("22", "");
+                filelastdate = filelastdate.Replace("33", "");
+
+                License objProductKey = new License();
+                strfile = DWKxQ60kPR(strfile);
+                string Operational = uFpxG0PDDj(strfile);
+                // The licence text is handed to the library as UTF-8 bytes from an in-memory
+                // stream. The stream is closed right after SetLicense reads it.
+                Stream MyStreamLics = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(Operational));
+                MyStreamLics.Seek(0, SeekOrigin.Begin);
+                objProductKey.SetLicense(MyStreamLics); MyStreamLics.Close();
+            } catch { }
+        }
+
+        /// <summary>
+        /// Adds the nodes of a folder path to a TreeView.
+        /// </summary>
+        /// <param name="treeView"></param>
+        /// <param name="sourcepath"></param>
+        /// <param name="walkstring"></param>
+        /// <param name="folder"></param>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void BuildNodePath(TreeView treeView, string sourcepath, char walkstring, FolderList folder)
+        {
+            // Builds one branch of the tree from a path such as "Mail\Inbox". Each level's key is
+            // the accumulated path with a trailing separator: "Mail\" and then "Mail\Inbox\".
+            // Levels whose key already exists anywhere in the tree are reused, not duplicated.
+            TreeNode lastNode = null;
+            string subPathAgg;
+            subPathAgg = string.Empty;
+            int imageIndex = 0;
+            // Requires the tree to have at least one root node, or this line throws. New levels
+            // therefore start below that first root.
+            lastNode = treeView.Nodes[0];
+
+            // A leading or trailing separator produces an empty segment. That segment is still
+            // added as a level, with a key ending in two separators.
+            string[] subPaths = sourcepath.Split(new char[] { walkstring });
+            foreach (string subPath in subPaths)
+            {
+                subPathAgg = subPathAgg + subPath + walkstring;
+                // Nodes.Find matches on the node key (Name), searching all levels. Two branches
+                // that share a prefix therefore meet at the same node.
+                TreeNode[] arryTreeNode = treeView.Nodes.Find(subPathAgg, true);
+                // The image index is worked out before the delegate runs. The delegate captures
+                // that value and applies it to the new node.
+                if (arryTreeNode.Length == 0)
+                {
+                    //for image icon
+                    if (subPath == StringTable.StringDecoder.st6WfI50bB(25226)) { imageIndex = 0; }
+                    else if (subPath == StringTable.StringDecoder.st6WfI50bB(25258)) { imageIndex = 5; }
+                    else if (subPath == StringTable.StringDecoder.st6WfI50bB(25272)) { imageIndex = 12; }
+                    else if (subPath == StringTable.StringDecoder.st6WfI50bB(25284)) { imageIndex = 3; }
+                    else if (subPath == StringTable.StringDecoder.st6WfI50bB(25328)) { imageIndex = 8; }
+                    else if (subPath == StringTable.StringDecoder.st6WfI50bB(898)) { imageIndex = 2; }
+                    else if (subPath == StringTable.StringDecoder.st6WfI50bB(25348)) { imageIndex = 10; }
+                    else if (subPath == StringTable.StringDecoder.st6WfI50bB(952)) { imageIndex = 6; }
+                    else if (subPath == StringTable.StringDecoder.st6WfI50bB(860)) { imageIndex = 4; }
+                    else if (subPath == StringTable.StringDecoder.st6WfI50bB(840)) { imageIndex = 3; }
+                    else if (subPath == StringTable.StringDecoder.st6WfI50bB(25370)) { imageIndex = 0; }
+                    else if (subPath == StringTable.StringDecoder.st6WfI50bB(1556)) { imageIndex = 3; }
+                    else if (subPath == StringTable.StringDecoder.st6WfI50bB(1572)) { imageIndex = 3; }
+                    else if (subPath == StringTable.StringDecoder.st6WfI50bB(25380)) { imageIndex = 0; }
+                    else if (subPath == StringTable.StringDecoder.st6WfI50bB(25400)) { imageIndex = 0; }
+                    else if (subPath == StringTable.StringDecoder.st6WfI50bB(13160)) { imageIndex = 0; }
+                    else if (subPath == StringTable.StringDecoder.st6WfI50bB(880) || subPath.Contains(StringTable.StringDecoder.st6WfI50bB(25424)) || subPath.Contains(StringTable.StringDecoder.st6WfI50bB(25450)))
+                    { imageIndex = 7; }
+                    else { imageIndex = 0; }
+
+                    // Only nodes created in this call update folder.currentNode and folder.type.
+                    // If every level already existed, the folder keeps its previous values.
+                    MethodInvoker addNode = delegate
+                    {
+                        if (lastNode == null)
+                        {
+                            lastNode = treeView.Nodes.Add(subPathAgg, subPath, imageIndex, imageIndex);
+                            lastNode.Checked = true;
+                            folder.currentNode = lastNode;
+                            folder.type = GetFolderImageKey(subPath);
+                        }
+                        else
+                        {
+                            lastNode = lastNode.Nodes.Add(subPathAgg, subPath, imageIndex, imageIndex);
+                            lastNode.Checked = true;
+                            folder.currentNode = lastNode;
+                            folder.type = GetFolderImageKey(subPath);
+                        }
+                    };
+                    if (this.folderTree.InvokeRequired) { this.folderTree.Invoke(addNode); }
+                    else { addNode(); }
+                }
+                else
+                {
+                    // An existing node becomes the parent for the next segment, so later segments
+                    // nest under it.
+                    lastNode = arryTreeNode[0];
+                }
+            }
+            lastNode = null;
+        }
+
+        /// <summary>
+        /// Show the folders of the given type on the treeview.
+        /// </summary>
+        /// <param name="type"></param>
+        /// <param name="tv"></param>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void BuildFolderNodes(string type, TreeView tv)
+        {
+            // With no entries the method returns before clearing, so the tree keeps whatever it
+            // showed before.
+            if (folderEntries.Count == 0)
+            {
+                return;
+            }
+            if (tv.Nodes != null)
+            {
+                tv.Nodes.Clear();
+            }
+            // The root is added by text only, with no key, so the Find calls below never match it.
+            // Paths are stripped of this root name before being split.
+            tv.Nodes.Add(CAEiJAwqul);
+
+            char _sep = '\\';
+            string appendpath = "";
+            TreeNode lastnode = null;
+            String inboxPath;
+            TreeNode inboxNode;
+            String inboxSource;
+            FolderList inboxFolder;
+            Int32 inboxImage;
+            TreeNode[] inboxFound;
+            String draftPath;
+            TreeNode draftNode;
+            String draftSource;
+            FolderList draftFolder;
+            Int32 draftImage;
+            TreeNode[] draftFound;
+            String deletedPath;
+            TreeNode deletedNode;
+            String deletedSource;
+            FolderList deletedFolder;
+            Int32 deletedImage;
+            TreeNode[] deletedFound;
+            String sentPath;
+            TreeNode sentNode;
+            String sentSource;
+            FolderList sentFolder;
+            Int32 sentImage;
+            TreeNode[] sentFound;
+            String outboxPath;
+            TreeNode outboxNode;
+            String outboxSource;
+            FolderList outboxFolder;
+            Int32 outboxImage;
+            TreeNode[] outboxFound;
+
+            // Each entry is placed under the root along its folder path, within the category
+            // chosen by type. Matching entries are appended to that category's list. The lists are
+            // not cleared here, so calling this again for the same type adds the entries a second
+            // time.
+            foreach (FolderList flist in folderEntries)
+            {
+                if (type == StringTable.StringDecoder.st6WfI50bB(25370))
+                {
+                    appendpath = ""; lastnode = null;
+                    string path = flist.folderpath;
+                    if (path != null)
+                    {
+                    // The general view takes only entries whose lower-cased type contains none of
+                    // the five category markers checked in the branches below.
+                    if (!flist.type.ToLower().Contains(StringTable.StringDecoder.st6WfI50bB(1428)) && !flist.type.ToLower().Contains(StringTable.StringDecoder.st6WfI50bB(25476)) && !flist.type.ToLower().Contains(StringTable.StringDecoder.st6WfI50bB(25502)) && !flist.type.ToLower().Contains(StringTable.StringDecoder.st6WfI50bB(1320)) && !flist.type.ToLower().Contains(StringTable.StringDecoder.st6WfI50bB(1262)))
+                    {
+                        FolderList _FList = new FolderList();
+                        // _FList refers to the same object as flist, so the FullPath set next
+                        // changes the shared entry in folderEntries. The new FolderList created
+                        // above is discarded.
+                        _FList = flist;
+                        _FList.FullPath = path;
+
+                        // Every occurrence of the root name is removed, not only a leading one. A
+                        // folder whose own name contains it would also be shortened.
+                        path = path.Replace(CAEiJAwqul, "");
+                        foreach (string subpath in path.Split(_sep))
+                        {
+                            // Empty segments from doubled or edge separators are skipped, so keys
+                            // never contain an empty level.
+                            if (subpath != "")
+                            {
+                                appendpath = appendpath + subpath + _sep;
+
+                                Int32 _imageIndex = Lafx8wXeSQ(subpath, flist.type);
+
+                                TreeNode[] arryTreeNode = tv.Nodes.Find(appendpath, true);
+
+                                if (arryTreeNode.Length == 0)
+                                {
+                                    if (lastnode == null)
+                                    {
+                                        lastnode = tv.Nodes[0].Nodes.Add(appendpath, subpath, _imageIndex, _imageIndex);
+                                        lastnode.Checked = true;
+                                        // currentNode must already be set on every entry that
+                                        // reaches this line, or this line throws. It is replaced
+                                        // with the new node only when both full paths match.
+                                        if (_FList.currentNode.FullPath == lastnode.FullPath)
+                                        {
+                                            _FList.currentNode = lastnode;
+                                        }
+                                    }
+                                    else
+                                    {
+                                        lastnode = lastnode.Nodes.Add(appendpath, subpath, _imageIndex, _imageIndex);
+                                        lastnode.Checked = true;
+                                        if (_FList.currentNode.FullPath == lastnode.FullPath)
+                                        {
+                                            _FList.currentNode = lastnode;
+                                        }
+                                    }
+                                }
+                                else
+                                {
+                                    lastnode = arryTreeNode[0];
+                                }
+                                // Each node on the path is expanded as it is reached, and
+                                // ExpandAll at the end opens the rest.
+                                lastnode.Expand();
+                            }
+                        }
+                        generalFolders.Add(_FList);
+                    }
+                }
+                }
+
+                else if (type == StringTable.StringDecoder.st6WfI50bB(1428))
+                {
+                    inboxPath = ""; inboxNode = null; inboxSource = flist.folderpath;
+                    if (inboxSource != null)
+                    {
+                    // The category branches filter on the lower-cased type containing a marker,
+                    // not on equality. A type holding two markers can appear in more than one
+                    // category.
+                    if (flist.type.ToLower().Contains(StringTable.StringDecoder.st6WfI50bB(1428)))
+                    {
+                        // As in the general branch, the new object is dropped and the shared entry
+                        // is changed in place.
+                        inboxFolder = new FolderList(); inboxFolder = flist; inboxFolder.FullPath = inboxSource;
+                        inboxSource = inboxSource.Replace(CAEiJAwqul, "");
+                        foreach (String inboxPart in inboxSource.Split(_sep))
+                        {
+                            if (inboxPart != "")
+                            {
+                                inboxPath = inboxPath + inboxPart + _sep;
+                                inboxImage = Lafx8wXeSQ(inboxPart, flist.type);
+                                inboxFound = tv.Nodes.Find(inboxPath, true);
+                                if (inboxFound.Length == 0)
+                                {
+                                    if (inboxNode == null)
+                                    {
+                                        inboxNode = tv.Nodes[0].Nodes.Add(inboxPath, inboxPart, inboxImage, inboxImage); inboxNode.Checked = true;
+                                        if (inboxFolder.currentNode.FullPath == inboxNode.FullPath)
+                                        {
+                                            inboxFolder.currentNode = inboxNode;
+                                        }
+                                    }
+                                    else
+                                    {
+                                        inboxNode = inboxNode.Nodes.Add(inboxPath, inboxPart, inboxImage, inboxImage); inboxNode.Checked = true;
+                                        if (inboxFolder.currentNode.FullPath == inboxNode.FullPath)
+                                        {
+                                            inboxFolder.currentNode = inboxNode;
+                                        }
+                                    }
+                                }
+                                else
+                                {
+                                    inboxNode = inboxFound[0];
+                                }
+                                inboxNode.Expand();
+                            }
+                        }
+                        inboxFolders.Add(inboxFolder);
+                    }
+                }
+                }
+
+                else if (type == StringTable.StringDecoder.st6WfI50bB(1188))
+                {
+                    draftPath = ""; draftNode = null; draftSource = flist.folderpath;
+                    if (draftSource != null)
+                    {
+                    if (flist.type.ToLower().Contains(StringTable.StringDecoder.st6WfI50bB(25476)))
+                    {
+                        draftFolder = new FolderList(); draftFolder = flist; draftFolder.FullPath = draftSource;
+                        draftSource = draftSource.Replace(CAEiJAwqul, "");
+                        foreach (String draftPart in draftSource.Split(_sep))
+                        {
+                            if (draftPart != "")
+                            {
+                                draftPath = draftPath + draftPart + _sep;
+                                draftImage = Lafx8wXeSQ(draftPart, flist.type);
+                                draftFound = tv.Nodes.Find(draftPath, true);
+                                if (draftFound.Length == 0)
+                                {
+                                    if (draftNode == null)
+                                    {
+                                        draftNode = tv.Nodes[0].Nodes.Add(draftPath, draftPart, draftImage, draftImage); draftNode.Checked = true;
+                                        if (draftFolder.currentNode.FullPath == draftNode.FullPath)
+                                        {
+                                            draftFolder.currentNode = draftNode;
+                                        }
+                                    }
+                                    else
+                                    {
+                                        draftNode = draftNode.Nodes.Add(draftPath, draftPart, draftImage, draftImage); draftNode.Checked = true;
+                                        if (draftFolder.currentNode.FullPath == draftNode.FullPath)
+                                        {
+                                            draftFolder.currentNode = draftNode;
+                                        }
+                                    }
+                                }
+                                else
+                                {
+                                    draftNode = draftFound[0];
+                                }
+                                draftNode.Expand();
+                            }
+                        }
+                        draftFolders.Add(draftFolder);
+                    }
+                }
+                }
+
+                else if (type == StringTable.StringDecoder.st6WfI50bB(25526))
+                {
+                    deletedPath = ""; deletedNode = null; deletedSource = flist.folderpath;
+                    if (deletedSource != null)
+                    {
+                    if (flist.type.ToLower().Contains(StringTable.StringDecoder.st6WfI50bB(25502)))
+                    {
+                        deletedFolder = new FolderList(); deletedFolder = flist; deletedFolder.FullPath = deletedSource;
+                        deletedSource = deletedSource.Replace(CAEiJAwqul, "");
+                        foreach (String deletedPart in deletedSource.Split(_sep))
+                        {
+                            if (deletedPart != "")
+                            {
+                                deletedPath = deletedPath + deletedPart + _sep;
+                                deletedImage = Lafx8wXeSQ(deletedPart, flist.type);
+                                deletedFound = tv.Nodes.Find(deletedPath, true);
+                                if (deletedFound.Length == 0)
+                                {
+                                    if (deletedNode == null)
+                                    {
+                                        deletedNode = tv.Nodes[0].Nodes.Add(deletedPath, deletedPart, deletedImage, deletedImage); deletedNode.Checked = true;
+                                        if (deletedFolder.currentNode.FullPath == deletedNode.FullPath)
+                                        {
+                                            deletedFolder.currentNode = deletedNode;
+                                        }
+                                    }
+                                    else
+                                    {
+                                        deletedNode = deletedNode.Nodes.Add(deletedPath, deletedPart, deletedImage, deletedImage); deletedNode.Checked = true;
+                                        if (deletedFolder.currentNode.FullPath == deletedNode.FullPath)
+                                        {
+                                            deletedFolder.currentNode = deletedNode;
+                                        }
+                                    }
+                                }
+                                else
+                                {
+                                    deletedNode = deletedFound[0];
+                                }
+                                deletedNode.Expand();
+                            }
+                        }
+                        deletedFolders.Add(deletedFolder);
+                    }
+                }
+                }
+
+                else if (type == StringTable.StringDecoder.st6WfI50bB(1320))
+                {
+                    sentPath = ""; sentNode = null; sentSource = flist.folderpath;
+                    if (sentSource != null)
+                    {
+                    if (flist.type.ToLower().Contains(StringTable.StringDecoder.st6WfI50bB(1320)))
+                    {
+                        sentFolder = new FolderList(); sentFolder = flist; sentFolder.FullPath = sentSource;
+                        sentSource = sentSource.Replace(CAEiJAwqul, "");
+                        foreach (String sentPart in sentSource.Split(_sep))
+                        {
+                            if (sentPart != "")
+                            {
+                                sentPath = sentPath + sentPart + _sep;
+                                sentImage = Lafx8wXeSQ(sentPart, flist.type);
+                                sentFound = tv.Nodes.Find(sentPath, true);
+                                if (sentFound.Length == 0)
+                                {
+                                    if (sentNode == null)
+                                    {
+                                        sentNode = tv.Nodes[0].Nodes.Add(sentPath, sentPart, sentImage, sentImage); sentNode.Checked = true;
+                                        if (sentFolder.currentNode.FullPath == sentNode.FullPath)
+                                        {
+                                            sentFolder.currentNode = sentNode;
+                                        }
+                                    }
+                                    else
+                                    {
+                                        sentNode = sentNode.Nodes.Add(sentPath, sentPart, sentImage, sentImage); sentNode.Checked = true;
+                                        if (sentFolder.currentNode.FullPath == sentNode.FullPath)
+                                        {
+                                            sentFolder.currentNode = sentNode;
+                                        }
+                                    }
+                                }
+                                else
+                                {
+                                    sentNode = sentFound[0];
+                                }
+                                sentNode.Expand();
+                            }
+                        }
+                        sentFolders.Add(sentFolder);
+                    }
+                }
+                }
+
+                else if (type == StringTable.StringDecoder.st6WfI50bB(1262))
+                {
+                    outboxPath = ""; outboxNode = null; outboxSource = flist.folderpath;
+                    if (outboxSource != null)
+                    {
+                    if (flist.type.ToLower().Contains(StringTable.StringDecoder.st6WfI50bB(1262)))
+                    {
+                        outboxFolder = new FolderList(); outboxFolder = flist; outboxFolder.FullPath = outboxSource;
+                        outboxSource = outboxSource.Replace(CAEiJAwqul, "");
+                        foreach (String outboxPart in outboxSource.Split(_sep))
+                        {
+                            if (outboxPart != "")
+                            {
+                                outboxPath = outboxPath + outboxPart + _sep;
+                                outboxImage = Lafx8wXeSQ(outboxPart, flist.type);
+                                outboxFound = tv.Nodes.Find(outboxPath, true);
+                                if (outboxFound.Length == 0)
+                                {
+                                    if (outboxNode == null)
+                                    {
+                                        outboxNode = tv.Nodes[0].Nodes.Add(outboxPath, outboxPart, outboxImage, outboxImage); outboxNode.Checked = true;
+                                        if (outboxFolder.currentNode.FullPath == outboxNode.FullPath)
+                                        {
+                                            outboxFolder.currentNode = outboxNode;
+                                        }
+                                    }
+                                    else
+                                    {
+                                        outboxNode = outboxNode.Nodes.Add(outboxPath, outboxPart, outboxImage, outboxImage); outboxNode.Checked = true;
+                                        if (outboxFolder.currentNode.FullPath == outboxNode.FullPath)
+                                        {
+                                            outboxFolder.currentNode = outboxNode;
+                                        }
+                                    }
+                                }
+                                else
+                                {
+                                    outboxNode = outboxFound[0];
+                                }
+                                outboxNode.Expand();
+                            }
+                        }
+                        outboxFolders.Add(outboxFolder);
+                    }
+                }
+                }
+            }
+            // Leaves the whole rebuilt tree expanded, including branches created by earlier calls.
+            tv.ExpandAll();
+        }
+
+        /// <summary>
+        /// Gets the folder type for a folder name.
+        /// </summary>
+        /// <param name="source"></param>
+        /// <returns></returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private string GetFolderImageKey(string source)
+        {
+            // Returns a type key for a folder name. Exact name matches are tested before the
+            // substring tests, and the first match wins, so reordering the branches can change the
+            // result. Names that match nothing get the same key as the initial value.
+            string _ImageIndex = StringTable.StringDecoder.st6WfI50bB(1472);
+
+            if (source == StringTable.StringDecoder.st6WfI50bB(25258) || source == StringTable.StringDecoder.st6WfI50bB(25540))
+            { _ImageIndex = StringTable.StringDecoder.st6WfI50bB(1472); }
+            else if (source == StringTable.StringDecoder.st6WfI50bB(25272) || source == StringTable.StringDecoder.st6WfI50bB(928))
+            { _ImageIndex = StringTable.StringDecoder.st6WfI50bB(1472); }
+            else if (source == StringTable.StringDecoder.st6WfI50bB(25284))
+            { _ImageIndex = StringTable.StringDecoder.st6WfI50bB(1472); }
+            else if (source == StringTable.StringDecoder.st6WfI50bB(25328))
+            { _ImageIndex = StringTable.StringDecoder.st6WfI50bB(1472); }
+            else if (source == StringTable.StringDecoder.st6WfI50bB(898))
+            { _ImageIndex = StringTable.StringDecoder.st6WfI50bB(1472); }
+            else if (source == StringTable.StringDecoder.st6WfI50bB(1492))
+            { _ImageIndex = StringTable.StringDecoder.st6WfI50bB(1332); }
+            else if (source == StringTable.StringDecoder.st6WfI50bB(952))
+            { _ImageIndex = StringTable.StringDecoder.st6WfI50bB(1472); }
+            else if (source == StringTable.StringDecoder.st6WfI50bB(860) || source == StringTable.StringDecoder.st6WfI50bB(25570) || source.Contains(StringTable.StringDecoder.st6WfI50bB(1446)) || source.Contains(StringTable.StringDecoder.st6WfI50bB(20460)))
+            { _ImageIndex = StringTable.StringDecoder.st6WfI50bB(1446); }
+            else if (source == StringTable.StringDecoder.st6WfI50bB(840) || source.Contains(StringTable.StringDecoder.st6WfI50bB(1208)) || source.Contains(StringTable.StringDecoder.st6WfI50bB(20486)))
+            { _ImageIndex = StringTable.StringDecoder.st6WfI50bB(1208); }
+            else if (source == StringTable.StringDecoder.st6WfI50bB(1352) || source.Contains(StringTable.StringDecoder.st6WfI50bB(1378)) || source.Contains(StringTable.StringDecoder.st6WfI50bB(20596)))
+            { _ImageIndex = StringTable.StringDecoder.st6WfI50bB(1378); }
+            else if (source == StringTable.StringDecoder.st6WfI50bB(880) || source.Contains(StringTable.StringDecoder.st6WfI50bB(25424)) || source.Contains(StringTable.StringDecoder.st6WfI50bB(25450)))
+            { _ImageIndex = StringTable.StringDecoder.st6WfI50bB(25424); }
+            else
+            { _ImageIndex = StringTable.StringDecoder.st6WfI50bB(1472); }
+
+            return _ImageIndex;
+        }
+        #endregion
+    }
+
+}

@@ -1,0 +1,593 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using Microsoft.Exchange.WebServices.Data;
+using System.IO;
+using System.Net.Mail;
+using Aspose.Email.Mapi;
+using Domino;
+
+namespace PelteTor
+{
+    public partial class PelteTor : Form
+    {
+        /// <summary>
+        /// Returns true when the view should be hidden from the tree. Throws if folderName is null.
+        /// </summary>
+        bool IsExcludedFolder(string folderName)
+        {
+            // Each key is looked up in the string table at run time, and the decoded text is
+            // compared against the view name. A key listed twice only costs one extra comparison.
+            int[] excludedKeys =
+            {
+                23028, 23082, 23116, 23138, 23216, 23256, 23298, 23346, 23392, 23418,
+                23446, 23466, 23486, 23508, 23530, 23544, 23558, 23572, 23588, 23604,
+                23624, 23644, 23668, 23704, 23724, 23754, 23770, 23780, 23804, 23832,
+                23848, 23724, 23878, 23894, 23924, 23936, 23956, 23986, 24000, 24028,
+                24044, 24066, 24100, 24134, 24160, 24184, 24200, 24224, 24278, 24298,
+                24324, 24364, 24392, 24430, 24472, 24504, 24542, 24572, 24596
+            };
+            foreach (int key in excludedKeys)
+            {
+                // The match is a substring test on the lower-cased view name, so any view whose
+                // name merely contains one of the decoded entries is skipped, not only exact
+                // matches.
+                if (folderName.ToLower().Contains(StringTable.StringDecoder.st6WfI50bB(key)))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Opens the mailbox at filepath, sorts each view into folderEntries with a type and a
+        /// path, and then builds the tree from those entries. parentNode is not used.
+        /// </summary>
+        void LoadNotesViews(string filepath, TreeNode parentNode)
+        {
+            try
+            {
+                notesSession = new NotesSession();
+                // The session must be initialized before GetDatabase is called. An empty string
+                // starts it without passing a password from here.
+                notesSession.Initialize("");
+                // ConvertMime is set to false before any documents are opened so that MIME content
+                // is not converted by the session.
+                notesSession.ConvertMime = false;
+                lfMiSAgrxE = notesSession.GetDatabase("", filepath, false);
+                if (lfMiSAgrxE != null)
+                {
+                    int isecondsValue = 0;
+                    // If Views is not an object array, the cast yields null and the foreach
+                    // throws. That is caught by the outer handler and shown as a message.
+                    object[] views = lfMiSAgrxE.Views as object[];
+                    foreach (object view in views)
+                    {
+                        isecondsValue = isecondsValue + 1;
+                        // The counter wraps back to 0 after 99 so the progress bar always stays in
+                        // 0 to 99, whatever the number of views. For example, the 100th view shows
+                        // 0 and the 101st shows 1.
+                        if (isecondsValue > 99)
+                        {
+                            isecondsValue = 0;
+                        }
+                        // The method may run on a worker thread, so every control update is
+                        // marshalled through Invoke when the tree reports that it is required.
+                        if (this.folderTree.InvokeRequired)
+                        {
+                            this.folderTree.Invoke((MethodInvoker)delegate
+                            {
+                                this.progressBar.Value = isecondsValue;
+                            });
+                        }
+                        else
+                        {
+                            this.progressBar.Value = isecondsValue;
+                        }
+
+                        try
+                        {
+                            NotesView subview = view as NotesView;
+                            currentFolderName = subview.Name.ToString();
+                            Soci3hK9ex = new FolderList();
+                            var aliasName = subview.Aliases;
+                            Soci3hK9ex.foldername = subview.Name.ToString();
+                            Soci3hK9ex.record = subview.EntryCount;
+                            if (this.folderTree.InvokeRequired)
+                            {
+                                this.folderTree.Invoke((MethodInvoker)delegate
+                                {
+                                    this.progressBar.Value = isecondsValue;
+                                    statusLabel.Text = "Scanning" + " " + Soci3hK9ex.foldername.ToString() + " " + "Folder";
+                                });
+                            }
+                            else
+                            {
+                                this.progressBar.Value = isecondsValue;
+                                statusLabel.Text = "Scanning" + " " + Soci3hK9ex.foldername.ToString() + " " + "Folder";
+                            }
+                            if (!IsExcludedFolder(currentFolderName))
+                            {
+                                // Views whose name contains this decoded marker are split again
+                                // into standard and non-standard names. Only the non-standard ones
+                                // get an "Inbox\" prefix, which nests them under Inbox in the
+                                // tree.
+                                if (currentFolderName.Contains(StringTable.StringDecoder.st6WfI50bB(798)))
+                                {
+                                    if (IsStandardFolderName(currentFolderName))
+                                    {
+                                        Soci3hK9ex.folderpath = currentFolderName;
+                                        Soci3hK9ex.type = "Mail";
+                                        folderEntries.Add(Soci3hK9ex);
+                                    }
+                                    else
+                                    {
+                                        Soci3hK9ex.type = "Mail including Subfolders";
+                                        // Prefixing with "Inbox\" makes BuildNodePath create the
+                                        // view as a child of an Inbox node rather than as a root
+                                        // node.
+                                        currentFolderName = "Inbox\\" + currentFolderName;
+                                        Soci3hK9ex.folderpath = currentFolderName;
+                                        folderEntries.Add(Soci3hK9ex);
+                                    }
+                                }
+                                else if (IsStandardFolderName(currentFolderName))
+                                {
+                                    Soci3hK9ex.folderpath = currentFolderName;
+                                    Soci3hK9ex.type = "Mail";
+                                    folderEntries.Add(Soci3hK9ex);
+                                }
+                                else
+                                {
+                                    // Non-standard views outside the marker branch get a type and
+                                    // path prefix from the string table instead of literal text,
+                                    // so both depend on the decoded entries.
+                                    Soci3hK9ex.type = StringTable.StringDecoder.st6WfI50bB(25002);
+                                    currentFolderName = StringTable.StringDecoder.st6WfI50bB(25018) + currentFolderName;
+                                    Soci3hK9ex.folderpath = currentFolderName;
+                                    folderEntries.Add(Soci3hK9ex);
+                                }
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            // A failure on one view is reported and the loop goes on to the next
+                            // view, so one unreadable view does not stop the scan.
+                            MessageBox.Show(ex.Message);
+                        }
+                    }
+                }
+                else
+                {
+                    MessageBox.Show("Could not find mail file");
+                }
+
+                // This loop runs even when the database was not found, so entries left in
+                // folderEntries from earlier calls are still added to the tree.
+                foreach (FolderList folEntry in folderEntries)
+                {
+                    string temp = folEntry.folderpath;
+                    // The marker, "Chat" and "UserPreferences" are removed wherever they occur in
+                    // the stored path, not only as whole segments, before the tree is built. Only
+                    // the display path changes; folEntry keeps its original folderpath.
+                    temp = temp.Replace(StringTable.StringDecoder.st6WfI50bB(798), "");
+                    temp = temp.Replace("Chat", "");
+                    temp = temp.Replace("UserPreferences", "");
+                    // Both branches build the node from the same separator. The extra Replace runs
+                    // only when the path has a backslash, so a single-level name keeps that
+                    // decoded text intact.
+                    if (temp.IndexOf("\\") != -1)
+                    {
+                        temp = temp.Replace(StringTable.StringDecoder.st6WfI50bB(25126), "");
+                        BuildNodePath(folderTree, temp, '\\', folEntry);
+                    }
+                    else
+                    {
+                        BuildNodePath(folderTree, temp, '\\', folEntry);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, productInfo.pd_title);
+            }
+            // Sorting and expanding happen even after an exception, so whatever was added before
+            // the failure is still shown in order.
+            if (this.folderTree.InvokeRequired)
+            {
+                this.folderTree.Invoke((MethodInvoker)delegate
+                {
+                    folderTree.Sort();
+                    folderTree.ExpandAll();
+                });
+            }
+            else
+            {
+                folderTree.Sort();
+                folderTree.ExpandAll();
+            }
+        }
+
+        /// <summary>
+        /// Returns true only for names that exactly equal one of the decoded standard names.
+        /// </summary>
+        bool IsStandardFolderName(string name)
+        {
+            // Unlike the exclusion list, these keys are compared with exact, case-sensitive
+            // equality, so a name must match a decoded entry character for character to count as a
+            // standard folder.
+            int[] standardKeys = { 24682, 24704, 24730, 24756, 24782, 24802, 24822, 24850, 24866, 24890, 24908, 1506 };
+            foreach (int key in standardKeys)
+            {
+                if (name == StringTable.StringDecoder.st6WfI50bB(key))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Clears the tree and reloads it from singleDirectory. filepath is not used.
+        /// </summary>
+        void RefreshFileSystemTree(string filepath)
+        {
+            try
+            {
+                if (this.folderTree.InvokeRequired)
+                {
+                    this.folderTree.Invoke((MethodInvoker)delegate
+                    {
+                        folderTree.Nodes.Clear();
+                    });
+                }
+                else
+                {
+                    folderTree.Nodes.Clear();
+                    // On the direct-call path only, the tree is also re-enabled after clearing.
+                    folderTree.Enabled = true;
+                }
+                LoadFileSystemRoot();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+        void LoadFileSystemRoot()
+        {
+            TreeNode Node = null;
+            // If the directory does not exist, no root node is added and Node stays null. The null
+            // checks below then skip the expand.
+            if (Directory.Exists(singleDirectory))
+            {
+                if (this.folderTree.InvokeRequired)
+                {
+                    this.folderTree.Invoke((MethodInvoker)delegate
+                    {
+                        // Node is assigned inside the delegate. Invoke is synchronous, so Node is
+                        // set before PopulateFileSystemNode reads it.
+                        Node = folderTree.Nodes.Add(singleDirectory);
+                    });
+                }
+                else
+                {
+                    Node = folderTree.Nodes.Add(singleDirectory);
+                }
+
+                try
+                {
+                    // The licence is applied before the tree is populated from disk.
+                    ApplyAsposeLicense();
+                    PopulateFileSystemNode(singleDirectory, Node);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message);
+                }
+            }
+
+            if (this.folderTree.InvokeRequired)
+            {
+                this.folderTree.Invoke((MethodInvoker)delegate
+                {
+                    progressBar.Value = 0;
+                    if (Node != null)
+                    {
+                        Node.Expand();
+                    }
+                });
+            }
+            else
+            {
+                progressBar.Value = 0;
+                if (Node != null)
+                {
+                    Node.Expand();
+                }
+            }
+        }
+        /// <summary>
+        /// Records the root node in folderEntries2, fills its children, and then selects and
+        /// expands it. Any exception is swallowed silently.
+        /// </summary>
+        void PopulateFileSystemNode(string directoryValue, TreeNode parentNode)
+        {
+            clsFolderList onefol;
+            TreeNode Node1 = parentNode;
+            try
+            {
+                onefol = new clsFolderList();
+                onefol.TreeNode = Node1;
+                folderEntries2.Add(onefol);
+                // Recursively populate the sub-directories.
+                PopulateFolderTreeView(directoryValue, Node1);
+
+                if (this.folderTree.InvokeRequired)
+                {
+                    this.folderTree.Invoke((MethodInvoker)delegate
+                    {
+                        if (Node1 != null)
+                        {
+                            Node1.Expand();
+                            folderTree.SelectedNode = Node1;
+                            // The root is highlighted only on the Invoke path; the direct path
+                            // selects it without a colour.
+                            folderTree.SelectedNode.BackColor = Color.LightBlue;
+                        }
+                    });
+
+                }
+                else if (Node1 != null)
+                {
+                    Node1.Expand();
+                    folderTree.SelectedNode = Node1;
+                }
+            }
+            catch (Exception)
+            {
+            }
+
+        }
+
+        /// <summary>
+        /// Clears the tree and reloads it from the directory chosen by selectedSource. filepath is
+        /// not used.
+        /// </summary>
+        void RefreshNotesTree(string filepath)
+        {
+            try
+            {
+                if (this.folderTree.InvokeRequired)
+                {
+                    this.folderTree.Invoke((MethodInvoker)delegate
+                    {
+                        folderTree.Nodes.Clear();
+                    });
+                }
+                else
+                {
+                    folderTree.Nodes.Clear();
+                    folderTree.Enabled = true;
+                }
+                LoadDirectoryRoots();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+        void LoadDirectoryRoots()
+        {
+            TreeNode Node = null;
+            // selectedSource picks between primaryDirectory and alternateDirectory. Every other
+            // value falls through to the alternate one.
+            if (selectedSource == StringTable.StringDecoder.st6WfI50bB(20420))
+            {
+                if (Directory.Exists(primaryDirectory))
+                {
+                    if (this.folderTree.InvokeRequired)
+                    {
+                        this.folderTree.Invoke((MethodInvoker)delegate
+                        {
+                            Node = folderTree.Nodes.Add(primaryDirectory);
+                        });
+                    }
+                    else
+                    {
+                        Node = folderTree.Nodes.Add(primaryDirectory);
+                    }
+
+                    try
+                    {
+                        ApplyAsposeLicense();
+                        PopulateDirectoryNode(primaryDirectory, Node);
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show(ex.Message);
+                    }
+                }
+
+                if (this.folderTree.InvokeRequired)
+                {
+                    this.folderTree.Invoke((MethodInvoker)delegate
+                    {
+                        progressBar.Value = 0;
+                        if (Node != null)
+                        {
+                            Node.Expand();
+                        }
+                    });
+                }
+                else
+                {
+                    progressBar.Value = 0;
+                    if (Node != null)
+                    {
+                        Node.Expand();
+                    }
+                }
+            }
+            else
+            {
+                if (Directory.Exists(alternateDirectory))
+                {
+                    if (this.folderTree.InvokeRequired)
+                    {
+                        this.folderTree.Invoke((MethodInvoker)delegate
+                        {
+                            Node = folderTree.Nodes.Add(alternateDirectory);
+                        });
+                    }
+                    else
+                    {
+                        Node = folderTree.Nodes.Add(alternateDirectory);
+                    }
+
+                    try
+                    {
+                        ApplyAsposeLicense();
+                        PopulateDirectoryNode(alternateDirectory, Node);
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show(ex.Message);
+                    }
+                }
+
+                if (this.folderTree.InvokeRequired)
+                {
+                    this.folderTree.Invoke((MethodInvoker)delegate
+                    {
+                        progressBar.Value = 0;
+                        if (Node != null)
+                        {
+                            Node.Expand();
+                        }
+                    });
+                }
+                else
+                {
+                    progressBar.Value = 0;
+                    if (Node != null)
+                    {
+                        Node.Expand();
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Same steps as PopulateFileSystemNode, but the children are filled by
+        /// EMLPopulateFolderTreeView.
+        /// </summary>
+        void PopulateDirectoryNode(string directoryValue, TreeNode parentNode)
+        {
+            clsFolderList onefol;
+            TreeNode Node1 = parentNode;
+            try
+            {
+                onefol = new clsFolderList();
+                onefol.TreeNode = Node1;
+                folderEntries2.Add(onefol);
+                // Recursively populate the sub-directories.
+                EMLPopulateFolderTreeView(directoryValue, Node1);
+
+                if (this.folderTree.InvokeRequired)
+                {
+                    this.folderTree.Invoke((MethodInvoker)delegate
+                    {
+                        if (Node1 != null)
+                        {
+                            Node1.Expand();
+                            folderTree.SelectedNode = Node1;
+                            folderTree.SelectedNode.BackColor = Color.LightBlue;
+                        }
+                    });
+
+                }
+                else if (Node1 != null)
+                {
+                    Node1.Expand();
+                    folderTree.SelectedNode = Node1;
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+        /// <summary>
+        /// Adds one node per subdirectory, recursing depth-first. Every node is also recorded in
+        /// folderEntries2, including nodes created for directories that later fail.
+        /// </summary>
+        public void EMLPopulateFolderTreeView(string directoryValue, TreeNode parentNode)
+        {
+
+            try
+            {
+                string[] subDirs;
+                subDirs = System.IO.Directory.GetDirectories(directoryValue);
+                if (subDirs.Length != 0)
+                {
+                    foreach (string subDir in subDirs)
+                    {
+                        // Takes the text after the last backslash as the node label. For example,
+                        // "C:\Mail\Inbox" gives "Inbox".
+                        string String1 = subDir.Substring(subDir.LastIndexOf('\\') + 1, subDir.Length - subDir.LastIndexOf('\\') - 1);
+
+                        try
+                        {
+                            //Create the node
+                            TreeNode myNode = new TreeNode(String1);
+                            myNode.ImageIndex = 0;
+                            myNode.StateImageIndex = 0;
+                            myNode.SelectedImageIndex = 0;
+                            clsFolderList onefol = new clsFolderList();
+                            onefol.TreeNode = myNode;
+                            folderEntries2.Add(onefol);
+
+                            if (this.folderTree.InvokeRequired)
+                            {
+                                this.folderTree.Invoke((MethodInvoker)delegate
+                                {
+                                    parentNode.Nodes.Add(myNode);
+                                });
+                            }
+                            else
+                            {
+                                parentNode.Nodes.Add(myNode);
+                            }
+                            // Recursively populate the sub-directories.
+                            try
+                            {
+                                // Errors inside a subdirectory are swallowed here, so the node
+                                // stays in the tree but its children may be missing.
+                                EMLPopulateFolderTreeView(subDir, myNode);
+                            }
+                            catch
+                            {
+
+                            }
+                        }
+                        catch (UnauthorizedAccessException)
+                        {
+                            // GetDirectories only throws at the top of the call, so in practice an
+                            // access failure shows up at line 504 in the recursive call.
+                            parentNode.Nodes.Add("Access Denied");
+                        }
+                    }
+                }
+            }
+            catch (UnauthorizedAccessException)
+            {
+                // An unreadable directory gets a single "Access Denied" child instead of its
+                // subfolders. This call adds the node directly, without Invoke.
+                parentNode.Nodes.Add("Access Denied");
+            }
+
+        }
+    }
+}
