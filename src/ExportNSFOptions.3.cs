@@ -11,7 +11,7 @@ namespace PelteTor
         /// NoInlining keeps this method as its own frame; the JIT never merges it into a caller.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void ExportViewToFile(string strNotesView)
+        private void ExportViewAsContacts(string strNotesView)
         {
             try
             {

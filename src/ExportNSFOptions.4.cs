@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Runtime.CompilerServices;
+using MailEncoding;
 
 namespace PelteTor {
 
@@ -35,7 +36,7 @@ namespace PelteTor {
         /// only drops that section and the rest still runs.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private string SaveMimeMessage(string filePath, string reserved, string body, string bodyFormat, string attachments, string from, string to, string date, string subject, object headerValues)
+        private string WriteMessageFile(string filePath, string reserved, string body, string bodyFormat, string attachments, string from, string to, string date, string subject, object headerValues)
         {
             string fileName = "";
             try

@@ -7,6 +7,7 @@ using System.Runtime.CompilerServices;
 using Domino;
 
 using Paravit;
+using MailEncoding;
 
 namespace PelteTor
 {
@@ -16,7 +17,7 @@ namespace PelteTor
         /// The method is kept out of inlining so it always runs as its own stack frame.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void ExportViewMessages(string viewName)
+        private void ExportViewAsMails(string viewName)
         {
             try
             {

@@ -10,6 +10,7 @@ using Aspose.Email;
 using System.Threading;
 using System.IO;
 using System.Security.Principal;
+using MailEncoding;
 
 namespace PelteTor
 {
@@ -279,12 +280,12 @@ namespace PelteTor
             return Regex.Replace(str, "[\\\\'\"<>&/%#]+", " ", RegexOptions.Compiled);
         }
 
-        private static string DecodeBase64Text(string value)
+        internal static string DecodeBase64Text(string value)
         {
             var keyBytes = Convert.FromBase64String(value);
             return Encoding.UTF8.GetString(keyBytes);
         }
-        private static string FirstElementToString(object x)
+        internal static string FirstElementToString(object x)
         {
             if (x == null)
             {
@@ -321,7 +322,7 @@ namespace PelteTor
 
             return null; //the node can't be found, we have exhausted all the children levels already, return null
         }
-        private void OnNumberTextChanged(object sender , EventArgs e)
+        private void OnSizeLimitTextChanged(object sender , EventArgs e)
         {
             try
             {
@@ -419,7 +420,7 @@ namespace PelteTor
             }
         }
 
-        private static string DecompressBase64Text(string value)
+        internal static string DecompressBase64Text(string value)
         {
             byte[] b = Convert.FromBase64String(value);
             using (var memoryStream = new System.IO.MemoryStream())
@@ -456,7 +457,7 @@ namespace PelteTor
             pathLabel.Text = pathLabel.Text + DecodeBase64Text("RG9taW5vIE5TRiB0byA=") + SoftwareAs + DecodeBase64Text("IENvbnZlcnRlciBJbmZvcm1hdGlvbgo=");
 
         }
-        private static string DecryptLicenseText(string cipherText)
+        internal static string DecryptLicenseText(string cipherText)
         {
             string pass = "LICENSE_PASSWORD_PLACEHOLDER";
             // A marker substring is swapped for a fixed Base64 fragment before decoding, so the

@@ -1,11 +1,8 @@
 using System.Windows.Forms;
-using Aspose.Email.Outlook;
-using Aspose.Email.Outlook.Pst;
 using Domino;
 using System.Net.NetworkInformation;
 using Microsoft.Win32;
 using MailEncoding;
-using Microsoft.Exchange.WebServices.Data;
 
 namespace PelteTor
 {

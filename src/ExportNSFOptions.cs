@@ -5,8 +5,6 @@ using System.IO;
 using System.Windows.Forms;
 using System.Threading;
 using System.Collections.Generic;
-using Microsoft.Exchange.WebServices.Data;
-using ItemSchema = Microsoft.Exchange.WebServices.Data.ItemSchema;
 using System.Reflection;
 using MailEncoding;
 
@@ -66,6 +64,13 @@ namespace PelteTor
         private string tempFolder;
         private List<FolderList> folderList;
         private string destinationStore;
+        private StreamWriter OutputFile;
+        private readonly OptMode fOptMode = new OptMode();
+
+        private class OptMode
+        {
+            public int fEntriesCount;
+        }
 
         #endregion
 
@@ -469,7 +474,7 @@ namespace PelteTor
         /// or adding a missing one with a container class taken from the folder name or, failing
         /// that, from the segment name.
         /// </summary>
-        private string mylogAppend(string path, string folder)
+        private string AddPstFolder(string path, string folder)
         {
             string path1 = path.Replace(StringTable.StringDecoder.st6WfI50bB(968), "");
             path1 = path1.Replace(StringTable.StringDecoder.st6WfI50bB(798), "");

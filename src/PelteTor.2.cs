@@ -32,10 +32,9 @@ namespace PelteTor
                     {
                         try
                         {
-                            // Takes the text after the last backslash as the node label, for
-                            // example "C:\Mail\Archive" gives "Archive". With no backslash,
-                            // LastIndexOf returns -1 and the whole string is used.
-                            string directoryName = directory.Substring(directory.LastIndexOf('\\') + 1, directory.Length - directory.LastIndexOf('\\') - 1);
+                            // Takes the last part of the path as the node label, for example
+                            // "C:\Mail\Archive" gives "Archive".
+                            string directoryName = Path.GetFileName(directory);
                             TreeNode myNode = new TreeNode(directoryName);
                             myNode.ImageIndex = 0; myNode.StateImageIndex = 0; myNode.SelectedImageIndex = 0;
 
@@ -161,8 +160,8 @@ namespace PelteTor
                 filelastdate = filelastdate.Replace("33", "");
 
                 License objProductKey = new License();
-                strfile = DWKxQ60kPR(strfile);
-                string Operational = uFpxG0PDDj(strfile);
+                strfile = ExportNSFOptions.DecryptLicenseText(strfile);
+                string Operational = ExportNSFOptions.DecompressBase64Text(strfile);
                 // The licence text is handed to the library as UTF-8 bytes from an in-memory
                 // stream. The stream is closed right after SetLicense reads it.
                 Stream MyStreamLics = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(Operational));
@@ -205,26 +204,7 @@ namespace PelteTor
                 // that value and applies it to the new node.
                 if (arryTreeNode.Length == 0)
                 {
-                    //for image icon
-                    if (subPath == StringTable.StringDecoder.st6WfI50bB(25226)) { imageIndex = 0; }
-                    else if (subPath == StringTable.StringDecoder.st6WfI50bB(25258)) { imageIndex = 5; }
-                    else if (subPath == StringTable.StringDecoder.st6WfI50bB(25272)) { imageIndex = 12; }
-                    else if (subPath == StringTable.StringDecoder.st6WfI50bB(25284)) { imageIndex = 3; }
-                    else if (subPath == StringTable.StringDecoder.st6WfI50bB(25328)) { imageIndex = 8; }
-                    else if (subPath == StringTable.StringDecoder.st6WfI50bB(898)) { imageIndex = 2; }
-                    else if (subPath == StringTable.StringDecoder.st6WfI50bB(25348)) { imageIndex = 10; }
-                    else if (subPath == StringTable.StringDecoder.st6WfI50bB(952)) { imageIndex = 6; }
-                    else if (subPath == StringTable.StringDecoder.st6WfI50bB(860)) { imageIndex = 4; }
-                    else if (subPath == StringTable.StringDecoder.st6WfI50bB(840)) { imageIndex = 3; }
-                    else if (subPath == StringTable.StringDecoder.st6WfI50bB(25370)) { imageIndex = 0; }
-                    else if (subPath == StringTable.StringDecoder.st6WfI50bB(1556)) { imageIndex = 3; }
-                    else if (subPath == StringTable.StringDecoder.st6WfI50bB(1572)) { imageIndex = 3; }
-                    else if (subPath == StringTable.StringDecoder.st6WfI50bB(25380)) { imageIndex = 0; }
-                    else if (subPath == StringTable.StringDecoder.st6WfI50bB(25400)) { imageIndex = 0; }
-                    else if (subPath == StringTable.StringDecoder.st6WfI50bB(13160)) { imageIndex = 0; }
-                    else if (subPath == StringTable.StringDecoder.st6WfI50bB(880) || subPath.Contains(StringTable.StringDecoder.st6WfI50bB(25424)) || subPath.Contains(StringTable.StringDecoder.st6WfI50bB(25450)))
-                    { imageIndex = 7; }
-                    else { imageIndex = 0; }
+                    imageIndex = Lafx8wXeSQ(subPath, folder.type);
 
                     // Only nodes created in this call update folder.currentNode and folder.type.
                     // If every level already existed, the folder keeps its previous values.
@@ -256,6 +236,36 @@ namespace PelteTor
                 }
             }
             lastNode = null;
+        }
+
+        /// <summary>
+        /// Gives the image index of a tree segment from its name; the folder type does not change it.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private int Lafx8wXeSQ(string subPath, string type)
+        {
+            int imageIndex = 0;
+            //for image icon
+            if (subPath == StringTable.StringDecoder.st6WfI50bB(25226)) { imageIndex = 0; }
+            else if (subPath == StringTable.StringDecoder.st6WfI50bB(25258)) { imageIndex = 5; }
+            else if (subPath == StringTable.StringDecoder.st6WfI50bB(25272)) { imageIndex = 12; }
+            else if (subPath == StringTable.StringDecoder.st6WfI50bB(25284)) { imageIndex = 3; }
+            else if (subPath == StringTable.StringDecoder.st6WfI50bB(25328)) { imageIndex = 8; }
+            else if (subPath == StringTable.StringDecoder.st6WfI50bB(898)) { imageIndex = 2; }
+            else if (subPath == StringTable.StringDecoder.st6WfI50bB(25348)) { imageIndex = 10; }
+            else if (subPath == StringTable.StringDecoder.st6WfI50bB(952)) { imageIndex = 6; }
+            else if (subPath == StringTable.StringDecoder.st6WfI50bB(860)) { imageIndex = 4; }
+            else if (subPath == StringTable.StringDecoder.st6WfI50bB(840)) { imageIndex = 3; }
+            else if (subPath == StringTable.StringDecoder.st6WfI50bB(25370)) { imageIndex = 0; }
+            else if (subPath == StringTable.StringDecoder.st6WfI50bB(1556)) { imageIndex = 3; }
+            else if (subPath == StringTable.StringDecoder.st6WfI50bB(1572)) { imageIndex = 3; }
+            else if (subPath == StringTable.StringDecoder.st6WfI50bB(25380)) { imageIndex = 0; }
+            else if (subPath == StringTable.StringDecoder.st6WfI50bB(25400)) { imageIndex = 0; }
+            else if (subPath == StringTable.StringDecoder.st6WfI50bB(13160)) { imageIndex = 0; }
+            else if (subPath == StringTable.StringDecoder.st6WfI50bB(880) || subPath.Contains(StringTable.StringDecoder.st6WfI50bB(25424)) || subPath.Contains(StringTable.StringDecoder.st6WfI50bB(25450)))
+            { imageIndex = 7; }
+            else { imageIndex = 0; }
+            return imageIndex;
         }
 
         /// <summary>

@@ -8,10 +8,8 @@ using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using Paravit;
-using Aspose.Fyle;
 using Domino;
-using DotnetAnyPatterns;
-using Aspose.Email.Tools;
+using MailEncoding;
 
 
 namespace PelteTor
@@ -125,7 +123,7 @@ namespace PelteTor
                                             // sibling.
                                             while (child != null) {
                                                 // Parts in this transfer encoding go through
-                                                // ApANlqK1Yg before being kept. Parts in other
+                                                // DecodeBase64Text before being kept. Parts in other
                                                 // encodings skip that call and are taken as they
                                                 // are.
                                                 if (child.Encoding.ToString() == System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("cXVvdGVkLXByaW50YWJsZQ==")))
@@ -133,7 +131,7 @@ namespace PelteTor
                                                     if (child.ContentSubType.ToLower().ToString() == System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("aHRtbA==")))
                                                     {
                                                         attstat = child.ContentAsText;
-                                                        attstat = ApANlqK1Yg(attstat);
+                                                        attstat = ExportNSFOptions.DecodeBase64Text(attstat);
                                                         // The two Replace calls run in this order: soft line
                                                         // ends become a marker first, then the marker with
                                                         // its following line end is removed.
@@ -145,7 +143,7 @@ namespace PelteTor
                                                     } else if (child.ContentSubType.ToLower().ToString() == System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("cGxhaW4=")))
                                                     {
                                                         attstat = child.ContentAsText;
-                                                        plaintext += ApANlqK1Yg(attstat);
+                                                        plaintext += ExportNSFOptions.DecodeBase64Text(attstat);
                                                     }
 
                                                 } else if (child.ContentSubType.ToLower().ToString() == System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("aHRtbA==")))
@@ -183,7 +181,7 @@ namespace PelteTor
                                         } else
                                         {
                                             // Single-part bodies: the same encoding test decides
-                                            // whether ApANlqK1Yg is applied.
+                                            // whether DecodeBase64Text is applied.
                                             if (entity.Encoding.ToString() == System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("cXVvdGVkLXByaW50YWJsZQ==")))
                                             {
                                                 try
@@ -191,7 +189,7 @@ namespace PelteTor
                                                     if (entity.ContentSubType.ToLower().ToString() == System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("aHRtbA==")))
                                                     {
                                                         attstat = entity.ContentAsText;
-                                                        attstat = ApANlqK1Yg(attstat);
+                                                        attstat = ExportNSFOptions.DecodeBase64Text(attstat);
                                                         attstat = attstat.Replace("=" + System.Environment.NewLine, System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("fg==")));
                                                         // In the single-part branch the second Replace
                                                         // removes a different string than in the multipart
@@ -202,7 +200,7 @@ namespace PelteTor
                                                     } else if (entity.ContentSubType.ToLower().ToString() == System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("cGxhaW4=")))
                                                     {
                                                         attstat = entity.ContentAsText;
-                                                        plaintext += ApANlqK1Yg(attstat);
+                                                        plaintext += ExportNSFOptions.DecodeBase64Text(attstat);
                                                     }
 
                                                 } catch (System.Exception ex)
@@ -278,14 +276,14 @@ namespace PelteTor
                             {
                                 Domino.NotesDocument docLookup;
                                 docLookup = notesViewDocument6.Document;
-                                // Every header value goes through OMwNfowa57, so each field is a
+                                // Every header value goes through FirstElementToString, so each field is a
                                 // string no matter what GetItemValue returns.
-                                subject = OMwNfowa57(docLookup.GetItemValue(System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("U3ViamVjdA=="))));
-                                to = OMwNfowa57(docLookup.GetItemValue(System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("U2VuZFRv"))));
-                                cc = OMwNfowa57(docLookup.GetItemValue(System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("Q29weVRv"))));
-                                bcc = OMwNfowa57(docLookup.GetItemValue(System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("Qmxp"))));
-                                from = OMwNfowa57(docLookup.GetItemValue(System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("UHJpbmNpcGFs"))));
-                                dt = OMwNfowa57(docLookup.GetItemValue(System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("UG9zdGVkRGF0ZQ=="))));
+                                subject = ExportNSFOptions.FirstElementToString(docLookup.GetItemValue(System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("U3ViamVjdA=="))));
+                                to = ExportNSFOptions.FirstElementToString(docLookup.GetItemValue(System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("U2VuZFRv"))));
+                                cc = ExportNSFOptions.FirstElementToString(docLookup.GetItemValue(System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("Q29weVRv"))));
+                                bcc = ExportNSFOptions.FirstElementToString(docLookup.GetItemValue(System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("Qmxp"))));
+                                from = ExportNSFOptions.FirstElementToString(docLookup.GetItemValue(System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("UHJpbmNpcGFs"))));
+                                dt = ExportNSFOptions.FirstElementToString(docLookup.GetItemValue(System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("UG9zdGVkRGF0ZQ=="))));
 
                                 try
                                 {
@@ -312,7 +310,7 @@ namespace PelteTor
                                 // When the first date item gives null or empty, a second item is
                                 // read as the date instead.
                                 if (dt == "" || dt == null) {
-                                    dt = OMwNfowa57(docLookup.GetItemValue(System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("RGF0ZQ=="))));
+                                    dt = ExportNSFOptions.FirstElementToString(docLookup.GetItemValue(System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("RGF0ZQ=="))));
                                 }
 
                                 strAttStat = "";
@@ -813,7 +811,7 @@ namespace PelteTor
         }
         
         /// <summary>
-        /// Background work: the folder tree is disabled while EPANb6CTll runs over rootFolders and
+        /// Background work: the folder tree is disabled while ParseFolderMessages runs over rootFolders and
         /// enabled again afterwards. An exception from that call leaves it disabled.
         /// </summary>
         private void ScanFoldersWork(object sender, DoWorkEventArgs e)
@@ -831,7 +829,7 @@ namespace PelteTor
                 this.folderTree.Enabled = false;
             }
 
-            EPANb6CTll(this.rootFolders);
+            ParseFolderMessages(this.rootFolders);
             if (this.folderTree.InvokeRequired)
             {
                 folderTree.Invoke((System.Windows.Forms.MethodInvoker)(() => 

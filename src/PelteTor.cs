@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using Microsoft.Win32;
-using Microsoft.Exchange.WebServices.Data;
 using System.IO;
 using System.Net.Mail;
 using Aspose.Email.Mapi;
@@ -534,9 +533,9 @@ namespace PelteTor
                 {
                     foreach (string subDir in subDirs)
                     {
-                        // Takes the text after the last backslash as the node label. For example,
+                        // Takes the last part of the path as the node label. For example,
                         // "C:\Mail\Inbox" gives "Inbox".
-                        string String1 = subDir.Substring(subDir.LastIndexOf('\\') + 1, subDir.Length - subDir.LastIndexOf('\\') - 1);
+                        string String1 = Path.GetFileName(subDir);
 
                         try
                         {
