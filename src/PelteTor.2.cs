@@ -370,8 +370,10 @@ namespace PelteTor
                                         lastnode.Checked = true;
                                         // currentNode must already be set on every entry that
                                         // reaches this line, or this line throws. It is replaced
-                                        // with the new node only when both full paths match.
-                                        if (_FList.currentNode.FullPath == lastnode.FullPath)
+                                        // with the new node only when both keys (the paths they
+                                        // were added under) match; the old node left the tree
+                                        // when it was cleared, so it has no FullPath.
+                                        if (_FList.currentNode.Name == lastnode.Name)
                                         {
                                             _FList.currentNode = lastnode;
                                         }
@@ -380,7 +382,7 @@ namespace PelteTor
                                     {
                                         lastnode = lastnode.Nodes.Add(appendpath, subpath, _imageIndex, _imageIndex);
                                         lastnode.Checked = true;
-                                        if (_FList.currentNode.FullPath == lastnode.FullPath)
+                                        if (_FList.currentNode.Name == lastnode.Name)
                                         {
                                             _FList.currentNode = lastnode;
                                         }
@@ -426,7 +428,7 @@ namespace PelteTor
                                     if (inboxNode == null)
                                     {
                                         inboxNode = tv.Nodes[0].Nodes.Add(inboxPath, inboxPart, inboxImage, inboxImage); inboxNode.Checked = true;
-                                        if (inboxFolder.currentNode.FullPath == inboxNode.FullPath)
+                                        if (inboxFolder.currentNode.Name == inboxNode.Name)
                                         {
                                             inboxFolder.currentNode = inboxNode;
                                         }
@@ -434,7 +436,7 @@ namespace PelteTor
                                     else
                                     {
                                         inboxNode = inboxNode.Nodes.Add(inboxPath, inboxPart, inboxImage, inboxImage); inboxNode.Checked = true;
-                                        if (inboxFolder.currentNode.FullPath == inboxNode.FullPath)
+                                        if (inboxFolder.currentNode.Name == inboxNode.Name)
                                         {
                                             inboxFolder.currentNode = inboxNode;
                                         }
@@ -473,7 +475,7 @@ namespace PelteTor
                                     if (draftNode == null)
                                     {
                                         draftNode = tv.Nodes[0].Nodes.Add(draftPath, draftPart, draftImage, draftImage); draftNode.Checked = true;
-                                        if (draftFolder.currentNode.FullPath == draftNode.FullPath)
+                                        if (draftFolder.currentNode.Name == draftNode.Name)
                                         {
                                             draftFolder.currentNode = draftNode;
                                         }
@@ -481,7 +483,7 @@ namespace PelteTor
                                     else
                                     {
                                         draftNode = draftNode.Nodes.Add(draftPath, draftPart, draftImage, draftImage); draftNode.Checked = true;
-                                        if (draftFolder.currentNode.FullPath == draftNode.FullPath)
+                                        if (draftFolder.currentNode.Name == draftNode.Name)
                                         {
                                             draftFolder.currentNode = draftNode;
                                         }
@@ -520,7 +522,7 @@ namespace PelteTor
                                     if (deletedNode == null)
                                     {
                                         deletedNode = tv.Nodes[0].Nodes.Add(deletedPath, deletedPart, deletedImage, deletedImage); deletedNode.Checked = true;
-                                        if (deletedFolder.currentNode.FullPath == deletedNode.FullPath)
+                                        if (deletedFolder.currentNode.Name == deletedNode.Name)
                                         {
                                             deletedFolder.currentNode = deletedNode;
                                         }
@@ -528,7 +530,7 @@ namespace PelteTor
                                     else
                                     {
                                         deletedNode = deletedNode.Nodes.Add(deletedPath, deletedPart, deletedImage, deletedImage); deletedNode.Checked = true;
-                                        if (deletedFolder.currentNode.FullPath == deletedNode.FullPath)
+                                        if (deletedFolder.currentNode.Name == deletedNode.Name)
                                         {
                                             deletedFolder.currentNode = deletedNode;
                                         }
@@ -567,7 +569,7 @@ namespace PelteTor
                                     if (sentNode == null)
                                     {
                                         sentNode = tv.Nodes[0].Nodes.Add(sentPath, sentPart, sentImage, sentImage); sentNode.Checked = true;
-                                        if (sentFolder.currentNode.FullPath == sentNode.FullPath)
+                                        if (sentFolder.currentNode.Name == sentNode.Name)
                                         {
                                             sentFolder.currentNode = sentNode;
                                         }
@@ -575,7 +577,7 @@ namespace PelteTor
                                     else
                                     {
                                         sentNode = sentNode.Nodes.Add(sentPath, sentPart, sentImage, sentImage); sentNode.Checked = true;
-                                        if (sentFolder.currentNode.FullPath == sentNode.FullPath)
+                                        if (sentFolder.currentNode.Name == sentNode.Name)
                                         {
                                             sentFolder.currentNode = sentNode;
                                         }
@@ -614,7 +616,7 @@ namespace PelteTor
                                     if (outboxNode == null)
                                     {
                                         outboxNode = tv.Nodes[0].Nodes.Add(outboxPath, outboxPart, outboxImage, outboxImage); outboxNode.Checked = true;
-                                        if (outboxFolder.currentNode.FullPath == outboxNode.FullPath)
+                                        if (outboxFolder.currentNode.Name == outboxNode.Name)
                                         {
                                             outboxFolder.currentNode = outboxNode;
                                         }
@@ -622,7 +624,7 @@ namespace PelteTor
                                     else
                                     {
                                         outboxNode = outboxNode.Nodes.Add(outboxPath, outboxPart, outboxImage, outboxImage); outboxNode.Checked = true;
-                                        if (outboxFolder.currentNode.FullPath == outboxNode.FullPath)
+                                        if (outboxFolder.currentNode.Name == outboxNode.Name)
                                         {
                                             outboxFolder.currentNode = outboxNode;
                                         }
