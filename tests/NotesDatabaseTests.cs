@@ -108,7 +108,15 @@ namespace PelteTor.Tests
                         while (seen == null && DateTime.Now < end)
                         {
                             Thread.Sleep(50);
-                            ExportNSFOptions dialog = Application.OpenForms.OfType<ExportNSFOptions>().FirstOrDefault();
+                            ExportNSFOptions dialog;
+                            try
+                            {
+                                dialog = Application.OpenForms.OfType<ExportNSFOptions>().FirstOrDefault();
+                            }
+                            catch (InvalidOperationException)
+                            {
+                                continue;
+                            }
                             if (dialog != null && dialog.Visible)
                             {
                                 views = dialog.NSFFolderList;
