@@ -186,16 +186,16 @@ namespace PelteTor.Tests
         }
 
         // A MIME body (single part, not quoted-printable) gives the html or plain text as stored;
-        // a body of plain item values has no MIME entity and leaves the html body empty.
+        // a rich text body has no MIME entity, leaves the html body empty and gives its text.
         [Theory]
         [InlineData("html", "<p>Hi there</p>", "")]
         [InlineData("plain", "", "Hi there")]
-        [InlineData(null, "", null)]
+        [InlineData(null, "", "Hi there")]
         public void BodyIsReadFromMimeOrFromItemValues(string subtype, string body, string plainbody)
         {
             NotesFile file = new NotesFile();
             string text = subtype == "html" ? "<p>Hi there</p>" : "Hi there";
-            NotesFile.Document(file.View("1506"), NotesFile.Item(Subject, "S"), subtype == null ? NotesFile.Item(Body, text)
+            NotesFile.Document(file.View("1506"), NotesFile.Item(Subject, "S"), subtype == null ? new XElement("item", new XAttribute("name", Body), text)
                 : NotesFile.MimeItem(Body, "Content-Type: text/" + subtype + "; charset=us-ascii\n\n" + text));
             try
             {
@@ -204,14 +204,7 @@ namespace PelteTor.Tests
                     Open(form, file.Save());
                     MailLinkList row = Select(form, Ui.Get<TreeView>(form, "folderTree").Nodes[0].Nodes[0]).Single();
                     Assert.Equal(body, row.body.Trim());
-                    if (plainbody == null)
-                    {
-                        Assert.NotEqual("", row.plainbody);
-                    }
-                    else
-                    {
-                        Assert.Equal(plainbody, row.plainbody.Trim());
-                    }
+                    Assert.Equal(plainbody, row.plainbody.Trim());
                 }
             }
             finally

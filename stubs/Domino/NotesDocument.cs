@@ -98,9 +98,10 @@ namespace Domino
     {
         private readonly string[] values;
         private readonly string mimeText;
+        private readonly string richText;
 
-        // <item name=".."> holds <value> children, or plain text as its one value; with
-        // mime="true" its text is a raw MIME entity.
+        // <item name=".."> holds <value> children, or plain text as its one value, like a rich
+        // text item; with mime="true" its text is a raw MIME entity.
         internal NotesItem(XElement element)
         {
             Name = (string)element.Attribute("name") ?? "";
@@ -118,17 +119,22 @@ namespace Domino
             if (list.Count == 0)
             {
                 list.Add(element.Value);
+                richText = element.Value;
             }
             values = list.ToArray();
         }
 
         public string Name { get; private set; }
 
-        // An object array of the item's values, as text.
+        // The text of a rich text item; otherwise an object array of the item's values.
         public object Values
         {
             get
             {
+                if (richText != null)
+                {
+                    return richText;
+                }
                 return Array.ConvertAll(values, v => (object)v);
             }
         }
