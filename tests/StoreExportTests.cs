@@ -49,6 +49,7 @@ namespace PelteTor.Tests
             using (PelteTor main = new PelteTor())
             {
                 main.Show();
+                // Extracted attachments and temp messages go to the test's folder, not the shared one.
                 Ui.Set(main, "outputDirectory", Db.Folder + Path.DirectorySeparatorChar);
                 Ui.Call(main, "OpenDatabase", path);
                 Ui.WaitForThread(main, "loadThread");
@@ -92,11 +93,6 @@ namespace PelteTor.Tests
         protected static Storage.Message ReadMsg(byte[] bytes)
         {
             return new Storage.Message(new MemoryStream(bytes));
-        }
-
-        protected static string[] AttachmentNames(Storage.Message msg)
-        {
-            return msg.Attachments.Cast<Storage.Attachment>().Select(a => a.FileName).ToArray();
         }
 
         /// <summary>The items of a store file, each with the path of its folder, read from its records.</summary>
