@@ -36,7 +36,7 @@ namespace PelteTor {
         /// only drops that section and the rest still runs.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private string WriteMessageFile(string filePath, string reserved, string body, string bodyFormat, string attachments, string from, string to, string date, string subject, object headerValues)
+        private string WriteMessageFile(string filePath, string date, string body, string bodyFormat, string attachments, string from, string fromAddress, string to, string subject, object headerValues)
         {
             string fileName = "";
             try

@@ -1,0 +1,137 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using MailEncoding;
+using Xunit;
+
+namespace PelteTor.Tests
+{
+    /// <summary>
+    /// Mail views converted to EML and MBOX through the convert dialog, as a user runs it from
+    /// the main window, and the rules the written messages rest on.
+    /// </summary>
+    public class MailExportTests : IDisposable
+    {
+        private readonly NotesFile notes = new NotesFile();
+        private readonly string output;
+        private PelteTor main;
+        private ExportNSFOptions dialog;
+
+        public MailExportTests()
+        {
+            output = Path.Combine(notes.Folder, "out");
+            Directory.CreateDirectory(output);
+        }
+
+        public void Dispose()
+        {
+            if (dialog != null && !dialog.IsDisposed)
+            {
+                dialog.Dispose();
+            }
+            if (main != null)
+            {
+                main.Dispose();
+            }
+            Directory.Delete(notes.Folder, true);
+        }
+
+        /// <summary>A mail document: subject, sender (name and address items), recipients,
+        /// a MIME body of the given subtype and optional attachments.</summary>
+        private static XElement Mail(XElement view, string subject, string from, string to, string subtype, string body, params string[] files)
+        {
+            XElement document = NotesFile.Document(view,
+                NotesFile.Item("6072", subject),
+                NotesFile.Item("6148", from),
+                NotesFile.Item("6090", "sender@example.org"),
+                NotesFile.Item("4586", to),
+                NotesFile.MimeItem("1752", "Content-Type: text/" + subtype + "; charset=utf-8\n\n" + body));
+            foreach (string file in files)
+            {
+                document.Add(NotesFile.Item("1764", file), NotesFile.Attachment(file, Encoding.ASCII.GetBytes("data of " + file)));
+            }
+            return document;
+        }
+
+        /// <summary>Opens the database in the main window, then opens the convert dialog on it as
+        /// OnConvertClicked does (shown modeless so the test can drive it).</summary>
+        private void OpenDialog()
+        {
+            main = new PelteTor();
+            main.Show();
+            Ui.Call(main, "OpenDatabase", notes.Save());
+            Ui.WaitForThread(main, "loadThread");
+            dialog = new ExportNSFOptions();
+            dialog.NSFFolderList = Ui.Get<List<FolderList>>(main, "folderEntries");
+            dialog.database = Ui.Get<Domino.NotesDatabase>(main, "lfMiSAgrxE");
+            dialog.treeView = Ui.Get<TreeView>(main, "folderTree");
+            dialog.tempPath = Ui.Get<string>(main, "outputDirectory");
+            dialog.DestinationStoreName = Ui.Get<string>(main, "CAEiJAwqul");
+            dialog.SelectedProduct = Ui.Get<Product>(main, "productInfo");
+            dialog.SoftwareAs = StringTable.StringDecoder.st6WfI50bB(3294);
+            dialog.Show();
+            Application.DoEvents();
+        }
+
+        /// <summary>Chooses the format in the combo box, the output folder as Browse sets it,
+        /// and clicks Start.</summary>
+        private void Start(string formatItem)
+        {
+            Ui.Get<ComboBox>(dialog, "formatComboBox").SelectedItem = formatItem;
+            Ui.Set(dialog, "outputFolder", output);
+            Ui.Get<TextBox>(dialog, "folderPathTextBox").Text = output;
+            Ui.Get<Button>(dialog, "exportButton").PerformClick();
+        }
+
+        private void RunToEnd(string formatItem, MessageBoxes boxes)
+        {
+            Start(formatItem);
+            Ui.PumpUntil(() => boxes.Seen.Contains("1082") && Ui.Get<Button>(dialog, "exportButton").Enabled);
+        }
+
+        /// <summary>Files written for the export: the code joins its paths with a table piece,
+        /// so they land beside the output folder, named from it.</summary>
+        private string[] Written(string extension)
+        {
+            return Directory.GetFiles(notes.Folder, "out*" + extension).OrderBy(f => f).ToArray();
+        }
+
+        [Fact]
+        public void EmlExportWritesOneFilePerMessageAndShowsProgress()
+        {
+            XElement inbox = notes.View("Inbox");
+            Mail(inbox, "Hello", "Carl Diaz4650carl@example.org", "Ann Lee4650ann@example.org", "4764", "<p>Hi Ann</p>", "notes.txt");
+            Mail(inbox, "Second", "carl@example.org", "bob@example.org", "6050", "plain words");
+            OpenDialog();
+            using (MessageBoxes boxes = new MessageBoxes())
+            {
+                RunToEnd("420", boxes);
+                Assert.Contains("674", boxes.Seen);
+            }
+            string[] files = Written("6306");
+            Assert.Equal(2, files.Length);
+            Mime first = Mime.Parse(files.Single(f => f.Contains("Hello")));
+            Assert.Equal("Hello", first.MainEntity.Subject);
+            Assert.Equal("carl@example.org", first.MainEntity.From[0].EmailAddress);
+            Assert.Equal("Ann Lee", first.MainEntity.To[0].DisplayName);
+            Assert.Equal("ann@example.org", first.MainEntity.To[0].EmailAddress);
+            Assert.Equal("<p>Hi Ann</p>", first.BodyHtml.Trim());
+            Assert.EndsWith("notes.txt", first.Attachments.Single().ContentDisposition_FileName);
+            Assert.Equal("data of notes.txt", Encoding.ASCII.GetString(first.Attachments[0].Data));
+            Mime second = Mime.Parse(files.Single(f => f.Contains("Second")));
+            Assert.Equal("plain words", second.BodyText.Trim());
+            Assert.Null(second.BodyHtml);
+
+            Paravit.FastObjectListView rows = Ui.Get<Paravit.FastObjectListView>(dialog, "messageList");
+            Assert.Equal(1, rows.GetItemCount());
+            Assert.Equal("13182", Ui.Get<Label>(dialog, "statusLabel").Text);
+            Assert.Equal("13160", Ui.Get<Button>(dialog, "exportButton").Text);
+            Assert.True(Ui.Get<Button>(dialog, "browseButton2").Enabled);
+            Assert.True(Ui.Get<TextBox>(dialog, "numberTextBox").Enabled);
+        }
+    }
+}
