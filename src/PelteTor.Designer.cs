@@ -66,6 +66,7 @@ namespace PelteTor
             productInfo = new Product();
             productInfo.pd_title = Text;
             outputDirectory = Path.Combine(Path.GetTempPath(), "PelteTor") + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(outputDirectory);
         }
 
         private void InitializeComponent()

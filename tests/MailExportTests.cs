@@ -133,5 +133,30 @@ namespace PelteTor.Tests
             Assert.True(Ui.Get<Button>(dialog, "browseButton2").Enabled);
             Assert.True(Ui.Get<TextBox>(dialog, "numberTextBox").Enabled);
         }
+
+        [Fact]
+        public void MboxExportWritesOneFilePerCheckedView()
+        {
+            XElement inbox = notes.View("Inbox");
+            Mail(inbox, "One", "a@example.org", "b@example.org", "4764", "<b>first</b>");
+            Mail(inbox, "Two", "a@example.org", "c@example.org", "4764", "<b>second</b>");
+            Mail(notes.View("Drafts"), "Draft", "a@example.org", "d@example.org", "4764", "<b>draft</b>");
+            OpenDialog();
+            dialog.NSFFolderList.Single(f => f.foldername == "Drafts").currentNode.Checked = false;
+            using (MessageBoxes boxes = new MessageBoxes())
+            {
+                RunToEnd("380", boxes);
+                Assert.Equal(new[] { "674", "1082" }, boxes.Seen);
+            }
+            string mbox = Written("5974").Single();
+            Assert.EndsWith("Inbox5974", mbox);
+            string text = File.ReadAllText(mbox);
+            string[] messages = text.Split(new[] { "6318" }, StringSplitOptions.RemoveEmptyEntries);
+            Assert.Equal(2, messages.Length);
+            Assert.Contains("Subject: One", messages[0]);
+            Assert.Contains("To: c@example.org", messages[1]);
+            Assert.Contains("<b>second</b>", messages[1]);
+            Assert.Empty(Written("6306"));
+        }
     }
 }
