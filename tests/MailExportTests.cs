@@ -158,5 +158,37 @@ namespace PelteTor.Tests
             Assert.Contains("<b>second</b>", messages[1]);
             Assert.Empty(Written("6306"));
         }
+
+        [Fact]
+        public void StopAsksThenStopsTheExportAndClosesTheDialog()
+        {
+            XElement inbox = notes.View("Inbox");
+            for (int n = 0; n < 30; n++)
+            {
+                Mail(inbox, "Mail" + n, "a@example.org", "b@example.org", "4764", new string('x', 200000));
+            }
+            OpenDialog();
+            using (MessageBoxes boxes = new MessageBoxes { Answer = DialogResult.Yes })
+            {
+                Start("420");
+                Ui.PumpUntil(() => Written("6306").Length > 0);
+                Ui.Get<Button>(dialog, "browseButton").PerformClick();
+                Assert.Contains(NotesFile.Named("V291bGQgeW91IGxpa2UgdG8gU3RvcCB0aGUgQ29udmVyc2lvbiBQcm9jZXNz"), boxes.Seen);
+                Assert.True(dialog.IsDisposed);
+                Assert.Equal(1, Ui.Get<int>(dialog, "cancelRequested"));
+                int written = Written("6306").Length;
+                System.Threading.Thread.Sleep(500);
+                Application.DoEvents();
+                Assert.Equal(written, Written("6306").Length);
+                Assert.True(written < 30);
+                Assert.DoesNotContain("1082", boxes.Seen);
+                // The code suspends the worker rather than ending it; end it so the run can exit.
+                System.Threading.Thread worker = Ui.Get<System.Threading.Thread>(dialog, "exportThread");
+#pragma warning disable 618
+                worker.Abort();
+#pragma warning restore 618
+                Ui.WaitForThread(dialog, "exportThread");
+            }
+        }
     }
 }
