@@ -190,5 +190,65 @@ namespace PelteTor.Tests
                 Ui.WaitForThread(dialog, "exportThread");
             }
         }
+
+        [Theory]
+        [InlineData("-5", "ITMwMjQtTWljcm9zb2Z0IENvcnBvcmF0aW9uIFN1Yi4iIGRpc3BsYXku")]
+        [InlineData("ten", "UGxlYXNlIEVudGVyIG9ubHkgUG9zaXRpdmUgTnVtYmVyICE=")]
+        public void SizeBoxRefusesNegativeAndNonNumericInput(string typed, string message)
+        {
+            dialog = new ExportNSFOptions();
+            dialog.Show();
+            Application.DoEvents();
+            TextBox size = Ui.Get<TextBox>(dialog, "numberTextBox");
+            using (MessageBoxes boxes = new MessageBoxes())
+            {
+                size.Text = "12";
+                size.Text = typed;
+                Assert.Equal(new[] { NotesFile.Named(message) }, boxes.Seen);
+            }
+            Assert.Equal("0", size.Text);
+        }
+
+        [Fact]
+        public void UnlicensedEditionExportsAtMostThirtyMessagesAView()
+        {
+            XElement inbox = notes.View("Inbox");
+            for (int n = 0; n < 31; n++)
+            {
+                Mail(inbox, "Mail" + n, "a@example.org", "b@example.org", "4764", "body " + n);
+            }
+            OpenDialog();
+            using (MessageBoxes boxes = new MessageBoxes())
+            {
+                RunToEnd("420", boxes);
+            }
+            Assert.Equal(30, Written("6306").Length);
+            savingLogProgress row = Ui.Get<savingLogProgress>(dialog, "currentProgress");
+            Assert.Equal(31, row.loaded_message_count);
+            Assert.Equal(30, row.saved_message_count);
+        }
+
+        [Theory]
+        [InlineData("a4714.bin", "image/jpeg", false)]
+        [InlineData("a4728.bin", "image/gif", false)]
+        [InlineData("a4740.bin", "image/tiff", false)]
+        [InlineData("a4690.png", "image/png", false)]
+        [InlineData("report.doc", "application/octet-stream", true)]
+        public void WrittenAttachmentsGetTheirTypeFromTheFileName(string name, string type, bool attachment)
+        {
+            string file = Path.Combine(notes.Folder, name);
+            File.WriteAllText(file, "bytes");
+            string eml = Path.Combine(notes.Folder, "m.eml");
+            dialog = new ExportNSFOptions();
+            Ui.Call(dialog, "WriteMessageFile", eml, "", "text", "4754", file + "1778", "Carl4650carl@example.org", "carl@example.org",
+                "Ann4650ann@example.org4644bob@example.org", "Subject", new object[0]);
+            MimeKit.MimeMessage message = MimeKit.MimeMessage.Load(eml);
+            MimeKit.MimePart part = message.BodyParts.OfType<MimeKit.MimePart>().Single(p => p.FileName == name);
+            Assert.Equal(type, part.ContentType.MimeType);
+            Assert.Equal(attachment, part.IsAttachment);
+            Assert.Equal("\"Ann\" <ann@example.org>, bob@example.org", message.To.ToString());
+            Assert.Equal("\"Carl\" <carl@example.org>", message.From.ToString());
+            Assert.Equal("text", message.TextBody.Trim());
+        }
     }
 }
