@@ -387,9 +387,9 @@ namespace PelteTor
                 cancelRequested = 1;
                 try
                 {
-                    // The state is compared as a string and the thread is dereferenced before the
-                    // null test, so a missing thread throws and is absorbed by the empty catch.
-                    if (exportThread.ThreadState.ToString() == ThreadState.Running.ToString() && exportThread != null)
+                    // A worker that is still alive, running or waiting on the form, is suspended,
+                    // so it touches the form no more once it is closed.
+                    if (exportThread != null && exportThread.IsAlive)
                     {
                         exportThread.Suspend();
                         exportThreadStart = null;
@@ -408,7 +408,7 @@ namespace PelteTor
         {
             try
             {
-                if (exportThread.ThreadState.ToString() == ThreadState.Running.ToString() && exportThread != null)
+                if (exportThread != null && exportThread.IsAlive)
                 {
                     exportThread.Suspend();
                     exportThreadStart = null;

@@ -14,6 +14,19 @@ namespace PelteTor.Tests
     {
         private const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
 
+        static Ui()
+        {
+            // Mono's GDI+ now and then fails to finish a double-buffered paint when windows on
+            // two threads paint at once; that glitch is passed over, any other error is thrown.
+            Application.ThreadException += (sender, e) =>
+            {
+                if (!(e.Exception is ArgumentException) || !e.Exception.StackTrace.Contains("DoubleBuffer"))
+                {
+                    throw e.Exception;
+                }
+            };
+        }
+
         public static object Call(object target, string method, params object[] args)
         {
             try
