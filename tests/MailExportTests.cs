@@ -63,18 +63,10 @@ namespace PelteTor.Tests
         {
             main = new PelteTor();
             main.Show();
+            Ui.Set(main, "outputDirectory", notes.Folder + Path.DirectorySeparatorChar);
             Ui.Call(main, "OpenDatabase", notes.Save());
             Ui.WaitForThread(main, "loadThread");
-            dialog = new ExportNSFOptions();
-            dialog.NSFFolderList = Ui.Get<List<FolderList>>(main, "folderEntries");
-            dialog.database = Ui.Get<Domino.NotesDatabase>(main, "lfMiSAgrxE");
-            dialog.treeView = Ui.Get<TreeView>(main, "folderTree");
-            dialog.tempPath = Ui.Get<string>(main, "outputDirectory");
-            dialog.DestinationStoreName = Ui.Get<string>(main, "CAEiJAwqul");
-            dialog.SelectedProduct = Ui.Get<Product>(main, "productInfo");
-            dialog.SoftwareAs = StringTable.StringDecoder.st6WfI50bB(3294);
-            dialog.Show();
-            Application.DoEvents();
+            dialog = Ui.ConvertDialog(main);
         }
 
         /// <summary>Chooses the format in the combo box, the output folder as Browse sets it,

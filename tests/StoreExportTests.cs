@@ -53,16 +53,8 @@ namespace PelteTor.Tests
                 Ui.Set(main, "outputDirectory", Db.Folder + Path.DirectorySeparatorChar);
                 Ui.Call(main, "OpenDatabase", path);
                 Ui.WaitForThread(main, "loadThread");
-                using (ExportNSFOptions options = new ExportNSFOptions())
+                using (ExportNSFOptions options = Ui.ConvertDialog(main))
                 {
-                    options.NSFFolderList = Ui.Get<List<FolderList>>(main, "folderEntries");
-                    options.database = Ui.Get<Domino.NotesDatabase>(main, "lfMiSAgrxE");
-                    options.treeView = Ui.Get<TreeView>(main, "folderTree");
-                    options.tempPath = Ui.Get<string>(main, "outputDirectory");
-                    options.DestinationStoreName = Ui.Get<string>(main, "CAEiJAwqul");
-                    options.SelectedProduct = Ui.Get<Product>(main, "productInfo");
-                    options.SoftwareAs = StringTable.StringDecoder.st6WfI50bB(3294);
-                    options.Show();
                     Ui.Get<ComboBox>(options, "formatComboBox").SelectedItem = format;
                     if (splitMegabytes != null)
                     {

@@ -49,6 +49,23 @@ namespace PelteTor.Tests
             target.GetType().GetField(field, Any).SetValue(target, value);
         }
 
+        /// <summary>The convert dialog given what the main window's Convert command hands it,
+        /// shown modeless so that a test can drive it.</summary>
+        public static ExportNSFOptions ConvertDialog(PelteTor main)
+        {
+            ExportNSFOptions dialog = new ExportNSFOptions();
+            dialog.NSFFolderList = Get<System.Collections.Generic.List<FolderList>>(main, "folderEntries");
+            dialog.database = Get<Domino.NotesDatabase>(main, "lfMiSAgrxE");
+            dialog.treeView = Get<TreeView>(main, "folderTree");
+            dialog.tempPath = Get<string>(main, "outputDirectory");
+            dialog.DestinationStoreName = Get<string>(main, "CAEiJAwqul");
+            dialog.SelectedProduct = Get<Product>(main, "productInfo");
+            dialog.SoftwareAs = StringTable.StringDecoder.st6WfI50bB(3294);
+            dialog.Show();
+            Application.DoEvents();
+            return dialog;
+        }
+
         /// <summary>Pumps the UI thread's messages until done() holds; fails after 60 s.</summary>
         public static void PumpUntil(Func<bool> done)
         {
