@@ -297,17 +297,26 @@ namespace PelteTor
 
         private void OnConvertClicked(object sender, EventArgs e)
         {
-            using (ExportNSFOptions options = new ExportNSFOptions())
+            using (ExportNSFOptions options = CreateConvertDialog())
             {
-                options.NSFFolderList = folderEntries;
-                options.database = lfMiSAgrxE;
-                options.treeView = folderTree;
-                options.tempPath = outputDirectory;
-                options.DestinationStoreName = CAEiJAwqul;
-                options.SelectedProduct = productInfo;
-                options.SoftwareAs = StringTable.StringDecoder.st6WfI50bB(3294);
                 options.ShowDialog(this);
             }
+        }
+
+        /// <summary>
+        /// The convert dialog, handed the views found, the open database and the unlicensed edition.
+        /// </summary>
+        private ExportNSFOptions CreateConvertDialog()
+        {
+            ExportNSFOptions options = new ExportNSFOptions();
+            options.NSFFolderList = folderEntries;
+            options.database = lfMiSAgrxE;
+            options.treeView = folderTree;
+            options.tempPath = outputDirectory;
+            options.DestinationStoreName = CAEiJAwqul;
+            options.SelectedProduct = productInfo;
+            options.SoftwareAs = StringTable.StringDecoder.st6WfI50bB(3294);
+            return options;
         }
     }
 }

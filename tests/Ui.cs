@@ -49,18 +49,11 @@ namespace PelteTor.Tests
             target.GetType().GetField(field, Any).SetValue(target, value);
         }
 
-        /// <summary>The convert dialog given what the main window's Convert command hands it,
-        /// shown modeless so that a test can drive it.</summary>
+        /// <summary>The convert dialog as the main window's Convert command makes it, shown
+        /// modeless so that a test can drive it.</summary>
         public static ExportNSFOptions ConvertDialog(PelteTor main)
         {
-            ExportNSFOptions dialog = new ExportNSFOptions();
-            dialog.NSFFolderList = Get<System.Collections.Generic.List<FolderList>>(main, "folderEntries");
-            dialog.database = Get<Domino.NotesDatabase>(main, "lfMiSAgrxE");
-            dialog.treeView = Get<TreeView>(main, "folderTree");
-            dialog.tempPath = Get<string>(main, "outputDirectory");
-            dialog.DestinationStoreName = Get<string>(main, "CAEiJAwqul");
-            dialog.SelectedProduct = Get<Product>(main, "productInfo");
-            dialog.SoftwareAs = StringTable.StringDecoder.st6WfI50bB(3294);
+            ExportNSFOptions dialog = (ExportNSFOptions)Call(main, "CreateConvertDialog");
             dialog.Show();
             Application.DoEvents();
             return dialog;
