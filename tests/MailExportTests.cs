@@ -79,10 +79,10 @@ namespace PelteTor.Tests
             Ui.Get<Button>(dialog, "exportButton").PerformClick();
         }
 
-        private void RunToEnd(string formatItem, MessageBoxes boxes)
+        private void RunToEnd(string formatItem)
         {
             Start(formatItem);
-            Ui.PumpUntil(() => boxes.Seen.Contains("1082") && Ui.Get<Button>(dialog, "exportButton").Enabled);
+            Ui.WaitForThread(dialog, "exportThread");
         }
 
         /// <summary>Files written for the export: the code joins its paths with a table piece,
@@ -101,7 +101,7 @@ namespace PelteTor.Tests
             OpenDialog();
             using (MessageBoxes boxes = new MessageBoxes())
             {
-                RunToEnd("420", boxes);
+                RunToEnd("420");
                 Assert.Contains("674", boxes.Seen);
             }
             string[] files = Written("6306");
@@ -137,7 +137,7 @@ namespace PelteTor.Tests
             dialog.NSFFolderList.Single(f => f.foldername == "Drafts").currentNode.Checked = false;
             using (MessageBoxes boxes = new MessageBoxes())
             {
-                RunToEnd("380", boxes);
+                RunToEnd("380");
                 Assert.Equal(new[] { "674", "1082" }, boxes.Seen);
             }
             string mbox = Written("5974").Single();
@@ -212,7 +212,7 @@ namespace PelteTor.Tests
             OpenDialog();
             using (MessageBoxes boxes = new MessageBoxes())
             {
-                RunToEnd("420", boxes);
+                RunToEnd("420");
             }
             Assert.Equal(30, Written("6306").Length);
             savingLogProgress row = Ui.Get<savingLogProgress>(dialog, "currentProgress");

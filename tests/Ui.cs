@@ -54,8 +54,12 @@ namespace PelteTor.Tests
         public static ExportNSFOptions ConvertDialog(PelteTor main)
         {
             ExportNSFOptions dialog = (ExportNSFOptions)Call(main, "CreateConvertDialog");
+            // Mono raises Load when the window's show message comes in, and the dialog's Load
+            // handler selects its format; a test chooses one only after that.
+            bool loaded = false;
+            dialog.Load += (sender, e) => loaded = true;
             dialog.Show();
-            Application.DoEvents();
+            PumpUntil(() => loaded);
             return dialog;
         }
 
