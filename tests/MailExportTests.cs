@@ -79,10 +79,12 @@ namespace PelteTor.Tests
             Ui.Get<Button>(dialog, "exportButton").PerformClick();
         }
 
-        private void RunToEnd(string formatItem)
+        private void RunToEnd(string formatItem, MessageBoxes boxes)
         {
             Start(formatItem);
             Ui.WaitForThread(dialog, "exportThread");
+            Assert.Contains("1082", boxes.Seen);
+            Assert.True(Ui.Get<Button>(dialog, "exportButton").Enabled);
         }
 
         /// <summary>Files written for the export: the code joins its paths with a table piece,
@@ -101,7 +103,7 @@ namespace PelteTor.Tests
             OpenDialog();
             using (MessageBoxes boxes = new MessageBoxes())
             {
-                RunToEnd("420");
+                RunToEnd("420", boxes);
                 Assert.Contains("674", boxes.Seen);
             }
             string[] files = Written("6306");
@@ -137,7 +139,7 @@ namespace PelteTor.Tests
             dialog.NSFFolderList.Single(f => f.foldername == "Drafts").currentNode.Checked = false;
             using (MessageBoxes boxes = new MessageBoxes())
             {
-                RunToEnd("380");
+                RunToEnd("380", boxes);
                 Assert.Equal(new[] { "674", "1082" }, boxes.Seen);
             }
             string mbox = Written("5974").Single();
@@ -212,7 +214,7 @@ namespace PelteTor.Tests
             OpenDialog();
             using (MessageBoxes boxes = new MessageBoxes())
             {
-                RunToEnd("420");
+                RunToEnd("420", boxes);
             }
             Assert.Equal(30, Written("6306").Length);
             savingLogProgress row = Ui.Get<savingLogProgress>(dialog, "currentProgress");
