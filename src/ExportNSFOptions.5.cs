@@ -80,7 +80,7 @@ namespace PelteTor
 
                     if (exportFormat == StringTable.StringDecoder.Decode(408))
                     {
-                        string sw1 = (exportFolderPath + StringTable.StringDecoder.Decode(822) + viewName + StringTable.StringDecoder.Decode(5974));
+                        string sw1 = (exportFolderPath + StringTable.StringDecoder.Decode(822) + Path.GetFileName(viewName) + StringTable.StringDecoder.Decode(5974));
                         sw = new StreamWriter(sw1);
                     }
 

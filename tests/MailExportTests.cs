@@ -154,6 +154,20 @@ namespace PelteTor.Tests
         }
 
         [Fact]
+        public void MboxExportOfANestedViewWritesItsMailbox()
+        {
+            Mail(notes.View("Projects\\Alpha"), "Plan", "a@example.org", "b@example.org", "4764", "<b>alpha</b>");
+            OpenDialog();
+            using (MessageBoxes boxes = new MessageBoxes())
+            {
+                RunToEnd("380", boxes);
+            }
+            string mbox = Directory.GetFiles(notes.Folder, "*5974", SearchOption.AllDirectories).Single();
+            Assert.EndsWith("Alpha822Alpha5974", mbox);
+            Assert.Contains("Subject: Plan", File.ReadAllText(mbox));
+        }
+
+        [Fact]
         public void StopAsksThenStopsTheExportAndClosesTheDialog()
         {
             XElement inbox = notes.View("Inbox");
