@@ -222,9 +222,10 @@ namespace PelteTor.Tests
 
             string store = Assert.Single(Export(Pst));
 
-            Aspose.Email.Storage.Pst.FolderInfo[] top = Aspose.Email.Storage.Pst.PersonalStorage.FromFile(store, false).RootFolder.EnumerateFolders().ToArray();
-            Assert.Equal(new[] { "840", "860", "880", "898", "912", "928", "952", "Projects" }, top.Select(f => f.DisplayName));
-            Assert.Equal(new[] { "Alpha", "Beta" }, top.Last().EnumerateFolders().Select(f => f.DisplayName));
+            string[][] folders = File.ReadAllLines(store).Select(l => l.Split('\t')).Where(r => r[0] == "FOLDER").ToArray();
+            Assert.Equal(new[] { "840", "860", "880", "898", "912", "928", "952", "Projects" }, folders.Where(r => r[2] == "0").Select(r => r[3]));
+            string projectsId = folders.Single(r => r[3] == "Projects")[1];
+            Assert.Equal(new[] { "Alpha", "Beta" }, folders.Where(r => r[2] == projectsId).Select(r => r[3]));
             Assert.Equal(new[] { "/898", "/Projects/Alpha", "/Projects/Beta" }, StoreItems(store).Select(i => i.Item1));
         }
 

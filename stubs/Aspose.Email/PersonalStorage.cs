@@ -3,7 +3,7 @@
 // one UTF-8 text file, one record a line, fields split by tabs, appended as folders and items
 // are added (the file grows on disk with every add; nothing waits for Dispose):
 //   PELTETOR-STORE<TAB>1                                   first line, names the format
-//   NAME<TAB><display name>                                 the last one read wins
+//   NAME<TAB><display name>                                 one for each ChangeDisplayName
 //   FOLDER<TAB><id><TAB><parent id><TAB><name><TAB><container class>
 //   ITEM<TAB><folder id><TAB><message class><TAB><Base64 of the item's .msg bytes>
 // The root folder has id 0 and no record; other folders are numbered from 1 in the order they
@@ -38,17 +38,15 @@ namespace Aspose.Email.Storage.Pst
         internal const string FormatLine = "PELTETOR-STORE\t1";
 
         private readonly string filePath;
-        private readonly bool writable;
         private readonly List<FolderInfo> folders = new List<FolderInfo>();
         private readonly FolderInfo rootFolder;
         private readonly PersonalStorageStore store;
         private int nextFolderId = 1;
         private bool disposed;
 
-        private PersonalStorage(string path, bool canWrite)
+        private PersonalStorage(string path)
         {
             filePath = path;
-            writable = canWrite;
             rootFolder = new FolderInfo(this, 0, null, "", "");
             store = new PersonalStorageStore(this);
         }
@@ -63,23 +61,19 @@ namespace Aspose.Email.Storage.Pst
             get { return rootFolder; }
         }
 
-        internal string DisplayName { get; set; }
-
         // Makes a new, empty store file at path (an existing file is replaced).
         public static PersonalStorage Create(string path, FileFormatVersion version)
         {
-            PersonalStorage storage = new PersonalStorage(path, true);
-            storage.DisplayName = "";
+            PersonalStorage storage = new PersonalStorage(path);
             File.WriteAllText(path, FormatLine + "\n", new UTF8Encoding(false));
             return storage;
         }
 
-        // Opens an existing store file and reads its display name and folders back; with
-        // writable false nothing may be added.
+        // Opens an existing store file and reads its folders back; the program opens it writable,
+        // and items and folders are added as to a new store.
         public static PersonalStorage FromFile(string path, bool writable)
         {
-            PersonalStorage storage = new PersonalStorage(path, writable);
-            storage.DisplayName = "";
+            PersonalStorage storage = new PersonalStorage(path);
             string[] lines = File.ReadAllLines(path, Encoding.UTF8);
             if (lines.Length == 0 || lines[0] != FormatLine)
             {
@@ -90,11 +84,7 @@ namespace Aspose.Email.Storage.Pst
             for (int i = 1; i < lines.Length; i++)
             {
                 string[] fields = lines[i].Split('\t');
-                if (fields[0] == "NAME" && fields.Length >= 2)
-                {
-                    storage.DisplayName = Unescape(fields[1]);
-                }
-                else if (fields[0] == "FOLDER" && fields.Length >= 5)
+                if (fields[0] == "FOLDER" && fields.Length >= 5)
                 {
                     int id = int.Parse(fields[1], CultureInfo.InvariantCulture);
                     int parentId = int.Parse(fields[2], CultureInfo.InvariantCulture);
@@ -177,7 +167,6 @@ namespace Aspose.Email.Storage.Pst
         internal void ChangeDisplayName(string name)
         {
             AppendRecord("NAME\t" + Escape(name ?? ""));
-            DisplayName = name ?? "";
         }
 
         // Each record is written and the file closed at once, so its length on disk is current.
@@ -186,10 +175,6 @@ namespace Aspose.Email.Storage.Pst
             if (disposed)
             {
                 throw new ObjectDisposedException("PersonalStorage");
-            }
-            if (!writable)
-            {
-                throw new InvalidOperationException("The store was opened read-only.");
             }
             byte[] bytes = new UTF8Encoding(false).GetBytes(line + "\n");
             using (FileStream stream = new FileStream(filePath, FileMode.Append, FileAccess.Write, FileShare.ReadWrite))

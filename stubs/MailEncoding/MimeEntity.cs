@@ -135,34 +135,11 @@ namespace MailEncoding
             get { return data; }
         }
 
-        /// <summary>The content as it stands (or will stand) in the file, in its transfer encoding
-        /// (base64 text, quoted-printable text, or the bytes themselves).</summary>
+        /// <summary>The content as it stands in the parsed file, in its transfer encoding (base64
+        /// text, quoted-printable text, or the bytes themselves); null for a built entity.</summary>
         public byte[] DataEncoded
         {
-            get
-            {
-                if (dataEncoded != null || data == null)
-                {
-                    return dataEncoded;
-                }
-                MimeKit.Encodings.IMimeEncoder encoder;
-                if (transferEncoding == ContentTransferEncoding_enum.Base64)
-                {
-                    encoder = new MimeKit.Encodings.Base64Encoder();
-                }
-                else if (transferEncoding == ContentTransferEncoding_enum.QuotedPrintable)
-                {
-                    encoder = new MimeKit.Encodings.QuotedPrintableEncoder();
-                }
-                else
-                {
-                    return data;
-                }
-                byte[] output = new byte[encoder.EstimateOutputLength(data.Length)];
-                int length = encoder.Flush(data, 0, data.Length, output);
-                Array.Resize(ref output, length);
-                return output;
-            }
+            get { return dataEncoded; }
         }
 
         /// <summary>Loads a file's bytes as the content.</summary>
@@ -190,14 +167,7 @@ namespace MailEncoding
         /// <summary>The content as text: the decoded text of a text part.</summary>
         internal string Text
         {
-            get
-            {
-                if (text != null || data == null)
-                {
-                    return text;
-                }
-                return Encoding.UTF8.GetString(data);
-            }
+            get { return text; }
         }
 
         /// <summary>Full media type; a bare "image" takes MimeKit's type for the file name.</summary>

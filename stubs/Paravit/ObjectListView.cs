@@ -1,7 +1,7 @@
 // Stand-in for the Paravit list control library, which is not served here: a ListView whose rows
 // are the objects given to AddObject, each cell read by reflection from the public field or
-// property that the column's AspectName names. Works with and without VirtualMode. Use it on the
-// UI thread only (callers on other threads go through Invoke).
+// property that the column's AspectName names. Works with VirtualMode = true, as both lists in the
+// program set it. Use it on the UI thread only (callers on other threads go through Invoke).
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
@@ -16,7 +16,6 @@ namespace Paravit
 
         public enum ColumnSelectBehaviour
         {
-            None,
             Submenu
         }
 
@@ -46,14 +45,7 @@ namespace Paravit
         public void AddObject(object obj)
         {
             objects.Add(obj);
-            if (VirtualMode)
-            {
-                VirtualListSize = objects.Count;
-            }
-            else
-            {
-                Items.Add(BuildItem(obj));
-            }
+            VirtualListSize = objects.Count;
         }
 
         // Reads the cells of every row showing obj again and redraws them.
@@ -61,32 +53,9 @@ namespace Paravit
         {
             for (int i = 0; i < objects.Count; i++)
             {
-                if (!ReferenceEquals(objects[i], obj))
+                if (ReferenceEquals(objects[i], obj) && i < VirtualListSize && IsHandleCreated)
                 {
-                    continue;
-                }
-                if (VirtualMode)
-                {
-                    if (i < VirtualListSize && IsHandleCreated)
-                    {
-                        RedrawItems(i, i, false);
-                    }
-                }
-                else if (i < Items.Count)
-                {
-                    ListViewItem fresh = BuildItem(obj);
-                    ListViewItem item = Items[i];
-                    for (int c = 0; c < fresh.SubItems.Count; c++)
-                    {
-                        if (c < item.SubItems.Count)
-                        {
-                            item.SubItems[c].Text = fresh.SubItems[c].Text;
-                        }
-                        else
-                        {
-                            item.SubItems.Add(fresh.SubItems[c].Text);
-                        }
-                    }
+                    RedrawItems(i, i, false);
                 }
             }
         }
@@ -98,22 +67,14 @@ namespace Paravit
 
         public void ClearObjects()
         {
-            if (VirtualMode)
+            // Mono keeps the scroll offset when a virtual list shrinks, which would hide the rows
+            // added next; scrolling to the top first avoids that.
+            if (VirtualListSize > 0 && IsHandleCreated)
             {
-                // Mono keeps the scroll offset when a virtual list shrinks, which would hide the
-                // rows added next; scrolling to the top first avoids that.
-                if (VirtualListSize > 0 && IsHandleCreated)
-                {
-                    EnsureVisible(0);
-                }
-                objects.Clear();
-                VirtualListSize = 0;
+                EnsureVisible(0);
             }
-            else
-            {
-                objects.Clear();
-                Items.Clear();
-            }
+            objects.Clear();
+            VirtualListSize = 0;
             Invalidate();
         }
 
