@@ -125,7 +125,6 @@ namespace MailEncoding
                 text = value ?? "";
                 charset = "utf-8";
                 data = Encoding.UTF8.GetBytes(text);
-                dataEncoded = null;
             }
         }
 
@@ -146,7 +145,6 @@ namespace MailEncoding
         public void DataFromFile(string path)
         {
             data = File.ReadAllBytes(path);
-            dataEncoded = null;
             text = null;
         }
 

@@ -53,7 +53,7 @@ namespace Paravit
         {
             for (int i = 0; i < objects.Count; i++)
             {
-                if (ReferenceEquals(objects[i], obj) && i < VirtualListSize && IsHandleCreated)
+                if (ReferenceEquals(objects[i], obj) && IsHandleCreated)
                 {
                     RedrawItems(i, i, false);
                 }
