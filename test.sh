@@ -1,12 +1,11 @@
 #!/usr/bin/env bash
 # Builds the program, its stand-ins and the tests, then runs the tests under Mono in a virtual
 # X display, one test class to a process.
-# Two things of Mono's, not of the program, now and then end a test process: its GDI+
+# A thing of Mono's, not of the program, now and then ends a test process: its GDI+
 # (libgdiplus over pango) is not safe for windows painted on two threads, as the program's
 # worker threads do with their message boxes, and corrupts its heap or hangs in the crash
-# handler; and Thread.Suspend takes effect only at the worker's next check, so a worker that Stop
-# suspends can first touch the closed dialog. So each class runs under a time limit, and a class
-# whose run failed runs again, up to three runs; a real fault fails all three.
+# handler. So each class runs under a time limit, and a class whose run failed runs again, up to
+# three runs; a real fault fails all three.
 set -uo pipefail
 cd "$(dirname "$0")"
 dotnet build tests/PelteTor.Tests.csproj -c Release -nologo -v q || exit 1

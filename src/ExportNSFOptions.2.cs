@@ -224,7 +224,7 @@ namespace PelteTor
 							// characters to stay under the 250-character limit.
 							if (msgpath.Length > 250)
 							{
-								msgpath = exportFolderPath + StringTable.StringDecoder.Decode(822) + subject.Substring(0, 50) + StringTable.StringDecoder.Decode(1784) + rowCount + StringTable.StringDecoder.Decode(1790);
+								msgpath = exportFolderPath + StringTable.StringDecoder.Decode(822) + subject.Substring(0, Math.Min(50, subject.Length)) + StringTable.StringDecoder.Decode(1784) + rowCount + StringTable.StringDecoder.Decode(1790);
 							}
 							MapiTask mapiTask2 = new MapiTask();
 							if (mapiTask2 != null)
@@ -439,13 +439,14 @@ namespace PelteTor
 							// Over 250 characters, the subject is cut to 50 characters.
 							if (msgpath.Length > 250)
 							{
-								msgpath = exportFolderPath + StringTable.StringDecoder.Decode(822) + subject.Substring(0, 50) + StringTable.StringDecoder.Decode(1784) + rowCount + StringTable.StringDecoder.Decode(1790);
+								msgpath = exportFolderPath + StringTable.StringDecoder.Decode(822) + subject.Substring(0, Math.Min(50, subject.Length)) + StringTable.StringDecoder.Decode(1784) + rowCount + StringTable.StringDecoder.Decode(1790);
 							}
 							MapiCalendar mapiCalendar2 = new MapiCalendar();
 							try
 							{
 								mapiCalendar2.Subject = text;
 								mapiCalendar2.Location = text3;
+								mapiCalendar2.Body = text7;
 								try
 								{
 									if (text2 != "")

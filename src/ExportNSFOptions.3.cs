@@ -8,6 +8,15 @@ namespace PelteTor
     public partial class ExportNSFOptions
     {
         /// <summary>
+        /// A field of the delimited file, with each quote piece (4616) in it doubled, so that a
+        /// quote, delimiter or line break in the value stays inside its quoted field.
+        /// </summary>
+        private static string EscapeCsvField(string value)
+        {
+            return value.Replace(StringTable.StringDecoder.GetString(4616), StringTable.StringDecoder.GetString(4616) + StringTable.StringDecoder.GetString(4616));
+        }
+
+        /// <summary>
         /// NoInlining keeps this method as its own frame; the JIT never merges it into a caller.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -241,65 +250,66 @@ namespace PelteTor
                             if (exportFormat == StringTable.StringDecoder.GetString(626))
                             {
                                 // Each row opens and closes with the piece at 4616, and fields are
-                                // joined by the piece at 4622. The 53 fields must keep the order
-                                // of the header line written before the loop. txtAttachments and
-                                // _body are not part of the row.
-                                csv_data = StringTable.StringDecoder.GetString(4616) + txtAbbreviation + StringTable.StringDecoder.GetString(4622);
+                                // joined by the piece at 4622; EscapeCsvField doubles that quote
+                                // piece inside a value. The 53 fields must keep the order of the
+                                // header line written before the loop. txtAttachments and _body
+                                // are not part of the row.
+                                csv_data = StringTable.StringDecoder.GetString(4616) + EscapeCsvField(txtAbbreviation) + StringTable.StringDecoder.GetString(4622);
 
-                                csv_data = csv_data + txtCompanyName + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtJobTitle + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtDepartment + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtAddress + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtNotes + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtCsvField1 + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtCsvField2 + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtspouse + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtchildren + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtBusinessPhone + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtBusinessFax + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtcario + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtbusiness2 + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txthphone + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txthfax + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtpersonalhomepage + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtWZipCode + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtWCountry + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtHomezip + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtHomecountry + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtbirthday + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtemail + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtemail1answame + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtFullName + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtCsvField3 + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtTDDPhone1 + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtCsvField4 + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtCsvField5 + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtPager + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtanniversary + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtCsvField6 + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtCsvField7 + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtCsvField8 + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtCsvField9 + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtMiddleinitial + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtCompanyName) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtJobTitle) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtDepartment) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtAddress) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtNotes) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtCsvField1) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtCsvField2) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtspouse) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtchildren) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtBusinessPhone) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtBusinessFax) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtcario) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtbusiness2) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txthphone) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txthfax) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtpersonalhomepage) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtWZipCode) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtWCountry) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtHomezip) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtHomecountry) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtbirthday) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtemail) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtemail1answame) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtFullName) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtCsvField3) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtTDDPhone1) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtCsvField4) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtCsvField5) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtPager) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtanniversary) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtCsvField6) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtCsvField7) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtCsvField8) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtCsvField9) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtMiddleinitial) + StringTable.StringDecoder.GetString(4622);
 
-                                csv_data = csv_data + txtlastname + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtCsvField10 + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtWstreet + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtWCity + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtWState + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txthStreet + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txthCity + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txthState + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtfirstname + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtlastname) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtCsvField10) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtWstreet) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtWCity) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtWState) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txthStreet) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txthCity) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txthState) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtfirstname) + StringTable.StringDecoder.GetString(4622);
 
-                                csv_data = csv_data + txtCInitial + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtClastname + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtHAddress + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtCsvField11 + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtCsvField12 + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtOAddress + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtWAddress + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + txtCsvField13 + StringTable.StringDecoder.GetString(4616);
+                                csv_data = csv_data + EscapeCsvField(txtCInitial) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtClastname) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtHAddress) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtCsvField11) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtCsvField12) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtOAddress) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtWAddress) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtCsvField13) + StringTable.StringDecoder.GetString(4616);
                                 csv_data = csv_data + Environment.NewLine;
                                 OutputFile.Write(csv_data);
                                 // Invoke runs the delegate synchronously, so the captured loop
@@ -352,11 +362,10 @@ namespace PelteTor
                                     contact.PhysicalAddresses.HomeAddress.PostalCode = txtHomezip;
                                 if (txtHomecountry != "")
                                     contact.PhysicalAddresses.HomeAddress.Country = txtHomecountry;
-                                // DateTime.Parse uses the current culture. Text it cannot read
-                                // throws to the per-row handler, so this contact is not added at
-                                // all, including the fields already set.
-                                if (txtbirthday != "")
-                                    contact.Events.Birthday = DateTime.Parse(txtbirthday);
+                                // DateTime.TryParse uses the current culture. Text it cannot read
+                                // leaves the date unset, and the contact is still added.
+                                if (txtbirthday != "" && DateTime.TryParse(txtbirthday, out DateTime birthday))
+                                    contact.Events.Birthday = birthday;
                                 if (txtemail != "")
                                     contact.ElectronicAddresses.Email1.DisplayName = txtemail;
                                 if (txtemail1answame != "")
@@ -368,9 +377,9 @@ namespace PelteTor
                                 if (txtPager != "")
                                     contact.Telephones.PagerTelephoneNumber = txtPager;
                                 // Parsed the same way as the birthday, so an unreadable
-                                // anniversary also drops the whole contact.
-                                if (txtanniversary != "")
-                                    contact.Events.WeddingAnniversary = DateTime.Parse(txtanniversary);
+                                // anniversary is also left unset.
+                                if (txtanniversary != "" && DateTime.TryParse(txtanniversary, out DateTime anniversary))
+                                    contact.Events.WeddingAnniversary = anniversary;
                                 if (txtMiddleinitial != "")
                                     contact.NameInfo.Initials = txtMiddleinitial;
                                 if (txtlastname != "")
@@ -473,7 +482,7 @@ namespace PelteTor
                                 // they are.
                                 if (msgpath.Length > 250)
                                 {
-                                    msgpath = exportFolderPath + StringTable.StringDecoder.GetString(822) + vFullName.Substring(0, 50) + StringTable.StringDecoder.GetString(1784) + rowCount.ToString() + StringTable.StringDecoder.GetString(1790);
+                                    msgpath = exportFolderPath + StringTable.StringDecoder.GetString(822) + vFullName.Substring(0, Math.Min(50, vFullName.Length)) + StringTable.StringDecoder.GetString(1784) + rowCount.ToString() + StringTable.StringDecoder.GetString(1790);
                                 }
                                 
                                 // This mapping repeats the folder branch field for field, with the
@@ -518,8 +527,8 @@ namespace PelteTor
                                     contact.PhysicalAddresses.HomeAddress.PostalCode = txtHomezip;
                                 if (txtHomecountry != "")
                                     contact.PhysicalAddresses.HomeAddress.Country = txtHomecountry;
-                                if (txtbirthday != "")
-                                    contact.Events.Birthday = DateTime.Parse(txtbirthday);
+                                if (txtbirthday != "" && DateTime.TryParse(txtbirthday, out DateTime birthday))
+                                    contact.Events.Birthday = birthday;
                                 if (txtemail != "")
                                     contact.ElectronicAddresses.Email1.DisplayName = txtemail;
                                 if (txtemail1answame != "")
@@ -530,8 +539,8 @@ namespace PelteTor
                                     contact.Telephones.TtyTddPhoneNumber = txtTDDPhone1;
                                 if (txtPager != "")
                                     contact.Telephones.PagerTelephoneNumber = txtPager;
-                                if (txtanniversary != "")
-                                    contact.Events.WeddingAnniversary = DateTime.Parse(txtanniversary);
+                                if (txtanniversary != "" && DateTime.TryParse(txtanniversary, out DateTime anniversary))
+                                    contact.Events.WeddingAnniversary = anniversary;
                                 if (txtMiddleinitial != "")
                                     contact.NameInfo.Initials = txtMiddleinitial;
                                 if (txtlastname != "")
@@ -610,7 +619,7 @@ namespace PelteTor
 
                                 if (msgpath.Length > 250)
                                 {
-                                    msgpath = exportFolderPath + StringTable.StringDecoder.GetString(822) + vFullName.Substring(0, 50) + StringTable.StringDecoder.GetString(1784) + rowCount.ToString() + StringTable.StringDecoder.GetString(4632);
+                                    msgpath = exportFolderPath + StringTable.StringDecoder.GetString(822) + vFullName.Substring(0, Math.Min(50, vFullName.Length)) + StringTable.StringDecoder.GetString(1784) + rowCount.ToString() + StringTable.StringDecoder.GetString(4632);
                                 }
 
                                 // Same mapping and order as the other two contact branches.
@@ -653,8 +662,8 @@ namespace PelteTor
                                     contact.PhysicalAddresses.HomeAddress.PostalCode = txtHomezip;
                                 if (txtHomecountry != "")
                                     contact.PhysicalAddresses.HomeAddress.Country = txtHomecountry;
-                                if (txtbirthday != "")
-                                    contact.Events.Birthday = DateTime.Parse(txtbirthday);
+                                if (txtbirthday != "" && DateTime.TryParse(txtbirthday, out DateTime birthday))
+                                    contact.Events.Birthday = birthday;
                                 if (txtemail != "")
                                     contact.ElectronicAddresses.Email1.DisplayName = txtemail;
                                 if (txtemail1answame != "")
@@ -665,8 +674,8 @@ namespace PelteTor
                                     contact.Telephones.TtyTddPhoneNumber = txtTDDPhone1;
                                 if (txtPager != "")
                                     contact.Telephones.PagerTelephoneNumber = txtPager;
-                                if (txtanniversary != "")
-                                    contact.Events.WeddingAnniversary = DateTime.Parse(txtanniversary);
+                                if (txtanniversary != "" && DateTime.TryParse(txtanniversary, out DateTime anniversary))
+                                    contact.Events.WeddingAnniversary = anniversary;
                                 if (txtMiddleinitial != "")
                                     contact.NameInfo.Initials = txtMiddleinitial;
                                 if (txtlastname != "")

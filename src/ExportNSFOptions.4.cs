@@ -32,8 +32,8 @@ namespace PelteTor {
 
         /// <summary>
         /// Builds a multipart/mixed message and writes it to filePath. Each section (recipients,
-        /// senders, date, headers, attachments, body, save) has its own catch, so a failure in one
-        /// only drops that section and the rest still runs.
+        /// senders, date, headers, attachments, body) has its own catch, so a failure in one only
+        /// drops that section and the rest still runs; a failed save is shown and gives "".
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private string WriteMessageFile(string filePath, string date, string body, string bodyFormat, string attachments, string from, string fromAddress, string to, string subject, object headerValues)
@@ -44,7 +44,7 @@ namespace PelteTor {
                 Mime mime = new Mime(); MimeEntity mainEntity = mime.MainEntity; mainEntity.To = new AddressList();
 
                 // Add the addresses into a list
-                to.Trim();
+                to = to.Trim();
                 try
                 {
                     // When to is empty the list created above stays empty, so the To field exists
@@ -84,7 +84,7 @@ namespace PelteTor {
                 }
                 catch { }
                 // Add the addresses into a list
-                if ((from != (""))) { try { mainEntity.From = new AddressList(); from.Trim(); string[] senders = System.Text.RegularExpressions.Regex.Split(from, (StringTable.StringDecoder.st6WfI50bB(4644))); foreach (var sender in senders) { if ((sender != (""))) { string[] senderParts = System.Text.RegularExpressions.Regex.Split(sender, (StringTable.StringDecoder.st6WfI50bB(4650))); int senderPartCount = (0); senderPartCount = senderParts.Length; if ((senderPartCount) == (1)) { mainEntity.From.Add(new MailboxAddress(sender)); } else { string senderName = (""); string senderAddress = (""); if ((senderPartCount) > (1)) { senderName = senderParts[(0)]; senderName = senderName.Replace((StringTable.StringDecoder.st6WfI50bB(822)), ("")); senderName = senderName.Replace((StringTable.StringDecoder.st6WfI50bB(4616)), ("")); senderAddress = senderParts[(1)]; string cleanedSenderAddress = senderAddress.Replace((StringTable.StringDecoder.st6WfI50bB(4656)), (StringTable.StringDecoder.st6WfI50bB(4662))); senderAddress = cleanedSenderAddress; } else { } if ((senderName) == (senderAddress)) { mainEntity.From.Add(new MailboxAddress(senderName)); } else { mainEntity.From.Add(new MailboxAddress(senderName, senderAddress)); } } } else { } } } catch { } }
+                if ((from != (""))) { try { mainEntity.From = new AddressList(); from = from.Trim(); string[] senders = System.Text.RegularExpressions.Regex.Split(from, (StringTable.StringDecoder.st6WfI50bB(4644))); foreach (var sender in senders) { if ((sender != (""))) { string[] senderParts = System.Text.RegularExpressions.Regex.Split(sender, (StringTable.StringDecoder.st6WfI50bB(4650))); int senderPartCount = (0); senderPartCount = senderParts.Length; if ((senderPartCount) == (1)) { mainEntity.From.Add(new MailboxAddress(sender)); } else { string senderName = (""); string senderAddress = (""); if ((senderPartCount) > (1)) { senderName = senderParts[(0)]; senderName = senderName.Replace((StringTable.StringDecoder.st6WfI50bB(822)), ("")); senderName = senderName.Replace((StringTable.StringDecoder.st6WfI50bB(4616)), ("")); senderAddress = senderParts[(1)]; string cleanedSenderAddress = senderAddress.Replace((StringTable.StringDecoder.st6WfI50bB(4656)), (StringTable.StringDecoder.st6WfI50bB(4662))); senderAddress = cleanedSenderAddress; } else { } if ((senderName) == (senderAddress)) { mainEntity.From.Add(new MailboxAddress(senderName)); } else { mainEntity.From.Add(new MailboxAddress(senderName, senderAddress)); } } } else { } } } catch { } }
                 if (date != null)
                 {
                     // DateTime.Parse follows the current culture. Text it cannot read leaves Date
@@ -174,11 +174,9 @@ namespace PelteTor {
                 }
                 catch { }
                 // Save the file
-                try { mime.ToFile(filePath); } catch { }
+                try { mime.ToFile(filePath); } catch (Exception ex) { MessageBox.Show(ex.Message); return ""; }
             }
             catch { }
-            // The path is returned unchanged even when nothing was written, so the return value
-            // does not signal success.
             return filePath;
         }
 

@@ -19,6 +19,9 @@ namespace PelteTor
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ExportViewAsMails(string viewName)
         {
+            // The writer is opened only for the combined-file format, so it stays null for every
+            // other format. The cancel path, the end of the loop and the error path close it.
+            StreamWriter sw = null;
             try
             {
 
@@ -73,10 +76,6 @@ namespace PelteTor
                             messageList.EnsureVisible(messageList.GetItemCount() - 1);
                         }
                     }
-
-                    // The writer is opened only for the combined-file format, so it stays null for
-                    // every other format. Both the cancel path and the end of the loop close it.
-                    StreamWriter sw = null;
 
                     if (exportFormat == StringTable.StringDecoder.Decode(408))
                     {
@@ -242,9 +241,9 @@ namespace PelteTor
                                         try
                                         {
                                             // For a body item with no MIME entity, the item's
-                                            // values text goes to body2, which becomes the
-                                            // fallback body.
-                                            body2 = result.Values.ToString();
+                                            // text goes to body2, which becomes the fallback
+                                            // body.
+                                            body2 = result.Text;
                                         }
                                         catch
                                         {
@@ -397,7 +396,7 @@ namespace PelteTor
                             // becomes folder + 50 characters + separator + row number + extension.
                             if (emlpath.Length > 250)
                             {
-                                emlpath = exportFolderPath + StringTable.StringDecoder.Decode(822) + RemoveSpecialCharacters(subject).Substring(0, 50) + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(6306);
+                                emlpath = exportFolderPath + StringTable.StringDecoder.Decode(822) + RemoveSpecialCharacters(subject).Substring(0, Math.Min(50, RemoveSpecialCharacters(subject).Length)) + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(6306);
                             }
 
                             WriteMessageFile(emlpath, fromDate, res, tempString, emlAttachments, senderDisplayName, senderEmailAddress, recipientsNames, subject, receivedTime);
@@ -416,7 +415,7 @@ namespace PelteTor
 
                             if (emlpath.Length > 250)
                             {
-                                emlpath = exportFolderPath + StringTable.StringDecoder.Decode(822) + eSubject.Substring(0, 50) + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(6306);
+                                emlpath = exportFolderPath + StringTable.StringDecoder.Decode(822) + eSubject.Substring(0, Math.Min(50, eSubject.Length)) + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(6306);
                             };
 
                             // For this format each message is first written as a temp file, read
@@ -481,7 +480,7 @@ namespace PelteTor
 
                             if (msgPath.Length > 250)
                             {
-                                msgPath = exportFolderPath + StringTable.StringDecoder.Decode(822) + ExportPath.Substring(0, 50) + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(6358);
+                                msgPath = exportFolderPath + StringTable.StringDecoder.Decode(822) + ExportPath.Substring(0, Math.Min(50, ExportPath.Length)) + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(6358);
                             }
 
                             try
@@ -592,15 +591,14 @@ namespace PelteTor
                                     }
                                 }
 
-                                // Saved in EMLX form. Any failure while parsing or saving is
-                                // swallowed, so this message produces no file and the loop goes
-                                // on.
+                                // Saved in EMLX form. A failure while parsing or saving is shown,
+                                // this message produces no file and the loop goes on.
                                 msg.Save(msgPath, Aspose.Email.SaveOptions.CreateSaveOptions(Aspose.Email.MailMessageSaveType.EmlxFormat));
 
                             }
-                            catch
+                            catch (Exception ex)
                             {
-
+                                MessageBox.Show(ex.Message);
                             }
 
                             statusLabel.Invoke(new MethodInvoker(() =>
@@ -622,7 +620,7 @@ namespace PelteTor
 
                             if (msgPath.Length > 250)
                             {
-                                msgPath = exportFolderPath + StringTable.StringDecoder.Decode(822) + ExportPath.Substring(0, 50) + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(6388);
+                                msgPath = exportFolderPath + StringTable.StringDecoder.Decode(822) + ExportPath.Substring(0, Math.Min(50, ExportPath.Length)) + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(6388);
                             }
 
                             try
@@ -728,9 +726,9 @@ namespace PelteTor
                                 msg.Save(msgPath, Aspose.Email.SaveOptions.CreateSaveOptions(Aspose.Email.MailMessageSaveType.HtmlFormat));
 
                             }
-                            catch
+                            catch (Exception ex)
                             {
-
+                                MessageBox.Show(ex.Message);
                             }
 
                             statusLabel.Invoke(new MethodInvoker(() =>
@@ -752,7 +750,7 @@ namespace PelteTor
 
                             if (msgPath.Length > 250)
                             {
-                                msgPath = exportFolderPath + StringTable.StringDecoder.Decode(822) + ExportPath.Substring(0, 50) + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(1790);
+                                msgPath = exportFolderPath + StringTable.StringDecoder.Decode(822) + ExportPath.Substring(0, Math.Min(50, ExportPath.Length)) + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(1790);
                             }
                             try
                             {
@@ -857,9 +855,9 @@ namespace PelteTor
                                 msg.Save(msgPath, Aspose.Email.SaveOptions.DefaultMsgUnicode);
 
                             }
-                            catch
+                            catch (Exception ex)
                             {
-
+                                MessageBox.Show(ex.Message);
                             }
 
                             statusLabel.Invoke(new MethodInvoker(() =>
@@ -914,6 +912,10 @@ namespace PelteTor
                 // such as opening the view or the shared writer, ends the export and is shown to
                 // the user.
                 MessageBox.Show(ex.Message.ToString());
+                if (sw != null)
+                {
+                    sw.Close();
+                }
             }
 
         }

@@ -231,11 +231,11 @@ namespace PelteTor
                         else if (tempmime.BodyText != null)
                         {
                             // Text that has no HTML part but contains a closing-tag marker is
-                            // stored as RTF rather than plain text, so the test only decides which
-                            // body type the text is passed as.
+                            // markup, stored as HTML rather than plain text, so the test only
+                            // decides which body type the text is passed as.
                             if (tempmime.BodyText.Contains("</"))
                             {
-                                msg.SetBodyContent(tempmime.BodyText, BodyContentType.Rtf);
+                                msg.SetBodyContent(tempmime.BodyText, BodyContentType.Html);
                             }
                             else
                             {
@@ -382,24 +382,22 @@ namespace PelteTor
             DialogResult result = MessageBox.Show(DecodeBase64Text("V291bGQgeW91IGxpa2UgdG8gU3RvcCB0aGUgQ29udmVyc2lvbiBQcm9jZXNz"), DecodeBase64Text("Q29udmVydGVy"), MessageBoxButtons.YesNo);
             if (result == DialogResult.Yes)
             {
-                // The cancel flag is set before the thread is touched, so the flag is already set
-                // even if suspending fails.
+                // The cancel flag is set before the thread is looked at; the worker reads it at
+                // its next check.
                 cancelRequested = 1;
                 try
                 {
-                    // A worker that is still alive, running or waiting on the form, is suspended,
-                    // so it touches the form no more once it is closed.
+                    // A worker that is still alive stops at that check and then closes the form
+                    // itself, so the form stays open for its last updates.
                     if (exportThread != null && exportThread.IsAlive)
                     {
-                        exportThread.Suspend();
-                        exportThreadStart = null;
+                        return;
                     }
                 }
                 catch
                 {
                 }
-                // The form closes after a confirmed cancel; closing runs the same thread check
-                // again in the closing handler.
+                // With no worker running, the form closes at once after a confirmed cancel.
                 Close();
             }
         }
@@ -408,10 +406,12 @@ namespace PelteTor
         {
             try
             {
+                // While a worker is alive the form stays open: the worker is asked to stop, and it
+                // closes the form itself once it has.
                 if (exportThread != null && exportThread.IsAlive)
                 {
-                    exportThread.Suspend();
-                    exportThreadStart = null;
+                    cancelRequested = 1;
+                    e.Cancel = true;
                 }
             }
             catch

@@ -271,9 +271,9 @@ namespace PelteTor
 
 		private void ComputeSizeLimitBytes()
 		{
-			// Megabytes to bytes in int arithmetic: 10 gives 10485760; 2048 or more exceeds
-			// Int32.MaxValue and wraps, and non-numeric text throws FormatException.
-			maxSizeBytes = Convert.ToInt32(numberTextBox.Text) * 1024 * 1024;
+			// Megabytes to bytes in long arithmetic: 10 gives 10485760 and 2048 gives 2147483648;
+			// non-numeric text throws FormatException.
+			maxSizeBytes = Convert.ToInt32(numberTextBox.Text) * 1024L * 1024;
 		}
 
 		private void ResetStartButtonText()

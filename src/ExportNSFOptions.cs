@@ -28,7 +28,7 @@ namespace PelteTor
         private string pstFileName;
         private string pstFilePath;
         private int cancelRequested;
-        private int maxSizeBytes;
+        private long maxSizeBytes;
         private string exportFolderPath;
         private StreamWriter logWriter;
         private PersonalStorage pstStorage;
@@ -197,9 +197,10 @@ namespace PelteTor
                     }
                     try
                     {
-                        // A previous worker is suspended rather than ended, so at most one worker
-                        // runs its loop and the old one keeps its state.
-                        if (exportThread != null)
+                        // A previous worker that is still alive is suspended rather than ended, so
+                        // at most one worker runs its loop and the old one keeps its state; one
+                        // that has ended is left as it is.
+                        if (exportThread != null && exportThread.IsAlive)
                         {
                             // Thread.Suspend is marked obsolete by the framework, and suspending a
                             // thread that holds a lock can stall other threads waiting on it.
@@ -304,9 +305,12 @@ namespace PelteTor
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                System.Windows.Forms.MessageBox.Show(ex.Message);
+                // A storage that could not be made is not kept, and the failure goes to the
+                // caller, which ends the export.
+                pstStorage = null;
+                throw;
             }
         }
 
@@ -437,6 +441,13 @@ namespace PelteTor
 
             }
             catch (ThreadAbortException) { }
+            // A failure outside the per-view handlers, such as an output file that cannot be
+            // made, is shown and ends the worker, as a failed first file does above.
+            catch (Exception ex)
+            {
+                System.Windows.Forms.MessageBox.Show(ex.Message);
+                return;
+            }
             // On cancel the button and progress bar are reset and the form closes; the other
             // controls are not enabled again.
             if (cancelRequested == 1)
@@ -445,8 +456,10 @@ namespace PelteTor
                 this.exportProgressBar.Invoke(new MethodInvoker(ResetProgressBar));
                 System.Windows.Forms.MessageBox.Show(StringTable.StringDecoder.st6WfI50bB(1028), StringTable.StringDecoder.st6WfI50bB(1068));
 
-                // Close is called from the worker thread here, not through Invoke.
-                this.Close();
+                // The worker lets go of the form, so the closing handler lets this close through,
+                // and closes it on the UI thread through Invoke.
+                exportThread = null;
+                this.Invoke(new MethodInvoker(Close));
             }
             else
             {

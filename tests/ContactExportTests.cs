@@ -15,7 +15,7 @@ namespace PelteTor.Tests
         private void Contacts(string annBirthday = "1980-05-17")
         {
             XElement view = Db.View("Contacts1410");
-            Document(view, Item("3860", "Ann Smith"), Item("4352", "Ann"), Item("4164", "Smith"), Item("3328", "Acme"),
+            Document(view, Item("3860", "Ann Smith"), Item("4352", "Ann"), Item("4164", "Smith"), Item("3328", "Acme"), Item("3354", "Lead 4616Ops4616"),
                 Item("3834", "ann@example.com"), Item("3802", annBirthday), Item("1764", "card.txt"), Attachment("card.txt", Encoding.ASCII.GetBytes("data of card.txt")));
             Document(view, Item("3860", "Bob Jones"), Item("4352", "Bob"), Item("4164", "Jones"), Item("3328", "Initech"));
         }
@@ -33,6 +33,8 @@ namespace PelteTor.Tests
             Assert.Equal(53, ann.Length);
             Assert.Equal(new[] { "4616", "Acme", "1980-05-17", "ann@example.com", "Ann Smith", "Smith", "Ann", "4616" },
                 new[] { ann[0], ann[1], ann[21], ann[23], ann[24], ann[36], ann[44], ann[52] });
+            // The quote piece inside a value is doubled, so the value stays one quoted field.
+            Assert.Equal("Lead 46164616Ops46164616", ann[2]);
             Assert.Equal("Initech", lines[2].Split(new[] { "4622" }, StringSplitOptions.None)[1]);
         }
 
@@ -72,14 +74,17 @@ namespace PelteTor.Tests
         }
 
         [Fact]
-        public void ContactWhoseDateDoesNotParseIsLeftOutAndReported()
+        public void ContactWhoseDateDoesNotParseIsExportedWithoutIt()
         {
             Contacts("sometime in May");
 
             string[] files = Export(VCard);
 
-            Assert.Contains("822Bob Jones17842", Assert.Single(files));
-            Assert.Contains(Assert.Throws<FormatException>(() => DateTime.Parse("sometime in May")).Message, Boxes.Seen);
+            Assert.Equal(2, files.Length);
+            string ann = File.ReadAllText(Assert.Single(files, f => f.Contains("822Ann Smith17841")));
+            Assert.Contains("N:Smith;Ann;;;", ann);
+            Assert.DoesNotContain("BDAY", ann);
+            Assert.Equal(new[] { "674", "1082" }, Boxes.Seen);
         }
     }
 }

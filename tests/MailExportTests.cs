@@ -100,6 +100,8 @@ namespace PelteTor.Tests
             XElement inbox = notes.View("Inbox");
             Mail(inbox, "Hello", "Carl Diaz4650carl@example.org", "Ann Lee4650ann@example.org", "4764", "<p>Hi Ann</p>", "notes.txt");
             Mail(inbox, "Second", "carl@example.org", "bob@example.org", "6050", "plain words");
+            // A body item that is no MIME entity gives its text.
+            NotesFile.Document(inbox, NotesFile.Item("6072", "Third"), NotesFile.Item("1752", "typed words"));
             OpenDialog();
             using (MessageBoxes boxes = new MessageBoxes())
             {
@@ -107,7 +109,8 @@ namespace PelteTor.Tests
                 Assert.Contains("674", boxes.Seen);
             }
             string[] files = Written("6306");
-            Assert.Equal(2, files.Length);
+            Assert.Equal(3, files.Length);
+            Assert.Equal("typed words", Mime.Parse(files.Single(f => f.Contains("Third"))).BodyText.Trim());
             Mime first = Mime.Parse(files.Single(f => f.Contains("Hello")));
             Assert.Equal("Hello", first.MainEntity.Subject);
             Assert.Equal("carl@example.org", first.MainEntity.From[0].EmailAddress);
@@ -126,6 +129,23 @@ namespace PelteTor.Tests
             Assert.Equal("13160", Ui.Get<Button>(dialog, "exportButton").Text);
             Assert.True(Ui.Get<Button>(dialog, "browseButton2").Enabled);
             Assert.True(Ui.Get<TextBox>(dialog, "numberTextBox").Enabled);
+        }
+
+        [Fact]
+        public void EmlExportShowsAMessageItCannotWriteAndGoesOn()
+        {
+            XElement inbox = notes.View("Inbox");
+            Mail(inbox, "Hello", "a@example.org", "b@example.org", "6050", "one");
+            Mail(inbox, "Second", "a@example.org", "b@example.org", "6050", "two");
+            OpenDialog();
+            // A folder stands where the first message's file goes.
+            Directory.CreateDirectory((output + "82225018Inbox").Replace("974", "") + "822Hello178416306");
+            using (MessageBoxes boxes = new MessageBoxes())
+            {
+                RunToEnd("420", boxes);
+                Assert.Contains(boxes.Seen, text => text.Contains("822Hello17841"));
+            }
+            Assert.Contains("822Second17842", Written("6306").Single());
         }
 
         [Fact]
@@ -180,22 +200,20 @@ namespace PelteTor.Tests
             {
                 Start("420");
                 Ui.PumpUntil(() => Written("6306").Length > 0);
+                System.Threading.Thread worker = Ui.Get<System.Threading.Thread>(dialog, "exportThread");
                 Ui.Get<Button>(dialog, "browseButton").PerformClick();
                 Assert.Contains(NotesFile.Named("V291bGQgeW91IGxpa2UgdG8gU3RvcCB0aGUgQ29udmVyc2lvbiBQcm9jZXNz"), boxes.Seen);
-                Assert.True(dialog.IsDisposed);
                 Assert.Equal(1, Ui.Get<int>(dialog, "cancelRequested"));
+                // The worker stops at its next check, tells so and closes the dialog; it ends,
+                // so nothing is left to keep the program from exiting.
+                Ui.PumpUntil(() => dialog.IsDisposed && !worker.IsAlive);
+                Assert.Contains("1028", boxes.Seen);
                 int written = Written("6306").Length;
                 System.Threading.Thread.Sleep(500);
                 Application.DoEvents();
                 Assert.Equal(written, Written("6306").Length);
                 Assert.True(written < 30);
                 Assert.DoesNotContain("1082", boxes.Seen);
-                // The code suspends the worker rather than ending it; end it so the run can exit.
-                System.Threading.Thread worker = Ui.Get<System.Threading.Thread>(dialog, "exportThread");
-#pragma warning disable 618
-                worker.Abort();
-#pragma warning restore 618
-                Ui.WaitForThread(dialog, "exportThread");
             }
         }
 

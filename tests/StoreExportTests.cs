@@ -42,8 +42,9 @@ namespace PelteTor.Tests
             Directory.Delete(outRoot, true);
         }
 
-        /// <summary>Exports every view of the database in the format chosen by its caption; gives the files written beside the output folder.</summary>
-        protected string[] Export(string format, string splitMegabytes = null)
+        /// <summary>Exports every view of the database in the format chosen by its caption, to an
+        /// output folder in the given subfolder; gives the files written beside the output folder.</summary>
+        protected string[] Export(string format, string splitMegabytes = null, string subfolder = "")
         {
             string path = Db.Save();
             using (PelteTor main = new PelteTor())
@@ -61,14 +62,15 @@ namespace PelteTor.Tests
                         Ui.Get<CheckBox>(options, "appendCounterCheckBox").Checked = true;
                         Ui.Get<TextBox>(options, "numberTextBox").Text = splitMegabytes;
                     }
-                    string output = Path.Combine(Directory.CreateDirectory(outRoot).FullName, "out");
+                    string output = Path.Combine(Directory.CreateDirectory(outRoot).FullName, subfolder, "out");
                     Ui.Set(options, "outputFolder", output);
                     Ui.Get<TextBox>(options, "folderPathTextBox").Text = output;
                     Ui.Get<Button>(options, "exportButton").PerformClick();
                     Ui.WaitForThread(options, "exportThread");
                 }
             }
-            return Directory.GetFiles(outRoot).OrderBy(f => f, StringComparer.Ordinal).ToArray();
+            string parent = Path.Combine(outRoot, subfolder);
+            return Directory.Exists(parent) ? Directory.GetFiles(parent).OrderBy(f => f, StringComparer.Ordinal).ToArray() : new string[0];
         }
 
         protected static XElement Entry(XElement view, string subject, string attachment, params XElement[] items)
@@ -167,7 +169,7 @@ namespace PelteTor.Tests
         public void CalendarAndTaskViewsGiveItemsWithTheirAttachments(string viewName, string format)
         {
             XElement view = Db.View(viewName);
-            Entry(view, "Review", "agenda.txt", Item("1640", "2024-03-15 10:00"), Item("1802", "2024-03-15 11:30"), Item("1670", "2024-03-20 17:00"), Item("1602", "Room 4"));
+            Entry(view, "Review", "agenda.txt", Item("1640", "2024-03-15 10:00"), Item("1802", "2024-03-15 11:30"), Item("1670", "2024-03-20 17:00"), Item("1602", "Room 4"), Item("1752", "Bring the slides"));
             Entry(view, "Follow-up", null, Item("1640", "2024-03-18 09:00"));
 
             string[] files = Export(format);
@@ -191,12 +193,45 @@ namespace PelteTor.Tests
                 Assert.Equal(new DateTime(2024, 3, 15, 10, 0, 0), review.Appointment.Start);
                 Assert.Equal(new DateTime(2024, 3, 15, 11, 30, 0), review.Appointment.End);
                 Assert.Equal("Room 4", review.Appointment.Location);
+                Assert.Equal("Bring the slides", review.BodyText.Trim());
             }
             else
             {
                 Assert.Equal(new DateTime(2024, 3, 15, 10, 0, 0), review.Task.StartDate);
                 Assert.Equal(new DateTime(2024, 3, 20, 17, 0, 0), review.Task.DueDate);
             }
+        }
+
+        // Past 250 characters a file name is rebuilt with its subject cut to 50 characters; a
+        // shorter subject is kept whole.
+        [Theory]
+        [InlineData("Inbox")]
+        [InlineData("Calendar840")]
+        [InlineData("Tasks1556")]
+        [InlineData("Contacts1410")]
+        public void LongOutputPathKeepsAShortSubjectWhole(string viewName)
+        {
+            XElement view = Db.View(viewName);
+            Entry(view, "Review", null, Item("3860", "Review"));
+            Entry(view, "Plan", null, Item("3860", "Plan"));
+
+            string[] files = Export(Msg, null, new string('l', 120) + Path.DirectorySeparatorChar + new string('m', 120));
+
+            Assert.Equal(2, files.Length);
+            Assert.Single(files, f => f.EndsWith("822Review178411790"));
+            Assert.Empty(Boxes.Seen.Where(b => b != "674" && b != "1082"));
+        }
+
+        [Fact]
+        public void StoreThatCannotBeMadeIsReportedAndEndsTheExport()
+        {
+            Entry(Db.View("Inbox"), "Lunch", null);
+
+            string[] files = Export(Pst, null, "gone");
+
+            Assert.Empty(files);
+            Assert.Contains(Boxes.Seen, b => b.Contains("gone"));
+            Assert.DoesNotContain("1082", Boxes.Seen);
         }
 
         [Fact]
