@@ -83,8 +83,11 @@ namespace PelteTor
                         catch (UnauthorizedAccessException)
                         {
                             // A folder that cannot be read still appears in the tree as a marker
-                            // node, and the scan goes on with its siblings.
-                            parentNode.Nodes.Add(StringTable.StringDecoder.st6WfI50bB(25158));
+                            // node, added on the tree's thread, and the scan goes on with its
+                            // siblings.
+                            MethodInvoker addDenied = delegate { parentNode.Nodes.Add(StringTable.StringDecoder.st6WfI50bB(25158)); };
+                            if (this.folderTree.InvokeRequired) { this.folderTree.Invoke(addDenied); }
+                            else { addDenied(); }
                         }
                     }
                 }
@@ -93,7 +96,9 @@ namespace PelteTor
             {
                 // This catch only applies when the top-level directory itself cannot be listed.
                 // Denied subfolders are handled by the inner catch.
-                parentNode.Nodes.Add(StringTable.StringDecoder.st6WfI50bB(25158));
+                MethodInvoker addDenied = delegate { parentNode.Nodes.Add(StringTable.StringDecoder.st6WfI50bB(25158)); };
+                if (this.folderTree.InvokeRequired) { this.folderTree.Invoke(addDenied); }
+                else { addDenied(); }
             }
         }
 
@@ -110,7 +115,7 @@ namespace PelteTor
             // exception, such as a locked or unreadable file, counts as no match.
             try
             {
-                StreamReader sr = File.OpenText(path);
+                using (StreamReader sr = File.OpenText(path))
                 if (sr != null)
                 {
                     while (!sr.EndOfStream)

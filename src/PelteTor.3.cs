@@ -48,9 +48,10 @@ namespace PelteTor
                     {
                         folderTree.Invoke((System.Windows.Forms.MethodInvoker)(() => 
                         {
-                            // The bar's Maximum is raised only for views with more than 100
-                            // entries; smaller views keep whatever Maximum the bar already had.
-                            if (notesViewCollection.Count > 100)
+                            // The bar's Maximum is raised only for views with more entries than
+                            // it (100 at start, less after a folder of few files); smaller views
+                            // keep whatever Maximum the bar already had.
+                            if (notesViewCollection.Count > progressBar.Maximum)
                             {
                                 progressBar.Maximum = notesViewCollection.Count;
                             }
@@ -59,7 +60,7 @@ namespace PelteTor
                         );
                     } else
                     {
-                        if (notesViewCollection.Count > 100)
+                        if (notesViewCollection.Count > progressBar.Maximum)
                         {
                             progressBar.Maximum = notesViewCollection.Count;
                         }
@@ -234,12 +235,11 @@ namespace PelteTor
 
                                     } else
                                     {
-                                        // With no MIME entity the item's Values are turned into
-                                        // text for the plain body. Any failure leaves the plain
-                                        // text empty.
+                                        // With no MIME entity the item's text is the plain body.
+                                        // Any failure leaves the plain text empty.
                                         try
                                         {
-                                            plaintext = item.Values.ToString();
+                                            plaintext = item.Text;
                                         } catch
                                         {
                                         }
@@ -269,6 +269,9 @@ namespace PelteTor
                         string bcc = "";
                         string dt = "";
                         string strAttStat = "";
+                        // Reset for every entry before the header pass, so attachments never carry
+                        // over from the previous message, even when this entry's lookups fail.
+                        attlist = new System.Collections.Generic.List<AttachmentList>();
 
                         if (notesViewDocument6 != null)
                         {
@@ -314,9 +317,6 @@ namespace PelteTor
                                 }
 
                                 strAttStat = "";
-                                // Reset for every entry, so attachments never carry over from the
-                                // previous message.
-                                attlist = new System.Collections.Generic.List<AttachmentList>();
 
                                 if (docLookup.HasEmbedded)
                                 {
@@ -436,13 +436,17 @@ namespace PelteTor
         
         /// <summary>
         /// Finds the FolderList entry whose node is the selected node, clears the current view and
-        /// collections, and starts a background worker that runs lc3xEnGsVq. All exceptions are
-        /// swallowed.
+        /// collections, and starts a background worker that runs lc3xEnGsVq. While the previous
+        /// worker is still busy, the selection starts nothing. All exceptions are swallowed.
         /// </summary>
         private void OnFolderSelected(object sender, System.Windows.Forms.TreeViewEventArgs e)
         {
             try
             {
+                if (this.backgroundWorker.IsBusy)
+                {
+                    return;
+                }
                 cancelRequested = false;
                 System.Windows.Forms.TreeNode mainNode = this.folderTree.SelectedNode;
                 String gInfo = "";

@@ -310,7 +310,7 @@ namespace PelteTor
         }
         /// <summary>
         /// Records the root node in folderEntries2, fills its children, and then selects and
-        /// expands it. Any exception is swallowed silently.
+        /// expands it. Any exception is shown in a message box.
         /// </summary>
         void PopulateFileSystemNode(string directoryValue, TreeNode parentNode)
         {
@@ -345,8 +345,9 @@ namespace PelteTor
                     folderTree.SelectedNode = Node1;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
 
         }
@@ -514,8 +515,9 @@ namespace PelteTor
                     folderTree.SelectedNode = Node1;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
         }
         /// <summary>
@@ -574,8 +576,10 @@ namespace PelteTor
                         catch (UnauthorizedAccessException)
                         {
                             // GetDirectories only throws at the top of the call, so in practice an
-                            // access failure shows up at line 504 in the recursive call.
-                            parentNode.Nodes.Add("Access Denied");
+                            // access failure shows up in the recursive call.
+                            MethodInvoker addDenied = delegate { parentNode.Nodes.Add("Access Denied"); };
+                            if (this.folderTree.InvokeRequired) { this.folderTree.Invoke(addDenied); }
+                            else { addDenied(); }
                         }
                     }
                 }
@@ -583,8 +587,10 @@ namespace PelteTor
             catch (UnauthorizedAccessException)
             {
                 // An unreadable directory gets a single "Access Denied" child instead of its
-                // subfolders. This call adds the node directly, without Invoke.
-                parentNode.Nodes.Add("Access Denied");
+                // subfolders, added on the tree's thread.
+                MethodInvoker addDenied = delegate { parentNode.Nodes.Add("Access Denied"); };
+                if (this.folderTree.InvokeRequired) { this.folderTree.Invoke(addDenied); }
+                else { addDenied(); }
             }
 
         }

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using Xunit;
 
 namespace PelteTor.Tests
@@ -85,6 +86,35 @@ namespace PelteTor.Tests
 
             AssertRows(Select(archive));
             Assert.Same(archive, Ui.Get<clsFolderList>(main, "rootFolders").TreeNode);
+        }
+
+        [Fact]
+        public void ViewWithMoreEntriesThanTheFolderBeforeHadFilesIsListedWhole()
+        {
+            Open(true);
+            Select(Tree.Nodes[0].Nodes.Cast<TreeNode>().Single());
+            NotesFile notes = new NotesFile();
+            XElement view = notes.View("1506");
+            for (int n = 0; n < 7; n++)
+            {
+                NotesFile.Document(view);
+            }
+            try
+            {
+                using (MessageBoxes boxes = new MessageBoxes())
+                {
+                    Ui.Call(main, "OpenDatabase", notes.Save());
+                    Ui.WaitForThread(main, "loadThread");
+                    Tree.SelectedNode = Tree.Nodes.Cast<TreeNode>().Single(n => n.Text == "mail.nsf").Nodes.Cast<TreeNode>().Single(n => n.Text == "1506");
+                    Ui.PumpUntil(() => !Ui.Get<BackgroundWorker>(main, "backgroundWorker").IsBusy);
+                    Assert.Equal(7, Ui.Get<Paravit.FastObjectListView>(main, "messageListView").GetItemCount());
+                    Assert.Empty(boxes.Seen);
+                }
+            }
+            finally
+            {
+                Directory.Delete(notes.Folder, true);
+            }
         }
 
         [Fact]

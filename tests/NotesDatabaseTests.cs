@@ -142,6 +142,38 @@ namespace PelteTor.Tests
             }
         }
 
+        [Fact]
+        public void SelectingAViewWhileAnotherLoadsListsOneViewOnly()
+        {
+            NotesFile file = new NotesFile();
+            XElement first = file.View("1506");
+            NotesFile.Document(first, NotesFile.Item(Subject, "A1"));
+            NotesFile.Document(first, NotesFile.Item(Subject, "A2"));
+            XElement second = file.View("Work");
+            for (int n = 1; n <= 3; n++)
+            {
+                NotesFile.Document(second, NotesFile.Item(Subject, "B" + n));
+            }
+            try
+            {
+                using (PelteTor form = OpenWindow(file))
+                {
+                    Open(form, file.Save());
+                    TreeView tree = Ui.Get<TreeView>(form, "folderTree");
+                    TreeNodeCollection views = tree.Nodes[0].Nodes;
+                    // The second selection comes while the first view is still being listed.
+                    tree.SelectedNode = views.Cast<TreeNode>().Single(n => n.Text == "1506");
+                    List<MailLinkList> rows = Select(form, views.Cast<TreeNode>().Single(n => n.Text == "25018Work"));
+                    Assert.Equal(new[] { "A1", "A2" }, rows.Select(r => r.szSubject));
+                    Assert.Equal(2, Ui.Get<Paravit.FastObjectListView>(form, "messageListView").GetItemCount());
+                }
+            }
+            finally
+            {
+                Directory.Delete(file.Folder, true);
+            }
+        }
+
         // Excluded names (any view whose lower-cased name contains an excluded entry) are left
         // out; a standard name (exactly equal to one) stays at the top; a name holding the marker
         // nests under Inbox without it; any other name takes the prefix.
@@ -186,16 +218,18 @@ namespace PelteTor.Tests
         }
 
         // A MIME body (single part, not quoted-printable) gives the html or plain text as stored;
-        // a rich text body has no MIME entity, leaves the html body empty and gives its text.
+        // a rich text or text body has no MIME entity, leaves the html body empty and gives its text.
         [Theory]
         [InlineData("html", "<p>Hi there</p>", "")]
         [InlineData("plain", "", "Hi there")]
         [InlineData(null, "", "Hi there")]
+        [InlineData("values", "", "Hi there")]
         public void BodyIsReadFromMimeOrFromItemValues(string subtype, string body, string plainbody)
         {
             NotesFile file = new NotesFile();
             string text = subtype == "html" ? "<p>Hi there</p>" : "Hi there";
             NotesFile.Document(file.View("1506"), NotesFile.Item(Subject, "S"), subtype == null ? new XElement("item", new XAttribute("name", Body), text)
+                : subtype == "values" ? NotesFile.Item(Body, text)
                 : NotesFile.MimeItem(Body, "Content-Type: text/" + subtype + "; charset=us-ascii\n\n" + text));
             try
             {
