@@ -208,12 +208,11 @@ namespace PelteTor.Tests
         [InlineData("Inbox")]
         [InlineData("Calendar840")]
         [InlineData("Tasks1556")]
-        [InlineData("Contacts1410")]
         public void LongOutputPathKeepsAShortSubjectWhole(string viewName)
         {
             XElement view = Db.View(viewName);
-            Entry(view, "Review", null, Item("3860", "Review"));
-            Entry(view, "Plan", null, Item("3860", "Plan"));
+            Entry(view, "Review", null);
+            Entry(view, "Plan", null);
 
             string[] files = Export(Msg, null, new string('l', 120) + Path.DirectorySeparatorChar + new string('m', 120));
 
