@@ -387,8 +387,8 @@ namespace PelteTor
                 cancelRequested = 1;
                 try
                 {
-                    // A worker that is still alive stops at that check and then closes the form
-                    // itself, so the form stays open for its last updates.
+                    // A worker that is still alive stops at that check and closes the form itself
+                    // as its last step, so the form stays open for its last updates.
                     if (exportThread != null && exportThread.IsAlive)
                     {
                         return;

@@ -331,6 +331,17 @@ namespace PelteTor
 			exportProgressBar.Value = 0;
 		}
 
+		private void CloseIfStopRequested()
+		{
+			// The worker's last step, on the UI thread: the form is let go of, so a stop confirmed
+			// before this closes the form here and one confirmed after it closes the form at once.
+			exportThread = null;
+			if (cancelRequested == 1)
+			{
+				Close();
+			}
+		}
+
 		private void AddPendingItemToList()
 		{
 			// Nothing is added while no item is pending, so repeated calls before a new item is

@@ -456,10 +456,8 @@ namespace PelteTor
                 this.exportProgressBar.Invoke(new MethodInvoker(ResetProgressBar));
                 System.Windows.Forms.MessageBox.Show(StringTable.StringDecoder.st6WfI50bB(1028), StringTable.StringDecoder.st6WfI50bB(1068));
 
-                // The worker lets go of the form, so the closing handler lets this close through,
-                // and closes it on the UI thread through Invoke.
-                exportThread = null;
-                this.Invoke(new MethodInvoker(Close));
+                // The form is closed on the UI thread through Invoke.
+                this.Invoke(new MethodInvoker(CloseIfStopRequested));
             }
             else
             {
@@ -477,6 +475,9 @@ namespace PelteTor
                 folderPathTextBox.Invoke(new MethodInvoker(EnableOutputFolderBox));
                 browseButton2.Invoke(new MethodInvoker(EnableBrowseButton));
                 exportProgressBar.Invoke(new MethodInvoker(ClearProgressBar));
+                // A stop confirmed after the check above, or a close asked for while the worker
+                // finished, closes the form now.
+                this.Invoke(new MethodInvoker(CloseIfStopRequested));
             }
         }
 

@@ -139,7 +139,7 @@ namespace PelteTor.Tests
             Mail(inbox, "Second", "a@example.org", "b@example.org", "6050", "two");
             OpenDialog();
             // A folder stands where the first message's file goes.
-            Directory.CreateDirectory((output + "82225018Inbox").Replace("974", "") + "822Hello178416306");
+            Directory.CreateDirectory(output + "82225018Inbox822Hello178416306");
             using (MessageBoxes boxes = new MessageBoxes())
             {
                 RunToEnd("420", boxes);
@@ -193,7 +193,7 @@ namespace PelteTor.Tests
             XElement inbox = notes.View("Inbox");
             for (int n = 0; n < 30; n++)
             {
-                Mail(inbox, "Mail" + n, "a@example.org", "b@example.org", "4764", new string('x', 200000));
+                Mail(inbox, "Mail" + n, "a@example.org", "b@example.org", "4764", new string('x', 2000000));
             }
             OpenDialog();
             using (MessageBoxes boxes = new MessageBoxes { Answer = DialogResult.Yes })

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Xml.Linq;
 
 namespace PelteTor.Tests
@@ -10,7 +11,8 @@ namespace PelteTor.Tests
     internal sealed class NotesFile
     {
         private readonly XElement database = new XElement("database");
-        public readonly string Folder = Path.Combine(Path.GetTempPath(), "pt-" + Guid.NewGuid().ToString("N"));
+        // Letters only: the export strips string-table pieces such as "974" from its whole path.
+        public readonly string Folder = Path.Combine(Path.GetTempPath(), "pt-" + new string(Guid.NewGuid().ToString("N").Select(c => (char)('g' + c % 16)).ToArray()));
 
         public NotesFile()
         {
