@@ -388,15 +388,16 @@ namespace PelteTor
                         string emlpath;
                         if (exportFormat == StringTable.StringDecoder.Decode(0))
                         {
+                            string eSubject = RemoveSpecialCharacters(subject);
 
-                            emlpath = exportFolderPath + StringTable.StringDecoder.Decode(822) + RemoveSpecialCharacters(subject) + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(6306);
+                            emlpath = exportFolderPath + StringTable.StringDecoder.Decode(822) + eSubject + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(6306);
 
                             // Longer paths fall back to the first 50 characters of the cleaned
                             // subject plus the row suffix. For example, a 300-character path
                             // becomes folder + 50 characters + separator + row number + extension.
                             if (emlpath.Length > 250)
                             {
-                                emlpath = exportFolderPath + StringTable.StringDecoder.Decode(822) + RemoveSpecialCharacters(subject).Substring(0, Math.Min(50, RemoveSpecialCharacters(subject).Length)) + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(6306);
+                                emlpath = exportFolderPath + StringTable.StringDecoder.Decode(822) + eSubject.Substring(0, Math.Min(50, eSubject.Length)) + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(6306);
                             }
 
                             WriteMessageFile(emlpath, fromDate, res, tempString, emlAttachments, senderDisplayName, senderEmailAddress, recipientsNames, subject, receivedTime);

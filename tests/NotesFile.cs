@@ -11,8 +11,14 @@ namespace PelteTor.Tests
     internal sealed class NotesFile
     {
         private readonly XElement database = new XElement("database");
-        // Letters only: the export strips string-table pieces such as "974" from its whole path.
-        public readonly string Folder = Path.Combine(Path.GetTempPath(), "pt-" + new string(Guid.NewGuid().ToString("N").Select(c => (char)('g' + c % 16)).ToArray()));
+        public readonly string Folder = NewTempPath();
+
+        /// <summary>A new path in the temp folder, of letters only: the export strips string-table
+        /// pieces such as "974" from its whole path.</summary>
+        public static string NewTempPath()
+        {
+            return Path.Combine(Path.GetTempPath(), "pt-" + new string(Guid.NewGuid().ToString("N").Select(c => (char)('g' + c % 16)).ToArray()));
+        }
 
         public NotesFile()
         {

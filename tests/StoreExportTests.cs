@@ -26,7 +26,7 @@ namespace PelteTor.Tests
         private protected readonly MessageBoxes Boxes = new MessageBoxes { Answer = DialogResult.OK };
         // Where the output folder lies. The code strips string-table pieces ("974") from the whole
         // export path, so this path holds letters only.
-        private readonly string outRoot = Path.Combine(Path.GetTempPath(), "pt-" + new string(Guid.NewGuid().ToString("N").Select(c => (char)('g' + c % 16)).ToArray()));
+        private readonly string outRoot = NewTempPath();
 
         protected ExportRun()
         {
