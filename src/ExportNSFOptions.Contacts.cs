@@ -13,7 +13,7 @@ namespace PelteTor
         /// </summary>
         private static string EscapeCsvField(string value)
         {
-            return value.Replace(StringTable.StringDecoder.GetString(4616), StringTable.StringDecoder.GetString(4616) + StringTable.StringDecoder.GetString(4616));
+            return value.Replace(StringTable.StringDecoder.Decode(4616), StringTable.StringDecoder.Decode(4616) + StringTable.StringDecoder.Decode(4616));
         }
 
         /// <summary>
@@ -27,7 +27,7 @@ namespace PelteTor
                 string csv_data = "";
                 // Only the delimited-file format writes to this path; the other formats build one
                 // path per contact inside the loop.
-                string _nameOfFile = exportFolderPath + StringTable.StringDecoder.GetString(1828);
+                string _nameOfFile = exportFolderPath + StringTable.StringDecoder.Decode(1828);
 
                 // With no open database, nothing is exported and no message is shown.
                 if (database != null)
@@ -55,13 +55,13 @@ namespace PelteTor
                     // output file is opened only for this format and is closed only for it after
                     // the loop. An exportFormat that matches none of the branches writes nothing
                     // per row, but the progress bar still advances.
-                    if (exportFormat == StringTable.StringDecoder.GetString(626))
+                    if (exportFormat == StringTable.StringDecoder.Decode(626))
                     {
                         // StreamWriter(path) creates the file or overwrites an existing one of the
                         // same name.
                         OutputFile = new StreamWriter(_nameOfFile);
 
-                        csv_data = StringTable.StringDecoder.GetString(1856);
+                        csv_data = StringTable.StringDecoder.Decode(1856);
                         // The header ends with Environment.NewLine, the same ending every data row
                         // gets.
                         csv_data = csv_data + Environment.NewLine;
@@ -74,7 +74,7 @@ namespace PelteTor
                     // When SoftwareAs equals the value at 3294, at most 30 entries are exported: a
                     // view of 45 entries gives 30 rows, one of 12 gives 12. Any other SoftwareAs
                     // exports every entry.
-                    if (SoftwareAs == StringTable.StringDecoder.GetString(3294))
+                    if (SoftwareAs == StringTable.StringDecoder.Decode(3294))
                     {
                         if (collection.Count > 30)
                         {
@@ -181,135 +181,135 @@ namespace PelteTor
                                 {
                                     // _body only reaches the contact outputs; the delimited row
                                     // built below has no column for it.
-                                    _body = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(1752)));
+                                    _body = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(1752)));
                                     // In every edition except the one matching the value at 662,
                                     // demoContenetText is put in front of the body text.
-                                    if (SoftwareAs != StringTable.StringDecoder.GetString(662))
+                                    if (SoftwareAs != StringTable.StringDecoder.Decode(662))
                                         _body = demoContenetText + _body;
-                                    txtAbbreviation = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3306)));
-                                    txtCompanyName = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3328)));
+                                    txtAbbreviation = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3306)));
+                                    txtCompanyName = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3328)));
 
-                                    txtJobTitle = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3354)));
-                                    txtDepartment = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3374)));
-                                    txtAddress = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(1602)));
-                                    txtNotes = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3398)));
-                                    txtCsvField1 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3416)));
-                                    txtCsvField2 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3438)));
-                                    txtspouse = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3456)));
-                                    txtchildren = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3472)));
-                                    txtBusinessPhone = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3492)));
-                                    txtBusinessFax = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3530)));
-                                    txtcario = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3574)));
-                                    txtbusiness2 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3608)));
-                                    txthphone = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3638)));
-                                    txthfax = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3664)));
-                                    txtpersonalhomepage = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3704)));
-                                    txtWZipCode = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3722)));
-                                    txtWCountry = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3744)));
-                                    txtHomezip = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3774)));
-                                    txtHomecountry = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3784)));
-                                    txtbirthday = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3802)));
-                                    txtemail = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3822)));
-                                    txtemail1answame = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3834)));
-                                    txtFullName = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3860)));
-                                    txtCsvField3 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3880)));
-                                    txtTDDPhone1 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3914)));
-                                    txtCsvField4 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3938)));
-                                    txtCsvField5 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3962)));
-                                    txtPager = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(3986)));
-                                    txtanniversary = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4008)));
-                                    txtCsvField6 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4034)));
-                                    txtCsvField7 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4068)));
-                                    txtCsvField8 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4092)));
-                                    txtCsvField9 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4116)));
-                                    txtMiddleinitial = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4150)));
-                                    txtlastname = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4164)));
-                                    txtCsvField10 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4180)));
-                                    txtWstreet = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4204)));
-                                    txtWCity = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4246)));
-                                    txtWState = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4270)));
-                                    txthStreet = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4296)));
-                                    txthCity = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4326)));
-                                    txthState = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4338)));
-                                    txtfirstname = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4352)));
-                                    txtCInitial = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4374)));
-                                    txtClastname = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4404)));
-                                    txtHAddress = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4424)));
-                                    txtCsvField11 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4450)));
-                                    txtCsvField12 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4476)));
+                                    txtJobTitle = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3354)));
+                                    txtDepartment = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3374)));
+                                    txtAddress = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(1602)));
+                                    txtNotes = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3398)));
+                                    txtCsvField1 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3416)));
+                                    txtCsvField2 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3438)));
+                                    txtspouse = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3456)));
+                                    txtchildren = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3472)));
+                                    txtBusinessPhone = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3492)));
+                                    txtBusinessFax = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3530)));
+                                    txtcario = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3574)));
+                                    txtbusiness2 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3608)));
+                                    txthphone = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3638)));
+                                    txthfax = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3664)));
+                                    txtpersonalhomepage = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3704)));
+                                    txtWZipCode = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3722)));
+                                    txtWCountry = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3744)));
+                                    txtHomezip = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3774)));
+                                    txtHomecountry = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3784)));
+                                    txtbirthday = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3802)));
+                                    txtemail = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3822)));
+                                    txtemail1answame = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3834)));
+                                    txtFullName = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3860)));
+                                    txtCsvField3 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3880)));
+                                    txtTDDPhone1 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3914)));
+                                    txtCsvField4 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3938)));
+                                    txtCsvField5 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3962)));
+                                    txtPager = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3986)));
+                                    txtanniversary = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4008)));
+                                    txtCsvField6 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4034)));
+                                    txtCsvField7 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4068)));
+                                    txtCsvField8 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4092)));
+                                    txtCsvField9 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4116)));
+                                    txtMiddleinitial = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4150)));
+                                    txtlastname = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4164)));
+                                    txtCsvField10 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4180)));
+                                    txtWstreet = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4204)));
+                                    txtWCity = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4246)));
+                                    txtWState = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4270)));
+                                    txthStreet = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4296)));
+                                    txthCity = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4326)));
+                                    txthState = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4338)));
+                                    txtfirstname = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4352)));
+                                    txtCInitial = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4374)));
+                                    txtClastname = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4404)));
+                                    txtHAddress = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4424)));
+                                    txtCsvField11 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4450)));
+                                    txtCsvField12 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4476)));
 
-                                    txtOAddress = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4518)));
-                                    txtWAddress = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4552)));
-                                    txtCsvField13 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.GetString(4586)));
+                                    txtOAddress = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4518)));
+                                    txtWAddress = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4552)));
+                                    txtCsvField13 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4586)));
                                     txtAttachments = "";
                                 }
                                 catch (Exception)
                                 { 
                                 }
                             }
-                            if (exportFormat == StringTable.StringDecoder.GetString(626))
+                            if (exportFormat == StringTable.StringDecoder.Decode(626))
                             {
                                 // Each row opens and closes with the piece at 4616, and fields are
                                 // joined by the piece at 4622; EscapeCsvField doubles that quote
                                 // piece inside a value. The 53 fields must keep the order of the
                                 // header line written before the loop. txtAttachments and _body
                                 // are not part of the row.
-                                csv_data = StringTable.StringDecoder.GetString(4616) + EscapeCsvField(txtAbbreviation) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = StringTable.StringDecoder.Decode(4616) + EscapeCsvField(txtAbbreviation) + StringTable.StringDecoder.Decode(4622);
 
-                                csv_data = csv_data + EscapeCsvField(txtCompanyName) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtJobTitle) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtDepartment) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtAddress) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtNotes) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtCsvField1) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtCsvField2) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtspouse) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtchildren) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtBusinessPhone) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtBusinessFax) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtcario) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtbusiness2) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txthphone) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txthfax) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtpersonalhomepage) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtWZipCode) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtWCountry) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtHomezip) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtHomecountry) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtbirthday) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtemail) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtemail1answame) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtFullName) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtCsvField3) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtTDDPhone1) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtCsvField4) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtCsvField5) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtPager) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtanniversary) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtCsvField6) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtCsvField7) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtCsvField8) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtCsvField9) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtMiddleinitial) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtCompanyName) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtJobTitle) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtDepartment) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtAddress) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtNotes) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtCsvField1) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtCsvField2) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtspouse) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtchildren) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtBusinessPhone) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtBusinessFax) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtcario) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtbusiness2) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txthphone) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txthfax) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtpersonalhomepage) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtWZipCode) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtWCountry) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtHomezip) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtHomecountry) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtbirthday) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtemail) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtemail1answame) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtFullName) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtCsvField3) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtTDDPhone1) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtCsvField4) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtCsvField5) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtPager) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtanniversary) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtCsvField6) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtCsvField7) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtCsvField8) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtCsvField9) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtMiddleinitial) + StringTable.StringDecoder.Decode(4622);
 
-                                csv_data = csv_data + EscapeCsvField(txtlastname) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtCsvField10) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtWstreet) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtWCity) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtWState) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txthStreet) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txthCity) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txthState) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtfirstname) + StringTable.StringDecoder.GetString(4622);
+                                csv_data = csv_data + EscapeCsvField(txtlastname) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtCsvField10) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtWstreet) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtWCity) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtWState) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txthStreet) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txthCity) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txthState) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtfirstname) + StringTable.StringDecoder.Decode(4622);
 
-                                csv_data = csv_data + EscapeCsvField(txtCInitial) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtClastname) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtHAddress) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtCsvField11) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtCsvField12) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtOAddress) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtWAddress) + StringTable.StringDecoder.GetString(4622);
-                                csv_data = csv_data + EscapeCsvField(txtCsvField13) + StringTable.StringDecoder.GetString(4616);
+                                csv_data = csv_data + EscapeCsvField(txtCInitial) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtClastname) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtHAddress) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtCsvField11) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtCsvField12) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtOAddress) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtWAddress) + StringTable.StringDecoder.Decode(4622);
+                                csv_data = csv_data + EscapeCsvField(txtCsvField13) + StringTable.StringDecoder.Decode(4616);
                                 csv_data = csv_data + Environment.NewLine;
                                 OutputFile.Write(csv_data);
                                 // Invoke runs the delegate synchronously, so the captured loop
@@ -317,9 +317,9 @@ namespace PelteTor
                                 // The total shown is collection.Count, not noOfRows. With the
                                 // 30-row limit on a 120-entry view, the last update pairs 30 with
                                 // 120.
-                                statusLabel.Invoke(new MethodInvoker(delegate() { statusLabel.Text = StringTable.StringDecoder.GetString(7068) + rowCount + StringTable.StringDecoder.GetString(7172) + collection.Count; }));
+                                statusLabel.Invoke(new MethodInvoker(delegate() { statusLabel.Text = StringTable.StringDecoder.Decode(7068) + rowCount + StringTable.StringDecoder.Decode(7172) + collection.Count; }));
                             }
-                            else if (exportFormat == StringTable.StringDecoder.GetString(370))
+                            else if (exportFormat == StringTable.StringDecoder.Decode(370))
                             {
                                 Aspose.Email.Mapi.MapiContact contact = new Aspose.Email.Mapi.MapiContact();
                                 if (txtAbbreviation != "")
@@ -429,10 +429,10 @@ namespace PelteTor
                                     object[] embeddedObjects = (object[])nDoc.Items;
                                     foreach (Domino.NotesItem item in embeddedObjects)
                                     {
-                                        if (item.Name.Equals(StringTable.StringDecoder.GetString(1764)))
+                                        if (item.Name.Equals(StringTable.StringDecoder.Decode(1764)))
                                         {
                                             object[] itValues = (object[])item.Values;
-                                            txtAttachments = txtAttachments + itValues[0].ToString() + StringTable.StringDecoder.GetString(1778);
+                                            txtAttachments = txtAttachments + itValues[0].ToString() + StringTable.StringDecoder.Decode(1778);
                                             // Each row gets its own folder under tempPath, named
                                             // by the row number, so same-named attachments of
                                             // different contacts do not overwrite each other.
@@ -444,7 +444,7 @@ namespace PelteTor
                                             // stored name, so the extracted file lands directly in
                                             // the row folder. Two attachments with the same name
                                             // in one contact are written to the same file.
-                                            string _filepath = _fileAppend + StringTable.StringDecoder.GetString(822) + Path.GetFileName(itValues[0].ToString());
+                                            string _filepath = _fileAppend + StringTable.StringDecoder.Decode(822) + Path.GetFileName(itValues[0].ToString());
                                             Domino.NotesEmbeddedObject EmbObj = nDoc.GetAttachment(itValues[0].ToString());
                                             EmbObj.ExtractFile(_filepath);
                                             // A file that cannot be read is left out, and the
@@ -462,9 +462,9 @@ namespace PelteTor
                                 // This format writes no file per contact; the contact is added to
                                 // lastFolder.
                                 lastFolder.AddMapiMessageItem(contact);
-                                statusLabel.Invoke(new MethodInvoker(delegate() { statusLabel.Text = StringTable.StringDecoder.GetString(7068) + rowCount + StringTable.StringDecoder.GetString(7172) + collection.Count; }));
+                                statusLabel.Invoke(new MethodInvoker(delegate() { statusLabel.Text = StringTable.StringDecoder.Decode(7068) + rowCount + StringTable.StringDecoder.Decode(7172) + collection.Count; }));
                             }
-                            else if (exportFormat == StringTable.StringDecoder.GetString(472))
+                            else if (exportFormat == StringTable.StringDecoder.Decode(472))
                             {
                                 // Falls back to the first name when the full name is empty. If
                                 // both are empty, the file name is told apart only by the row
@@ -476,13 +476,13 @@ namespace PelteTor
                                
                                 // The row number in the name keeps files unique within one run,
                                 // even when several contacts share a name.
-                                string msgpath = exportFolderPath + StringTable.StringDecoder.GetString(822) + vFullName + StringTable.StringDecoder.GetString(1784) + rowCount.ToString() + StringTable.StringDecoder.GetString(1790);
+                                string msgpath = exportFolderPath + StringTable.StringDecoder.Decode(822) + vFullName + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(1790);
                                 // Past 250 characters, the name part is cut to its first 50
                                 // characters. The folder, the row number and the extension stay as
                                 // they are.
                                 if (msgpath.Length > 250)
                                 {
-                                    msgpath = exportFolderPath + StringTable.StringDecoder.GetString(822) + vFullName.Substring(0, Math.Min(50, vFullName.Length)) + StringTable.StringDecoder.GetString(1784) + rowCount.ToString() + StringTable.StringDecoder.GetString(1790);
+                                    msgpath = exportFolderPath + StringTable.StringDecoder.Decode(822) + vFullName.Substring(0, Math.Min(50, vFullName.Length)) + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(1790);
                                 }
                                 
                                 // This mapping repeats the folder branch field for field, with the
@@ -581,13 +581,13 @@ namespace PelteTor
                                     object[] embeddedObjects = (object[])nDoc.Items;
                                     foreach (Domino.NotesItem item in embeddedObjects)
                                     {
-                                        if (item.Name.Equals(StringTable.StringDecoder.GetString(1764)))
+                                        if (item.Name.Equals(StringTable.StringDecoder.Decode(1764)))
                                         {
                                             object[] itValues = (object[])item.Values;
-                                            txtAttachments = txtAttachments + itValues[0].ToString() + StringTable.StringDecoder.GetString(1778);
+                                            txtAttachments = txtAttachments + itValues[0].ToString() + StringTable.StringDecoder.Decode(1778);
                                             string _fileAppend = tempPath + rowCount.ToString();
                                             Directory.CreateDirectory(_fileAppend);
-                                            string _filepath = _fileAppend + StringTable.StringDecoder.GetString(822) + Path.GetFileName(itValues[0].ToString());
+                                            string _filepath = _fileAppend + StringTable.StringDecoder.Decode(822) + Path.GetFileName(itValues[0].ToString());
                                             Domino.NotesEmbeddedObject EmbObj = nDoc.GetAttachment(itValues[0].ToString());
                                             EmbObj.ExtractFile(_filepath);
                                             try
@@ -603,11 +603,11 @@ namespace PelteTor
                                 // One MSG file per contact at msgpath.
                                 contact.Save(msgpath, Aspose.Email.Mapi.ContactSaveFormat.Msg);
 
-                                statusLabel.Invoke(new MethodInvoker(delegate() { statusLabel.Text = StringTable.StringDecoder.GetString(7068) + rowCount.ToString() + StringTable.StringDecoder.GetString(7172) + collection.Count; }));
+                                statusLabel.Invoke(new MethodInvoker(delegate() { statusLabel.Text = StringTable.StringDecoder.Decode(7068) + rowCount.ToString() + StringTable.StringDecoder.Decode(7172) + collection.Count; }));
 
 
                             }
-                            else if (exportFormat == StringTable.StringDecoder.GetString(590))
+                            else if (exportFormat == StringTable.StringDecoder.Decode(590))
                             {
                                 string vFullName = txtFullName;
                                 if (vFullName == "")
@@ -615,11 +615,11 @@ namespace PelteTor
                                 vFullName = RemoveSpecialCharacters(vFullName);
                                 // Same naming and 250-character rule as the MSG branch, with the
                                 // extension piece at 4632 in place of the one at 1790.
-                                string msgpath = exportFolderPath + StringTable.StringDecoder.GetString(822) + vFullName + StringTable.StringDecoder.GetString(1784) + rowCount.ToString() + StringTable.StringDecoder.GetString(4632);
+                                string msgpath = exportFolderPath + StringTable.StringDecoder.Decode(822) + vFullName + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(4632);
 
                                 if (msgpath.Length > 250)
                                 {
-                                    msgpath = exportFolderPath + StringTable.StringDecoder.GetString(822) + vFullName.Substring(0, Math.Min(50, vFullName.Length)) + StringTable.StringDecoder.GetString(1784) + rowCount.ToString() + StringTable.StringDecoder.GetString(4632);
+                                    msgpath = exportFolderPath + StringTable.StringDecoder.Decode(822) + vFullName.Substring(0, Math.Min(50, vFullName.Length)) + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(4632);
                                 }
 
                                 // Same mapping and order as the other two contact branches.
@@ -715,13 +715,13 @@ namespace PelteTor
                                     object[] embeddedObjects = (object[])nDoc.Items;
                                     foreach (Domino.NotesItem item in embeddedObjects)
                                     {
-                                        if (item.Name.Equals(StringTable.StringDecoder.GetString(1764)))
+                                        if (item.Name.Equals(StringTable.StringDecoder.Decode(1764)))
                                         {
                                             object[] itValues = (object[])item.Values;
-                                            txtAttachments = txtAttachments + itValues[0].ToString() + StringTable.StringDecoder.GetString(1778);
+                                            txtAttachments = txtAttachments + itValues[0].ToString() + StringTable.StringDecoder.Decode(1778);
                                             string _fileAppend = tempPath + rowCount.ToString();
                                             Directory.CreateDirectory(_fileAppend);
-                                            string _filepath = _fileAppend + StringTable.StringDecoder.GetString(822) + Path.GetFileName(itValues[0].ToString());
+                                            string _filepath = _fileAppend + StringTable.StringDecoder.Decode(822) + Path.GetFileName(itValues[0].ToString());
                                             Domino.NotesEmbeddedObject EmbObj = nDoc.GetAttachment(itValues[0].ToString());
                                             EmbObj.ExtractFile(_filepath);
                                             try
@@ -738,7 +738,7 @@ namespace PelteTor
                                 // extension, this branch matches the MSG one.
                                 contact.Save(msgpath, Aspose.Email.Mapi.ContactSaveFormat.VCard);
 
-                                statusLabel.Invoke(new MethodInvoker(delegate() { statusLabel.Text = StringTable.StringDecoder.GetString(7068) + rowCount.ToString() + StringTable.StringDecoder.GetString(7172) + collection.Count; }));
+                                statusLabel.Invoke(new MethodInvoker(delegate() { statusLabel.Text = StringTable.StringDecoder.Decode(7068) + rowCount.ToString() + StringTable.StringDecoder.Decode(7172) + collection.Count; }));
 
 
                             }
@@ -766,7 +766,7 @@ namespace PelteTor
                         }
                     }
                     // Closed only for the format that opened it.
-                    if (exportFormat == StringTable.StringDecoder.GetString(626))
+                    if (exportFormat == StringTable.StringDecoder.Decode(626))
                     {
                         OutputFile.Close();
                     }

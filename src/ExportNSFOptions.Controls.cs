@@ -37,85 +37,85 @@ namespace PelteTor
 			SuspendLayout();
 			folderPathTextBox.Enabled = false;
 			folderPathTextBox.Location = new Point(11, 20);
-			folderPathTextBox.Name = StringTable.StringDecoder.st6WfI50bB(12134);
+			folderPathTextBox.Name = StringTable.StringDecoder.Decode(12134);
 			folderPathTextBox.Size = new Size(444, 20);
 			folderPathTextBox.TabIndex = 5;
 			numberTextBox.Location = new Point(115, 168);
-			numberTextBox.Name = StringTable.StringDecoder.st6WfI50bB(12154);
+			numberTextBox.Name = StringTable.StringDecoder.Decode(12154);
 			numberTextBox.Size = new Size(58, 20);
 			numberTextBox.TabIndex = 5;
 			numberTextBox.TextChanged += OnSizeLimitTextChanged;
 			appendCounterCheckBox.AutoSize = true;
 			appendCounterCheckBox.BackColor = Color.Transparent;
 			appendCounterCheckBox.Location = new Point(11, 171);
-			appendCounterCheckBox.Name = StringTable.StringDecoder.st6WfI50bB(12182);
+			appendCounterCheckBox.Name = StringTable.StringDecoder.Decode(12182);
 			appendCounterCheckBox.Size = new Size(98, 17);
 			appendCounterCheckBox.TabIndex = 4;
-			appendCounterCheckBox.Text = StringTable.StringDecoder.st6WfI50bB(12196);
+			appendCounterCheckBox.Text = StringTable.StringDecoder.Decode(12196);
 			appendCounterCheckBox.UseVisualStyleBackColor = false;
 			optionsGroupBox.BackColor = Color.Transparent;
 			optionsGroupBox.Controls.Add(browseButton2);
 			optionsGroupBox.Controls.Add(folderPathTextBox);
 			optionsGroupBox.Location = new Point(12, 58);
-			optionsGroupBox.Name = StringTable.StringDecoder.st6WfI50bB(12230);
+			optionsGroupBox.Name = StringTable.StringDecoder.Decode(12230);
 			optionsGroupBox.Size = new Size(561, 56);
 			optionsGroupBox.TabIndex = 12;
 			optionsGroupBox.TabStop = false;
 			browseButton2.ImageAlign = ContentAlignment.MiddleLeft;
 			browseButton2.Location = new Point(462, 16);
-			browseButton2.Name = StringTable.StringDecoder.st6WfI50bB(12252);
+			browseButton2.Name = StringTable.StringDecoder.Decode(12252);
 			browseButton2.Size = new Size(87, 28);
 			browseButton2.TabIndex = 6;
-			browseButton2.Text = StringTable.StringDecoder.st6WfI50bB(12270);
+			browseButton2.Text = StringTable.StringDecoder.Decode(12270);
 			browseButton2.TextImageRelation = TextImageRelation.ImageBeforeText;
 			browseButton2.UseVisualStyleBackColor = true;
 			browseButton2.Click += OnBrowseClicked;
 			helpLinkLabel.AutoSize = true;
 			helpLinkLabel.BackColor = Color.Transparent;
-			helpLinkLabel.Font = new Font(StringTable.StringDecoder.st6WfI50bB(12286), 12.25f, FontStyle.Regular, GraphicsUnit.Pixel, 0);
+			helpLinkLabel.Font = new Font(StringTable.StringDecoder.Decode(12286), 12.25f, FontStyle.Regular, GraphicsUnit.Pixel, 0);
 			helpLinkLabel.LinkBehavior = LinkBehavior.NeverUnderline;
 			helpLinkLabel.Location = new Point(9, 38);
-			helpLinkLabel.Name = StringTable.StringDecoder.st6WfI50bB(12330);
+			helpLinkLabel.Name = StringTable.StringDecoder.Decode(12330);
 			helpLinkLabel.Size = new Size(146, 16);
 			helpLinkLabel.TabIndex = 13;
 			helpLinkLabel.TabStop = true;
-			helpLinkLabel.Text = StringTable.StringDecoder.st6WfI50bB(12354);
+			helpLinkLabel.Text = StringTable.StringDecoder.Decode(12354);
 			exportProgressBar.Location = new Point(13, 508);
-			exportProgressBar.Name = StringTable.StringDecoder.st6WfI50bB(12404);
+			exportProgressBar.Name = StringTable.StringDecoder.Decode(12404);
 			exportProgressBar.Size = new Size(561, 18);
 			exportProgressBar.TabIndex = 17;
 			statusLabel.BackColor = Color.Transparent;
-			statusLabel.Font = new Font(StringTable.StringDecoder.st6WfI50bB(12432), 9.75f, FontStyle.Regular, GraphicsUnit.Point, 0);
+			statusLabel.Font = new Font(StringTable.StringDecoder.Decode(12432), 9.75f, FontStyle.Regular, GraphicsUnit.Point, 0);
 			statusLabel.Location = new Point(9, 484);
-			statusLabel.Name = StringTable.StringDecoder.st6WfI50bB(12444);
+			statusLabel.Name = StringTable.StringDecoder.Decode(12444);
 			statusLabel.Size = new Size(459, 21);
 			statusLabel.TabIndex = 18;
-			statusLabel.Text = StringTable.StringDecoder.st6WfI50bB(12460);
+			statusLabel.Text = StringTable.StringDecoder.Decode(12460);
 			linkLabel.AutoSize = true;
 			linkLabel.BackColor = Color.Transparent;
-			linkLabel.Font = new Font(StringTable.StringDecoder.st6WfI50bB(12286), 12.25f, FontStyle.Regular, GraphicsUnit.Pixel, 0);
+			linkLabel.Font = new Font(StringTable.StringDecoder.Decode(12286), 12.25f, FontStyle.Regular, GraphicsUnit.Pixel, 0);
 			linkLabel.LinkBehavior = LinkBehavior.NeverUnderline;
 			linkLabel.Location = new Point(9, 120);
-			linkLabel.Name = StringTable.StringDecoder.st6WfI50bB(12492);
+			linkLabel.Name = StringTable.StringDecoder.Decode(12492);
 			linkLabel.Size = new Size(89, 16);
 			linkLabel.TabIndex = 19;
 			linkLabel.TabStop = true;
-			linkLabel.Text = StringTable.StringDecoder.st6WfI50bB(12516);
+			linkLabel.Text = StringTable.StringDecoder.Decode(12516);
 			browseButton.ImageAlign = ContentAlignment.MiddleLeft;
 			browseButton.Location = new Point(301, 532);
-			browseButton.Name = StringTable.StringDecoder.st6WfI50bB(12544);
+			browseButton.Name = StringTable.StringDecoder.Decode(12544);
 			browseButton.Size = new Size(85, 32);
 			browseButton.TabIndex = 15;
-			browseButton.Text = StringTable.StringDecoder.st6WfI50bB(12562);
+			browseButton.Text = StringTable.StringDecoder.Decode(12562);
 			browseButton.TextImageRelation = TextImageRelation.ImageBeforeText;
 			browseButton.UseVisualStyleBackColor = true;
 			browseButton.Click += OnCancelConfirmClicked;
 			exportButton.ImageAlign = ContentAlignment.MiddleLeft;
 			exportButton.Location = new Point(175, 532);
-			exportButton.Name = StringTable.StringDecoder.st6WfI50bB(12578);
+			exportButton.Name = StringTable.StringDecoder.Decode(12578);
 			exportButton.Size = new Size(120, 32);
 			exportButton.TabIndex = 14;
-			exportButton.Text = StringTable.StringDecoder.st6WfI50bB(636);
+			exportButton.Text = StringTable.StringDecoder.Decode(636);
 			exportButton.TextImageRelation = TextImageRelation.ImageBeforeText;
 			exportButton.UseVisualStyleBackColor = true;
 			exportButton.Click += OnExportButtonClick;
@@ -123,36 +123,36 @@ namespace PelteTor
 			formatComboBox.FormattingEnabled = true;
 			formatComboBox.Items.AddRange(new object[]
 			{
-				StringTable.StringDecoder.st6WfI50bB(344),
-				StringTable.StringDecoder.st6WfI50bB(380),
-				StringTable.StringDecoder.st6WfI50bB(420),
-				StringTable.StringDecoder.st6WfI50bB(446),
-				StringTable.StringDecoder.st6WfI50bB(482),
-				StringTable.StringDecoder.st6WfI50bB(520),
-				StringTable.StringDecoder.st6WfI50bB(560),
-				StringTable.StringDecoder.st6WfI50bB(600)
+				StringTable.StringDecoder.Decode(344),
+				StringTable.StringDecoder.Decode(380),
+				StringTable.StringDecoder.Decode(420),
+				StringTable.StringDecoder.Decode(446),
+				StringTable.StringDecoder.Decode(482),
+				StringTable.StringDecoder.Decode(520),
+				StringTable.StringDecoder.Decode(560),
+				StringTable.StringDecoder.Decode(600)
 			});
 			formatComboBox.Location = new Point(8, 139);
-			formatComboBox.Name = StringTable.StringDecoder.st6WfI50bB(12596);
+			formatComboBox.Name = StringTable.StringDecoder.Decode(12596);
 			formatComboBox.Size = new Size(565, 21);
 			formatComboBox.TabIndex = 23;
 			formatComboBox.SelectedIndexChanged += OnFormatSelectionChanged;
 			headerLabel.AutoSize = true;
 			headerLabel.BackColor = Color.Transparent;
-			headerLabel.Font = new Font(StringTable.StringDecoder.st6WfI50bB(12618), 12.25f, FontStyle.Regular, GraphicsUnit.Pixel, 0);
+			headerLabel.Font = new Font(StringTable.StringDecoder.Decode(12618), 12.25f, FontStyle.Regular, GraphicsUnit.Pixel, 0);
 			headerLabel.Location = new Point(9, 459);
-			headerLabel.Name = StringTable.StringDecoder.st6WfI50bB(12636);
+			headerLabel.Name = StringTable.StringDecoder.Decode(12636);
 			headerLabel.Size = new Size(186, 16);
 			headerLabel.TabIndex = 26;
-			headerLabel.Text = StringTable.StringDecoder.st6WfI50bB(12652);
+			headerLabel.Text = StringTable.StringDecoder.Decode(12652);
 			folderLabel.AutoSize = true;
 			folderLabel.BackColor = Color.Transparent;
-			folderLabel.Font = new Font(StringTable.StringDecoder.st6WfI50bB(12618), 9f, FontStyle.Regular, GraphicsUnit.Point, 0);
+			folderLabel.Font = new Font(StringTable.StringDecoder.Decode(12618), 9f, FontStyle.Regular, GraphicsUnit.Point, 0);
 			folderLabel.Location = new Point(6, 200);
-			folderLabel.Name = StringTable.StringDecoder.st6WfI50bB(12706);
+			folderLabel.Name = StringTable.StringDecoder.Decode(12706);
 			folderLabel.Size = new Size(37, 14);
 			folderLabel.TabIndex = 28;
-			folderLabel.Text = StringTable.StringDecoder.st6WfI50bB(12722);
+			folderLabel.Text = StringTable.StringDecoder.Decode(12722);
 			messageList.AllColumns.Add(nameColumn);
 			messageList.AllColumns.Add(fromColumn);
 			messageList.AllColumns.Add(dateColumn);
@@ -172,7 +172,7 @@ namespace PelteTor
 			messageList.HighlightForegroundColor = Color.Empty;
 			messageList.IncludeColumnHeadersInCopy = true;
 			messageList.Location = new Point(8, 232);
-			messageList.Name = StringTable.StringDecoder.st6WfI50bB(12734);
+			messageList.Name = StringTable.StringDecoder.Decode(12734);
 			messageList.SelectColumnsOnRightClickBehaviour = ObjectListView.ColumnSelectBehaviour.Submenu;
 			messageList.ShowGroups = false;
 			messageList.ShowImagesOnSubItems = true;
@@ -183,25 +183,25 @@ namespace PelteTor
 			messageList.UseFiltering = true;
 			messageList.View = View.Details;
 			messageList.VirtualMode = true;
-			nameColumn.AspectName = StringTable.StringDecoder.st6WfI50bB(12776);
+			nameColumn.AspectName = StringTable.StringDecoder.Decode(12776);
 			nameColumn.FillsFreeSpace = true;
-			nameColumn.Text = StringTable.StringDecoder.st6WfI50bB(12802);
+			nameColumn.Text = StringTable.StringDecoder.Decode(12802);
 			nameColumn.Width = 181;
-			fromColumn.AspectName = StringTable.StringDecoder.st6WfI50bB(12828);
-			fromColumn.Text = StringTable.StringDecoder.st6WfI50bB(12872);
+			fromColumn.AspectName = StringTable.StringDecoder.Decode(12828);
+			fromColumn.Text = StringTable.StringDecoder.Decode(12872);
 			fromColumn.Width = 150;
-			dateColumn.AspectName = StringTable.StringDecoder.st6WfI50bB(12902);
-			dateColumn.Text = StringTable.StringDecoder.st6WfI50bB(12944);
+			dateColumn.AspectName = StringTable.StringDecoder.Decode(12902);
+			dateColumn.Text = StringTable.StringDecoder.Decode(12944);
 			dateColumn.Width = 100;
 			pathLabel.AutoSize = true;
 			pathLabel.BackColor = Color.Transparent;
-			pathLabel.Font = new Font(StringTable.StringDecoder.st6WfI50bB(12286), 10.25f, FontStyle.Regular, GraphicsUnit.Point, 0);
+			pathLabel.Font = new Font(StringTable.StringDecoder.Decode(12286), 10.25f, FontStyle.Regular, GraphicsUnit.Point, 0);
 			pathLabel.ForeColor = Color.Teal;
 			pathLabel.Location = new Point(342, 168);
-			pathLabel.Name = StringTable.StringDecoder.st6WfI50bB(12980);
+			pathLabel.Name = StringTable.StringDecoder.Decode(12980);
 			pathLabel.Size = new Size(97, 17);
 			pathLabel.TabIndex = 30;
-			pathLabel.Text = StringTable.StringDecoder.st6WfI50bB(13006);
+			pathLabel.Text = StringTable.StringDecoder.Decode(13006);
 			AutoScaleDimensions = new SizeF(6f, 13f);
 			AutoScaleMode = AutoScaleMode.Font;
 			BackColor = Color.White;
@@ -221,13 +221,13 @@ namespace PelteTor
 			Controls.Add(helpLinkLabel);
 			Controls.Add(optionsGroupBox);
 			FormBorderStyle = FormBorderStyle.FixedDialog;
-			Icon = (Icon)resources.GetObject(StringTable.StringDecoder.st6WfI50bB(13036));
+			Icon = (Icon)resources.GetObject(StringTable.StringDecoder.Decode(13036));
 			MaximizeBox = false;
 			MinimizeBox = false;
-			Name = StringTable.StringDecoder.st6WfI50bB(13060);
+			Name = StringTable.StringDecoder.Decode(13060);
 			SizeGripStyle = SizeGripStyle.Show;
 			StartPosition = FormStartPosition.CenterParent;
-			Text = StringTable.StringDecoder.st6WfI50bB(13096);
+			Text = StringTable.StringDecoder.Decode(13096);
 			Load += OnFormLoad;
 			FormClosing += OnFormClosing;
 			optionsGroupBox.ResumeLayout(false);
@@ -266,7 +266,7 @@ namespace PelteTor
 		{
 			// Relabels the start button while an export runs; ResetStartButtonText restores the
 			// original label.
-			exportButton.Text = StringTable.StringDecoder.st6WfI50bB(13136);
+			exportButton.Text = StringTable.StringDecoder.Decode(13136);
 		}
 
 		private void ComputeSizeLimitBytes()
@@ -278,7 +278,7 @@ namespace PelteTor
 
 		private void ResetStartButtonText()
 		{
-			exportButton.Text = StringTable.StringDecoder.st6WfI50bB(13160);
+			exportButton.Text = StringTable.StringDecoder.Decode(13160);
 		}
 
 		private void ResetProgressBar()
@@ -288,7 +288,7 @@ namespace PelteTor
 
 		private void ResetStartButtonLabel()
 		{
-			exportButton.Text = StringTable.StringDecoder.st6WfI50bB(13160);
+			exportButton.Text = StringTable.StringDecoder.Decode(13160);
 		}
 
 		private void ResetProgressValue()
@@ -298,7 +298,7 @@ namespace PelteTor
 
 		private void ShowStatusMessage()
 		{
-			statusLabel.Text = StringTable.StringDecoder.st6WfI50bB(13182);
+			statusLabel.Text = StringTable.StringDecoder.Decode(13182);
 		}
 
 		private void EnableStartButton()
@@ -405,7 +405,7 @@ namespace PelteTor
 
 			public void UpdateStatusWithCount()
 			{
-				owner.statusLabel.Text = StringTable.StringDecoder.st6WfI50bB(44090) + rowCount.ToString() + StringTable.StringDecoder.st6WfI50bB(44124) + subjectHolder.subject;
+				owner.statusLabel.Text = StringTable.StringDecoder.Decode(44090) + rowCount.ToString() + StringTable.StringDecoder.Decode(44124) + subjectHolder.subject;
 			}
 
 			public void UpdateProgressAndList()

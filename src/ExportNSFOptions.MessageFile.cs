@@ -51,13 +51,13 @@ namespace PelteTor {
                     // but holds no addresses. A null to passes this test and makes Regex.Split
                     // throw, which the catch below absorbs.
                     if ((to != (""))) {
-                        string[] recipients = System.Text.RegularExpressions.Regex.Split(to, (StringTable.StringDecoder.st6WfI50bB(4644))); foreach (var recipient in recipients)
+                        string[] recipients = System.Text.RegularExpressions.Regex.Split(to, (StringTable.StringDecoder.Decode(4644))); foreach (var recipient in recipients)
                         {
                             // Consecutive separators give empty pieces, which are skipped.
                             if ((recipient != ("")))
                             {
                                 // Check for friendly names
-                                string[] recipientParts = System.Text.RegularExpressions.Regex.Split(recipient, (StringTable.StringDecoder.st6WfI50bB(4650))); 
+                                string[] recipientParts = System.Text.RegularExpressions.Regex.Split(recipient, (StringTable.StringDecoder.Decode(4650))); 
                                 int partCount = (0); string displayName = (""); 
                                 string address = ("");
                                 // One part means no display name was found, so the whole piece is
@@ -68,7 +68,7 @@ namespace PelteTor {
                                     // The sender block after this loop follows the same rules and
                                     // also strips two substrings from the display name before use.
                                     if ((partCount) > (1))
-                                    { displayName = recipientParts[0]; address = recipientParts[1]; string cleanedAddress = address.Replace((StringTable.StringDecoder.st6WfI50bB(4656)), (StringTable.StringDecoder.st6WfI50bB(4662))); address = cleanedAddress; }
+                                    { displayName = recipientParts[0]; address = recipientParts[1]; string cleanedAddress = address.Replace((StringTable.StringDecoder.Decode(4656)), (StringTable.StringDecoder.Decode(4662))); address = cleanedAddress; }
                                     else { }
                                     // When name and address are equal, the single-argument form
                                     // avoids writing the same text twice.
@@ -84,7 +84,7 @@ namespace PelteTor {
                 }
                 catch { }
                 // Add the addresses into a list
-                if ((from != (""))) { try { mainEntity.From = new AddressList(); from = from.Trim(); string[] senders = System.Text.RegularExpressions.Regex.Split(from, (StringTable.StringDecoder.st6WfI50bB(4644))); foreach (var sender in senders) { if ((sender != (""))) { string[] senderParts = System.Text.RegularExpressions.Regex.Split(sender, (StringTable.StringDecoder.st6WfI50bB(4650))); int senderPartCount = (0); senderPartCount = senderParts.Length; if ((senderPartCount) == (1)) { mainEntity.From.Add(new MailboxAddress(sender)); } else { string senderName = (""); string senderAddress = (""); if ((senderPartCount) > (1)) { senderName = senderParts[(0)]; senderName = senderName.Replace((StringTable.StringDecoder.st6WfI50bB(822)), ("")); senderName = senderName.Replace((StringTable.StringDecoder.st6WfI50bB(4616)), ("")); senderAddress = senderParts[(1)]; string cleanedSenderAddress = senderAddress.Replace((StringTable.StringDecoder.st6WfI50bB(4656)), (StringTable.StringDecoder.st6WfI50bB(4662))); senderAddress = cleanedSenderAddress; } else { } if ((senderName) == (senderAddress)) { mainEntity.From.Add(new MailboxAddress(senderName)); } else { mainEntity.From.Add(new MailboxAddress(senderName, senderAddress)); } } } else { } } } catch { } }
+                if ((from != (""))) { try { mainEntity.From = new AddressList(); from = from.Trim(); string[] senders = System.Text.RegularExpressions.Regex.Split(from, (StringTable.StringDecoder.Decode(4644))); foreach (var sender in senders) { if ((sender != (""))) { string[] senderParts = System.Text.RegularExpressions.Regex.Split(sender, (StringTable.StringDecoder.Decode(4650))); int senderPartCount = (0); senderPartCount = senderParts.Length; if ((senderPartCount) == (1)) { mainEntity.From.Add(new MailboxAddress(sender)); } else { string senderName = (""); string senderAddress = (""); if ((senderPartCount) > (1)) { senderName = senderParts[(0)]; senderName = senderName.Replace((StringTable.StringDecoder.Decode(822)), ("")); senderName = senderName.Replace((StringTable.StringDecoder.Decode(4616)), ("")); senderAddress = senderParts[(1)]; string cleanedSenderAddress = senderAddress.Replace((StringTable.StringDecoder.Decode(4656)), (StringTable.StringDecoder.Decode(4662))); senderAddress = cleanedSenderAddress; } else { } if ((senderName) == (senderAddress)) { mainEntity.From.Add(new MailboxAddress(senderName)); } else { mainEntity.From.Add(new MailboxAddress(senderName, senderAddress)); } } } else { } } } catch { } }
                 if (date != null)
                 {
                     // DateTime.Parse follows the current culture. Text it cannot read leaves Date
@@ -105,7 +105,7 @@ namespace PelteTor {
                     {
                         // Every line goes under the same header name, so several values produce
                         // repeated headers of that name.
-                        mainEntity.Header.Add((StringTable.StringDecoder.st6WfI50bB(4668)), headerLine);
+                        mainEntity.Header.Add((StringTable.StringDecoder.Decode(4668)), headerLine);
                     }
                 }
                 catch { }
@@ -117,7 +117,7 @@ namespace PelteTor {
                     mainEntity.ContentType = MediaType_enum.Multipart_mixed; if ((((attachments != (""))))) 
                     {
                         // Attachments
-                        string[] attachmentPaths = System.Text.RegularExpressions.Regex.Split(attachments, (StringTable.StringDecoder.st6WfI50bB(1778))); foreach (var attachmentPath in attachmentPaths)
+                        string[] attachmentPaths = System.Text.RegularExpressions.Regex.Split(attachments, (StringTable.StringDecoder.Decode(1778))); foreach (var attachmentPath in attachmentPaths)
                         {
                             if ((attachmentPath != ("")))
                             {
@@ -127,19 +127,19 @@ namespace PelteTor {
                                 // path, not only its extension, and the first match wins. Matching
                                 // paths get an image type and inline disposition; anything else
                                 // stays application/octet-stream as an attachment.
-                                if ((attachmentPath.ToLower().Contains((StringTable.StringDecoder.st6WfI50bB(4690))))) { attachmentEntity.ContentType = MediaType_enum.Image; attachmentEntity.ContentDisposition = ContentDisposition_enum.Inline; }
+                                if ((attachmentPath.ToLower().Contains((StringTable.StringDecoder.Decode(4690))))) { attachmentEntity.ContentType = MediaType_enum.Image; attachmentEntity.ContentDisposition = ContentDisposition_enum.Inline; }
                                 else
                                 {
-                                    if ((attachmentPath.ToLower().Contains((StringTable.StringDecoder.st6WfI50bB(4702))))) { attachmentEntity.ContentType = MediaType_enum.Image; attachmentEntity.ContentDisposition = ContentDisposition_enum.Inline; }
+                                    if ((attachmentPath.ToLower().Contains((StringTable.StringDecoder.Decode(4702))))) { attachmentEntity.ContentType = MediaType_enum.Image; attachmentEntity.ContentDisposition = ContentDisposition_enum.Inline; }
                                     else
                                     {
-                                        if ((attachmentPath.ToLower().Contains((StringTable.StringDecoder.st6WfI50bB(4714))))) { attachmentEntity.ContentType = MediaType_enum.Image_jpeg; attachmentEntity.ContentDisposition = ContentDisposition_enum.Inline; }
+                                        if ((attachmentPath.ToLower().Contains((StringTable.StringDecoder.Decode(4714))))) { attachmentEntity.ContentType = MediaType_enum.Image_jpeg; attachmentEntity.ContentDisposition = ContentDisposition_enum.Inline; }
                                         else
                                         {
-                                            if ((attachmentPath.ToLower().Contains((StringTable.StringDecoder.st6WfI50bB(4728))))) { attachmentEntity.ContentType = MediaType_enum.Image_gif; attachmentEntity.ContentDisposition = ContentDisposition_enum.Inline; }
+                                            if ((attachmentPath.ToLower().Contains((StringTable.StringDecoder.Decode(4728))))) { attachmentEntity.ContentType = MediaType_enum.Image_gif; attachmentEntity.ContentDisposition = ContentDisposition_enum.Inline; }
                                             else
                                             {
-                                                if ((attachmentPath.ToLower().Contains((StringTable.StringDecoder.st6WfI50bB(4740))))) { attachmentEntity.ContentType = MediaType_enum.Image_tiff; attachmentEntity.ContentDisposition = ContentDisposition_enum.Inline; }
+                                                if ((attachmentPath.ToLower().Contains((StringTable.StringDecoder.Decode(4740))))) { attachmentEntity.ContentType = MediaType_enum.Image_tiff; attachmentEntity.ContentDisposition = ContentDisposition_enum.Inline; }
                                                 else { attachmentEntity.ContentDisposition = ContentDisposition_enum.Attachment; }
                                             }
                                         }
@@ -163,11 +163,11 @@ namespace PelteTor {
                     // The body part is added after the attachments, so it is always the last
                     // child. It is added before the format check, so a format matching neither
                     // value still leaves a part, with no content type or text set here.
-                    MimeEntity bodyEntity = mainEntity.ChildEntities.Add(); if ((bodyFormat == (StringTable.StringDecoder.st6WfI50bB(4754))))
+                    MimeEntity bodyEntity = mainEntity.ChildEntities.Add(); if ((bodyFormat == (StringTable.StringDecoder.Decode(4754))))
                     { bodyEntity.ContentType = MediaType_enum.Text_plain; bodyEntity.ContentTransferEncoding = ContentTransferEncoding_enum.QuotedPrintable; bodyEntity.ContentDisposition = ContentDisposition_enum.Inline; bodyEntity.DataText = body; }
                     else
                     {
-                        if ((bodyFormat == (StringTable.StringDecoder.st6WfI50bB(4764))))
+                        if ((bodyFormat == (StringTable.StringDecoder.Decode(4764))))
                         { bodyEntity.ContentType = MediaType_enum.Text_html; bodyEntity.ContentTransferEncoding = ContentTransferEncoding_enum.QuotedPrintable; bodyEntity.ContentDisposition = ContentDisposition_enum.Inline; bodyEntity.DataText = body; }
                         else { }
                     }
@@ -207,69 +207,69 @@ namespace PelteTor {
         {
             // These plain string replacements are exact and case-sensitive, unlike the regex steps
             // that follow, which all pass IgnoreCase.
-            var result = source.Replace((StringTable.StringDecoder.st6WfI50bB(4776)), StringTable.StringDecoder.st6WfI50bB(4662)); result = result.Replace(
-            (StringTable.StringDecoder.st6WfI50bB(4782)), StringTable.StringDecoder.st6WfI50bB(4662)); result = result.Replace((StringTable.StringDecoder.st6WfI50bB(4788)), string.Empty); result = System.Text.RegularExpressions.Regex.Replace(result, 
-            (StringTable.StringDecoder.st6WfI50bB(4794)), (StringTable.StringDecoder.st6WfI50bB(4662)));
-            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.st6WfI50bB(4806)), 
-            (StringTable.StringDecoder.st6WfI50bB(4844)), System.Text.RegularExpressions.RegexOptions.IgnoreCase); result = System.Text.RegularExpressions.Regex.Replace(result,
-            (StringTable.StringDecoder.st6WfI50bB(4860)), (StringTable.StringDecoder.st6WfI50bB(4910)), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.st6WfI50bB(4928)), string.Empty, 
-            System.Text.RegularExpressions.RegexOptions.IgnoreCase); result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.st6WfI50bB(4970)),
-            (StringTable.StringDecoder.st6WfI50bB(5012)), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.st6WfI50bB(5032)), 
-            (StringTable.StringDecoder.st6WfI50bB(5086)), System.Text.RegularExpressions.RegexOptions.IgnoreCase); result = System.Text.RegularExpressions.Regex.Replace(result,
-            (StringTable.StringDecoder.st6WfI50bB(5108)), string.Empty, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.st6WfI50bB(5158)), 
-            (StringTable.StringDecoder.st6WfI50bB(5198)), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.st6WfI50bB(5216)),
-            (StringTable.StringDecoder.st6WfI50bB(5268)), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.st6WfI50bB(5288)), string.Empty, 
-            System.Text.RegularExpressions.RegexOptions.IgnoreCase); result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.st6WfI50bB(5334)),
-            (StringTable.StringDecoder.st6WfI50bB(4788)), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.st6WfI50bB(5368)), 
-            (StringTable.StringDecoder.st6WfI50bB(5396)), System.Text.RegularExpressions.RegexOptions.IgnoreCase); result = System.Text.RegularExpressions.Regex.Replace(result,
-            (StringTable.StringDecoder.st6WfI50bB(5404)), (StringTable.StringDecoder.st6WfI50bB(5396)), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.st6WfI50bB(5432)), 
-            (StringTable.StringDecoder.st6WfI50bB(5468)), System.Text.RegularExpressions.RegexOptions.IgnoreCase); result = System.Text.RegularExpressions.Regex.Replace(result,
-            (StringTable.StringDecoder.st6WfI50bB(5480)), (StringTable.StringDecoder.st6WfI50bB(5468)), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.st6WfI50bB(5514)), 
-            (StringTable.StringDecoder.st6WfI50bB(5546)), System.Text.RegularExpressions.RegexOptions.IgnoreCase); result = System.Text.RegularExpressions.Regex.Replace(result,
-            (StringTable.StringDecoder.st6WfI50bB(5554)), string.Empty, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.st6WfI50bB(5572)), 
-            (StringTable.StringDecoder.st6WfI50bB(4662)), System.Text.RegularExpressions.RegexOptions.IgnoreCase); result = System.Text.RegularExpressions.Regex.Replace(result,
-            (StringTable.StringDecoder.st6WfI50bB(5588)), (StringTable.StringDecoder.st6WfI50bB(5604)), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.st6WfI50bB(5614)), 
-            (StringTable.StringDecoder.st6WfI50bB(4650)), System.Text.RegularExpressions.RegexOptions.IgnoreCase); result = System.Text.RegularExpressions.Regex.Replace(result,
-            (StringTable.StringDecoder.st6WfI50bB(5634)), (StringTable.StringDecoder.st6WfI50bB(4656)), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.st6WfI50bB(5654)), 
-            (StringTable.StringDecoder.st6WfI50bB(5672)), System.Text.RegularExpressions.RegexOptions.IgnoreCase); result = System.Text.RegularExpressions.Regex.Replace(result, 
-            (StringTable.StringDecoder.st6WfI50bB(5684)), (StringTable.StringDecoder.st6WfI50bB(810)), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.st6WfI50bB(4650)),
-            (StringTable.StringDecoder.st6WfI50bB(4650)), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.st6WfI50bB(4656)), 
-            (StringTable.StringDecoder.st6WfI50bB(4656)), System.Text.RegularExpressions.RegexOptions.IgnoreCase); result = System.Text.RegularExpressions.Regex.Replace(result,
-            (StringTable.StringDecoder.st6WfI50bB(5702)), (StringTable.StringDecoder.st6WfI50bB(5718)), 
-            System.Text.RegularExpressions.RegexOptions.IgnoreCase); result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.st6WfI50bB(5728)),
-            (StringTable.StringDecoder.st6WfI50bB(5742)), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.st6WfI50bB(5752)), 
-            string.Empty, System.Text.RegularExpressions.RegexOptions.IgnoreCase); result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.st6WfI50bB(5776)),
-            (StringTable.StringDecoder.st6WfI50bB(5546)), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.st6WfI50bB(5800)),
-            (StringTable.StringDecoder.st6WfI50bB(5824)), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.st6WfI50bB(5832)),
-            (StringTable.StringDecoder.st6WfI50bB(5856)), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.st6WfI50bB(5864)), 
-            (StringTable.StringDecoder.st6WfI50bB(5888)), System.Text.RegularExpressions.RegexOptions.IgnoreCase); 
-            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.st6WfI50bB(5896)),
-            (StringTable.StringDecoder.st6WfI50bB(5546)), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.st6WfI50bB(5920)),
-            (StringTable.StringDecoder.st6WfI50bB(5888)), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            var result = source.Replace((StringTable.StringDecoder.Decode(4776)), StringTable.StringDecoder.Decode(4662)); result = result.Replace(
+            (StringTable.StringDecoder.Decode(4782)), StringTable.StringDecoder.Decode(4662)); result = result.Replace((StringTable.StringDecoder.Decode(4788)), string.Empty); result = System.Text.RegularExpressions.Regex.Replace(result, 
+            (StringTable.StringDecoder.Decode(4794)), (StringTable.StringDecoder.Decode(4662)));
+            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.Decode(4806)), 
+            (StringTable.StringDecoder.Decode(4844)), System.Text.RegularExpressions.RegexOptions.IgnoreCase); result = System.Text.RegularExpressions.Regex.Replace(result,
+            (StringTable.StringDecoder.Decode(4860)), (StringTable.StringDecoder.Decode(4910)), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.Decode(4928)), string.Empty, 
+            System.Text.RegularExpressions.RegexOptions.IgnoreCase); result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.Decode(4970)),
+            (StringTable.StringDecoder.Decode(5012)), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.Decode(5032)), 
+            (StringTable.StringDecoder.Decode(5086)), System.Text.RegularExpressions.RegexOptions.IgnoreCase); result = System.Text.RegularExpressions.Regex.Replace(result,
+            (StringTable.StringDecoder.Decode(5108)), string.Empty, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.Decode(5158)), 
+            (StringTable.StringDecoder.Decode(5198)), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.Decode(5216)),
+            (StringTable.StringDecoder.Decode(5268)), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.Decode(5288)), string.Empty, 
+            System.Text.RegularExpressions.RegexOptions.IgnoreCase); result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.Decode(5334)),
+            (StringTable.StringDecoder.Decode(4788)), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.Decode(5368)), 
+            (StringTable.StringDecoder.Decode(5396)), System.Text.RegularExpressions.RegexOptions.IgnoreCase); result = System.Text.RegularExpressions.Regex.Replace(result,
+            (StringTable.StringDecoder.Decode(5404)), (StringTable.StringDecoder.Decode(5396)), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.Decode(5432)), 
+            (StringTable.StringDecoder.Decode(5468)), System.Text.RegularExpressions.RegexOptions.IgnoreCase); result = System.Text.RegularExpressions.Regex.Replace(result,
+            (StringTable.StringDecoder.Decode(5480)), (StringTable.StringDecoder.Decode(5468)), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.Decode(5514)), 
+            (StringTable.StringDecoder.Decode(5546)), System.Text.RegularExpressions.RegexOptions.IgnoreCase); result = System.Text.RegularExpressions.Regex.Replace(result,
+            (StringTable.StringDecoder.Decode(5554)), string.Empty, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.Decode(5572)), 
+            (StringTable.StringDecoder.Decode(4662)), System.Text.RegularExpressions.RegexOptions.IgnoreCase); result = System.Text.RegularExpressions.Regex.Replace(result,
+            (StringTable.StringDecoder.Decode(5588)), (StringTable.StringDecoder.Decode(5604)), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.Decode(5614)), 
+            (StringTable.StringDecoder.Decode(4650)), System.Text.RegularExpressions.RegexOptions.IgnoreCase); result = System.Text.RegularExpressions.Regex.Replace(result,
+            (StringTable.StringDecoder.Decode(5634)), (StringTable.StringDecoder.Decode(4656)), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.Decode(5654)), 
+            (StringTable.StringDecoder.Decode(5672)), System.Text.RegularExpressions.RegexOptions.IgnoreCase); result = System.Text.RegularExpressions.Regex.Replace(result, 
+            (StringTable.StringDecoder.Decode(5684)), (StringTable.StringDecoder.Decode(810)), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.Decode(4650)),
+            (StringTable.StringDecoder.Decode(4650)), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.Decode(4656)), 
+            (StringTable.StringDecoder.Decode(4656)), System.Text.RegularExpressions.RegexOptions.IgnoreCase); result = System.Text.RegularExpressions.Regex.Replace(result,
+            (StringTable.StringDecoder.Decode(5702)), (StringTable.StringDecoder.Decode(5718)), 
+            System.Text.RegularExpressions.RegexOptions.IgnoreCase); result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.Decode(5728)),
+            (StringTable.StringDecoder.Decode(5742)), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.Decode(5752)), 
+            string.Empty, System.Text.RegularExpressions.RegexOptions.IgnoreCase); result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.Decode(5776)),
+            (StringTable.StringDecoder.Decode(5546)), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.Decode(5800)),
+            (StringTable.StringDecoder.Decode(5824)), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.Decode(5832)),
+            (StringTable.StringDecoder.Decode(5856)), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.Decode(5864)), 
+            (StringTable.StringDecoder.Decode(5888)), System.Text.RegularExpressions.RegexOptions.IgnoreCase); 
+            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.Decode(5896)),
+            (StringTable.StringDecoder.Decode(5546)), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            result = System.Text.RegularExpressions.Regex.Replace(result, (StringTable.StringDecoder.Decode(5920)),
+            (StringTable.StringDecoder.Decode(5888)), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             // The bound re-reads result.Length on each pass, since the replacements can shrink it.
             // Each pass lengthens both search strings by one append, so later passes target longer
             // runs.
-            var SpacesClean = (StringTable.StringDecoder.st6WfI50bB(5938)); var SpacesTest = (StringTable.StringDecoder.st6WfI50bB(5948)); for (int i = (0); i < result.Length; i++)
-            { result = result.Replace(SpacesClean, (StringTable.StringDecoder.st6WfI50bB(5546))); result = result.Replace(SpacesTest,
-            (StringTable.StringDecoder.st6WfI50bB(5962))); SpacesClean += (StringTable.StringDecoder.st6WfI50bB(4776)); SpacesTest += (StringTable.StringDecoder.st6WfI50bB(4788)); }
+            var SpacesClean = (StringTable.StringDecoder.Decode(5938)); var SpacesTest = (StringTable.StringDecoder.Decode(5948)); for (int i = (0); i < result.Length; i++)
+            { result = result.Replace(SpacesClean, (StringTable.StringDecoder.Decode(5546))); result = result.Replace(SpacesTest,
+            (StringTable.StringDecoder.Decode(5962))); SpacesClean += (StringTable.StringDecoder.Decode(4776)); SpacesTest += (StringTable.StringDecoder.Decode(4788)); }
             return result;
         }
     }

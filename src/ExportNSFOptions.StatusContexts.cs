@@ -22,7 +22,7 @@ namespace PelteTor
             {
                 // rowCount is read through Owner when this runs, so the label shows the count at
                 // that moment, not when MessagePath was stored.
-                Owner.owner.statusLabel.Text = StringTable.StringDecoder.st6WfI50bB(44090) + Owner.rowCount.ToString() + StringTable.StringDecoder.st6WfI50bB(44124) + MessagePath;
+                Owner.owner.statusLabel.Text = StringTable.StringDecoder.Decode(44090) + Owner.rowCount.ToString() + StringTable.StringDecoder.Decode(44124) + MessagePath;
             }
         }
 
@@ -45,7 +45,7 @@ namespace PelteTor
             {
                 // Every status line has the same layout: the two decoded pieces surround the
                 // count, and the item text comes last.
-                Options.statusLabel.Text = StringTable.StringDecoder.st6WfI50bB(44090) + rowCount.ToString() + StringTable.StringDecoder.st6WfI50bB(44124) + SubjectHolder.subject;
+                Options.statusLabel.Text = StringTable.StringDecoder.Decode(44090) + rowCount.ToString() + StringTable.StringDecoder.Decode(44124) + SubjectHolder.subject;
             }
 
             public void RefreshRowProgress()
@@ -72,7 +72,7 @@ namespace PelteTor
             /// </summary>
             public void ShowMessagePathStatus()
             {
-                RowHolder.Options.statusLabel.Text = StringTable.StringDecoder.st6WfI50bB(44090) + RowHolder.rowCount.ToString() + StringTable.StringDecoder.st6WfI50bB(44124) + MessagePath;
+                RowHolder.Options.statusLabel.Text = StringTable.StringDecoder.Decode(44090) + RowHolder.rowCount.ToString() + StringTable.StringDecoder.Decode(44124) + MessagePath;
             }
         }
 
@@ -123,12 +123,12 @@ namespace PelteTor
 
             public void ShowFullNameStatus()
             {
-                CollectionHolder.Options.statusLabel.Text = StringTable.StringDecoder.st6WfI50bB(44090) + RowHolder.rowCount.ToString() + StringTable.StringDecoder.st6WfI50bB(44124) + FullName;
+                CollectionHolder.Options.statusLabel.Text = StringTable.StringDecoder.Decode(44090) + RowHolder.rowCount.ToString() + StringTable.StringDecoder.Decode(44124) + FullName;
             }
 
             public void ShowFullNameProgress()
             {
-                CollectionHolder.Options.statusLabel.Text = StringTable.StringDecoder.st6WfI50bB(44090) + RowHolder.rowCount.ToString() + StringTable.StringDecoder.st6WfI50bB(44124) + FullName;
+                CollectionHolder.Options.statusLabel.Text = StringTable.StringDecoder.Decode(44090) + RowHolder.rowCount.ToString() + StringTable.StringDecoder.Decode(44124) + FullName;
             }
         }
 
@@ -145,7 +145,7 @@ namespace PelteTor
 
             public void ShowMessageStatus()
             {
-                CollectionHolder.Options.statusLabel.Text = StringTable.StringDecoder.st6WfI50bB(44090) + RowHolder.rowCount.ToString() + StringTable.StringDecoder.st6WfI50bB(44124) + MessagePath;
+                CollectionHolder.Options.statusLabel.Text = StringTable.StringDecoder.Decode(44090) + RowHolder.rowCount.ToString() + StringTable.StringDecoder.Decode(44124) + MessagePath;
             }
         }
 
@@ -158,7 +158,7 @@ namespace PelteTor
 
             public void ShowMessageLabel()
             {
-                CollectionHolder.Options.statusLabel.Text = StringTable.StringDecoder.st6WfI50bB(44090) + RowHolder.rowCount.ToString() + StringTable.StringDecoder.st6WfI50bB(44124) + MessagePath;
+                CollectionHolder.Options.statusLabel.Text = StringTable.StringDecoder.Decode(44090) + RowHolder.rowCount.ToString() + StringTable.StringDecoder.Decode(44124) + MessagePath;
             }
         }
 
@@ -205,12 +205,12 @@ namespace PelteTor
 
             public void ShowSubjectStatus()
             {
-                CollectionHolder.Options.statusLabel.Text = StringTable.StringDecoder.st6WfI50bB(44090) + RowHolder.rowCount.ToString() + StringTable.StringDecoder.st6WfI50bB(44124) + subject;
+                CollectionHolder.Options.statusLabel.Text = StringTable.StringDecoder.Decode(44090) + RowHolder.rowCount.ToString() + StringTable.StringDecoder.Decode(44124) + subject;
             }
 
             public void ShowSubjectProgress()
             {
-                CollectionHolder.Options.statusLabel.Text = StringTable.StringDecoder.st6WfI50bB(44090) + RowHolder.rowCount.ToString() + StringTable.StringDecoder.st6WfI50bB(44124) + subject;
+                CollectionHolder.Options.statusLabel.Text = StringTable.StringDecoder.Decode(44090) + RowHolder.rowCount.ToString() + StringTable.StringDecoder.Decode(44124) + subject;
             }
         }
 
@@ -227,7 +227,7 @@ namespace PelteTor
 
             public void ShowEmlPathStatus()
             {
-                CollectionHolder.Options.statusLabel.Text = StringTable.StringDecoder.st6WfI50bB(44090) + RowHolder.rowCount.ToString() + StringTable.StringDecoder.st6WfI50bB(44124) + emlpath;
+                CollectionHolder.Options.statusLabel.Text = StringTable.StringDecoder.Decode(44090) + RowHolder.rowCount.ToString() + StringTable.StringDecoder.Decode(44124) + emlpath;
             }
         }
 
@@ -240,7 +240,7 @@ namespace PelteTor
 
             public void ShowMsgPathLabel()
             {
-                CollectionHolder.Options.statusLabel.Text = StringTable.StringDecoder.st6WfI50bB(44090) + RowHolder.rowCount.ToString() + StringTable.StringDecoder.st6WfI50bB(44124) + MessagePath;
+                CollectionHolder.Options.statusLabel.Text = StringTable.StringDecoder.Decode(44090) + RowHolder.rowCount.ToString() + StringTable.StringDecoder.Decode(44124) + MessagePath;
             }
         }
 
@@ -253,7 +253,7 @@ namespace PelteTor
 
             public void ShowMessageText()
             {
-                CollectionHolder.Options.statusLabel.Text = StringTable.StringDecoder.st6WfI50bB(44090) + RowHolder.rowCount.ToString() + StringTable.StringDecoder.st6WfI50bB(44124) + MessagePath;
+                CollectionHolder.Options.statusLabel.Text = StringTable.StringDecoder.Decode(44090) + RowHolder.rowCount.ToString() + StringTable.StringDecoder.Decode(44124) + MessagePath;
             }
         }
 
@@ -266,7 +266,7 @@ namespace PelteTor
 
             public void ShowMessageOutput()
             {
-                CollectionHolder.Options.statusLabel.Text = StringTable.StringDecoder.st6WfI50bB(44090) + RowHolder.rowCount.ToString() + StringTable.StringDecoder.st6WfI50bB(44124) + MessagePath;
+                CollectionHolder.Options.statusLabel.Text = StringTable.StringDecoder.Decode(44090) + RowHolder.rowCount.ToString() + StringTable.StringDecoder.Decode(44124) + MessagePath;
             }
         }
     }

@@ -128,9 +128,9 @@ namespace PelteTor
         public ExportNSFOptions()
         {
             InitializeComponent();
-            exportFormat = StringTable.StringDecoder.st6WfI50bB(0);
-            demoContenetText = StringTable.StringDecoder.st6WfI50bB(10);
-            demoContenetHtml = StringTable.StringDecoder.st6WfI50bB(196);
+            exportFormat = StringTable.StringDecoder.Decode(0);
+            demoContenetText = StringTable.StringDecoder.Decode(10);
+            demoContenetHtml = StringTable.StringDecoder.Decode(196);
         }
 
         #endregion
@@ -139,7 +139,7 @@ namespace PelteTor
 
         private void ResetExportType(object sender, EventArgs e)
         {
-            exportFormat = StringTable.StringDecoder.st6WfI50bB(0);
+            exportFormat = StringTable.StringDecoder.Decode(0);
         }
 
         private void OnExportButtonClick(object sender, EventArgs e)
@@ -147,41 +147,41 @@ namespace PelteTor
             try
             {
                 String stemp = formatComboBox.Text;
-                if (stemp == StringTable.StringDecoder.st6WfI50bB(344))
+                if (stemp == StringTable.StringDecoder.Decode(344))
                 {
-                    exportFormat = StringTable.StringDecoder.st6WfI50bB(370);
+                    exportFormat = StringTable.StringDecoder.Decode(370);
                 }
-                else if (stemp == StringTable.StringDecoder.st6WfI50bB(380))
+                else if (stemp == StringTable.StringDecoder.Decode(380))
                 {
-                    exportFormat = StringTable.StringDecoder.st6WfI50bB(408);
+                    exportFormat = StringTable.StringDecoder.Decode(408);
                 }
-                else if (stemp == StringTable.StringDecoder.st6WfI50bB(420))
+                else if (stemp == StringTable.StringDecoder.Decode(420))
                 {
-                    exportFormat = StringTable.StringDecoder.st6WfI50bB(0);
+                    exportFormat = StringTable.StringDecoder.Decode(0);
                 }
-                else if (stemp == StringTable.StringDecoder.st6WfI50bB(446))
+                else if (stemp == StringTable.StringDecoder.Decode(446))
                 {
-                    exportFormat = StringTable.StringDecoder.st6WfI50bB(472);
+                    exportFormat = StringTable.StringDecoder.Decode(472);
                 }
-                else if (stemp == StringTable.StringDecoder.st6WfI50bB(482))
+                else if (stemp == StringTable.StringDecoder.Decode(482))
                 {
-                    exportFormat = StringTable.StringDecoder.st6WfI50bB(510);
+                    exportFormat = StringTable.StringDecoder.Decode(510);
                 }
-                else if (stemp == StringTable.StringDecoder.st6WfI50bB(520))
+                else if (stemp == StringTable.StringDecoder.Decode(520))
                 {
-                    exportFormat = StringTable.StringDecoder.st6WfI50bB(548);
+                    exportFormat = StringTable.StringDecoder.Decode(548);
                 }
-                else if (stemp == StringTable.StringDecoder.st6WfI50bB(560))
+                else if (stemp == StringTable.StringDecoder.Decode(560))
                 {
-                    exportFormat = StringTable.StringDecoder.st6WfI50bB(590);
+                    exportFormat = StringTable.StringDecoder.Decode(590);
                 }
-                else if (stemp == StringTable.StringDecoder.st6WfI50bB(600))
+                else if (stemp == StringTable.StringDecoder.Decode(600))
                 {
-                    exportFormat = StringTable.StringDecoder.st6WfI50bB(626);
+                    exportFormat = StringTable.StringDecoder.Decode(626);
                 }
                 else
                 {
-                    exportFormat = StringTable.StringDecoder.st6WfI50bB(370);
+                    exportFormat = StringTable.StringDecoder.Decode(370);
                 }
                 // Cleared before every start so a stop request from an earlier run does not end
                 // this one at once; the worker loop polls this flag and stops when it reads 1.
@@ -189,11 +189,11 @@ namespace PelteTor
                 // The worker is only started when a format was chosen and the button still shows
                 // its start caption; any other caption, such as the stop caption set while
                 // exporting, closes the form instead.
-                if (exportFormat != "" && exportButton.Text == StringTable.StringDecoder.st6WfI50bB(636))
+                if (exportFormat != "" && exportButton.Text == StringTable.StringDecoder.Decode(636))
                 {
-                    if (SoftwareAs != StringTable.StringDecoder.st6WfI50bB(662))
+                    if (SoftwareAs != StringTable.StringDecoder.Decode(662))
                     {
-                        System.Windows.Forms.MessageBox.Show(StringTable.StringDecoder.st6WfI50bB(674));
+                        System.Windows.Forms.MessageBox.Show(StringTable.StringDecoder.Decode(674));
                     }
                     try
                     {
@@ -249,24 +249,24 @@ namespace PelteTor
         {
             try
             {
-                if (exportFormat == StringTable.StringDecoder.st6WfI50bB(370))
+                if (exportFormat == StringTable.StringDecoder.Decode(370))
                 {
                     // The file name is built from the current time, so two files made in the same
                     // second share a name and the second call opens the existing file instead of
                     // creating a new one.
-                    pstFileName = StringTable.StringDecoder.st6WfI50bB(782) + System.DateTime.Now.ToString();
+                    pstFileName = StringTable.StringDecoder.Decode(782) + System.DateTime.Now.ToString();
                     if (appendCounterCheckBox.Checked)
                     {
                         // With splitting on, each call appends the next counter value and raises
                         // it, so every split file gets a distinct suffix.
-                        pstFileName += StringTable.StringDecoder.st6WfI50bB(798) + fileCounter + StringTable.StringDecoder.st6WfI50bB(804);
+                        pstFileName += StringTable.StringDecoder.Decode(798) + fileCounter + StringTable.StringDecoder.Decode(804);
                         fileCounter++;
                     }
                     // Characters that the current time string may contain are stripped here so the
                     // name can be used as a file name.
-                    pstFileName = pstFileName.Replace(StringTable.StringDecoder.st6WfI50bB(810), "");
-                    pstFileName = pstFileName.Replace(StringTable.StringDecoder.st6WfI50bB(816), "");
-                    pstFilePath = outputFolder + StringTable.StringDecoder.st6WfI50bB(822) + pstFileName + StringTable.StringDecoder.st6WfI50bB(828);
+                    pstFileName = pstFileName.Replace(StringTable.StringDecoder.Decode(810), "");
+                    pstFileName = pstFileName.Replace(StringTable.StringDecoder.Decode(816), "");
+                    pstFilePath = outputFolder + StringTable.StringDecoder.Decode(822) + pstFileName + StringTable.StringDecoder.Decode(828);
                     // The previous storage is disposed before a new one is opened, so only one
                     // output file is held open at a time.
                     if (pstStorage != null)
@@ -293,13 +293,13 @@ namespace PelteTor
                         // already has them can still be reused.
                         try
                         {
-                            pstStorage.CreatePredefinedFolder(StringTable.StringDecoder.st6WfI50bB(840), StandardIpmFolder.Appointments);
-                            pstStorage.CreatePredefinedFolder(StringTable.StringDecoder.st6WfI50bB(860), StandardIpmFolder.Contacts);
-                            pstStorage.CreatePredefinedFolder(StringTable.StringDecoder.st6WfI50bB(880), StandardIpmFolder.DeletedItems);
-                            pstStorage.CreatePredefinedFolder(StringTable.StringDecoder.st6WfI50bB(898), StandardIpmFolder.Inbox);
-                            pstStorage.CreatePredefinedFolder(StringTable.StringDecoder.st6WfI50bB(912), StandardIpmFolder.Drafts);
-                            pstStorage.CreatePredefinedFolder(StringTable.StringDecoder.st6WfI50bB(928), StandardIpmFolder.Journal);
-                            pstStorage.CreatePredefinedFolder(StringTable.StringDecoder.st6WfI50bB(952), StandardIpmFolder.Notes);
+                            pstStorage.CreatePredefinedFolder(StringTable.StringDecoder.Decode(840), StandardIpmFolder.Appointments);
+                            pstStorage.CreatePredefinedFolder(StringTable.StringDecoder.Decode(860), StandardIpmFolder.Contacts);
+                            pstStorage.CreatePredefinedFolder(StringTable.StringDecoder.Decode(880), StandardIpmFolder.DeletedItems);
+                            pstStorage.CreatePredefinedFolder(StringTable.StringDecoder.Decode(898), StandardIpmFolder.Inbox);
+                            pstStorage.CreatePredefinedFolder(StringTable.StringDecoder.Decode(912), StandardIpmFolder.Drafts);
+                            pstStorage.CreatePredefinedFolder(StringTable.StringDecoder.Decode(928), StandardIpmFolder.Journal);
+                            pstStorage.CreatePredefinedFolder(StringTable.StringDecoder.Decode(952), StandardIpmFolder.Notes);
                         }
                         catch { }
                     }
@@ -342,7 +342,7 @@ namespace PelteTor
             {
                 // For this format the first output file is opened before any folder is exported,
                 // and maxSizeBytes starts at 0 so no split happens until a limit has been read.
-                if (exportFormat == StringTable.StringDecoder.st6WfI50bB(370))
+                if (exportFormat == StringTable.StringDecoder.Decode(370))
                 {
                     maxSizeBytes = 0;
                     if (!appendCounterCheckBox.Checked)
@@ -375,9 +375,9 @@ namespace PelteTor
                             break;
                         }
                         string FileDestination = fileFolderN.folderpath;
-                        FileDestination = FileDestination.Replace(StringTable.StringDecoder.st6WfI50bB(798), "");
-                        FileDestination = FileDestination.Replace(StringTable.StringDecoder.st6WfI50bB(804), "");
-                        FileDestination = FileDestination.Replace(StringTable.StringDecoder.st6WfI50bB(968), "");
+                        FileDestination = FileDestination.Replace(StringTable.StringDecoder.Decode(798), "");
+                        FileDestination = FileDestination.Replace(StringTable.StringDecoder.Decode(804), "");
+                        FileDestination = FileDestination.Replace(StringTable.StringDecoder.Decode(968), "");
                         // Only folders whose tree node exists and is checked are exported; the
                         // rest are skipped silently.
                         tn = fileFolderN.currentNode;
@@ -385,7 +385,7 @@ namespace PelteTor
                         {
                             if (tn.Checked)
                             {
-                                if (exportFormat == StringTable.StringDecoder.st6WfI50bB(370))
+                                if (exportFormat == StringTable.StringDecoder.Decode(370))
                                 {
                                     try
                                     {
@@ -416,15 +416,15 @@ namespace PelteTor
                                     catch (Exception ex)
                                     { }
 
-                                    exportFolderPath = outputFolder + StringTable.StringDecoder.st6WfI50bB(822) + FileDestination;
-                                    exportFolderPath = exportFolderPath.Replace(StringTable.StringDecoder.st6WfI50bB(974), "");
+                                    exportFolderPath = outputFolder + StringTable.StringDecoder.Decode(822) + FileDestination;
+                                    exportFolderPath = exportFolderPath.Replace(StringTable.StringDecoder.Decode(974), "");
 
                                     Export_Data(fileFolderN.foldername);
                                 }
                                 else
                                 {
-                                    exportFolderPath = outputFolder + StringTable.StringDecoder.st6WfI50bB(822) + FileDestination;
-                                    exportFolderPath = exportFolderPath.Replace(StringTable.StringDecoder.st6WfI50bB(974), "");
+                                    exportFolderPath = outputFolder + StringTable.StringDecoder.Decode(822) + FileDestination;
+                                    exportFolderPath = exportFolderPath.Replace(StringTable.StringDecoder.Decode(974), "");
 
                                     Export_Data(fileFolderN.foldername);
                                 }
@@ -434,7 +434,7 @@ namespace PelteTor
                 }
                 // The storage is disposed at the end so the output file is released before the
                 // completion message appears.
-                if (exportFormat == StringTable.StringDecoder.st6WfI50bB(370))
+                if (exportFormat == StringTable.StringDecoder.Decode(370))
                 {
                     ClosePstStorage();
                 }
@@ -454,7 +454,7 @@ namespace PelteTor
             {
                 this.exportButton.Invoke(new MethodInvoker(ResetStartButtonText));
                 this.exportProgressBar.Invoke(new MethodInvoker(ResetProgressBar));
-                System.Windows.Forms.MessageBox.Show(StringTable.StringDecoder.st6WfI50bB(1028), StringTable.StringDecoder.st6WfI50bB(1068));
+                System.Windows.Forms.MessageBox.Show(StringTable.StringDecoder.Decode(1028), StringTable.StringDecoder.Decode(1068));
 
                 // The form is closed on the UI thread through Invoke.
                 this.Invoke(new MethodInvoker(CloseIfStopRequested));
@@ -465,7 +465,7 @@ namespace PelteTor
                 this.exportProgressBar.Invoke(new MethodInvoker(ResetProgressValue));
                 this.statusLabel.Invoke(new MethodInvoker(ShowStatusMessage));
 
-                System.Windows.Forms.MessageBox.Show(StringTable.StringDecoder.st6WfI50bB(1082), StringTable.StringDecoder.st6WfI50bB(1144));
+                System.Windows.Forms.MessageBox.Show(StringTable.StringDecoder.Decode(1082), StringTable.StringDecoder.Decode(1144));
 
                 // After a normal finish all inputs are enabled again so the user can start another
                 // export.
@@ -490,9 +490,9 @@ namespace PelteTor
         /// </summary>
         private string AddPstFolder(string path, string folder)
         {
-            string path1 = path.Replace(StringTable.StringDecoder.st6WfI50bB(968), "");
-            path1 = path1.Replace(StringTable.StringDecoder.st6WfI50bB(798), "");
-            path1 = path1.Replace(StringTable.StringDecoder.st6WfI50bB(804), "");
+            string path1 = path.Replace(StringTable.StringDecoder.Decode(968), "");
+            path1 = path1.Replace(StringTable.StringDecoder.Decode(798), "");
+            path1 = path1.Replace(StringTable.StringDecoder.Decode(804), "");
             path = path1;
             // Segments are split on the platform directory separator, so the path is expected to
             // use that separator.
@@ -500,33 +500,33 @@ namespace PelteTor
 
             // Known folder names are mapped to a container class here; any other name leaves the
             // class as given, and an empty class is then chosen per segment further down.
-            if (folder == StringTable.StringDecoder.st6WfI50bB(1162) || folder == StringTable.StringDecoder.st6WfI50bB(1188))
+            if (folder == StringTable.StringDecoder.Decode(1162) || folder == StringTable.StringDecoder.Decode(1188))
             {
-                folder = StringTable.StringDecoder.st6WfI50bB(1208);
+                folder = StringTable.StringDecoder.Decode(1208);
             }
-            else if (folder == StringTable.StringDecoder.st6WfI50bB(1242) || folder == StringTable.StringDecoder.st6WfI50bB(1262))
+            else if (folder == StringTable.StringDecoder.Decode(1242) || folder == StringTable.StringDecoder.Decode(1262))
             {
-                folder = StringTable.StringDecoder.st6WfI50bB(1280);
+                folder = StringTable.StringDecoder.Decode(1280);
             }
-            else if (folder == StringTable.StringDecoder.st6WfI50bB(1308) || folder == StringTable.StringDecoder.st6WfI50bB(1320))
+            else if (folder == StringTable.StringDecoder.Decode(1308) || folder == StringTable.StringDecoder.Decode(1320))
             {
-                folder = StringTable.StringDecoder.st6WfI50bB(1332);
+                folder = StringTable.StringDecoder.Decode(1332);
             }
-            else if (folder == StringTable.StringDecoder.st6WfI50bB(1352) || folder == StringTable.StringDecoder.st6WfI50bB(1366))
+            else if (folder == StringTable.StringDecoder.Decode(1352) || folder == StringTable.StringDecoder.Decode(1366))
             {
-                folder = StringTable.StringDecoder.st6WfI50bB(1378);
+                folder = StringTable.StringDecoder.Decode(1378);
             }
-            else if (folder == StringTable.StringDecoder.st6WfI50bB(1410) || folder == StringTable.StringDecoder.st6WfI50bB(1428))
+            else if (folder == StringTable.StringDecoder.Decode(1410) || folder == StringTable.StringDecoder.Decode(1428))
             {
-                folder = StringTable.StringDecoder.st6WfI50bB(1446);
+                folder = StringTable.StringDecoder.Decode(1446);
             }
 
             FolderInfo tempdir2 = pstStorage.RootFolder;
             foreach (string g in pathdir)
             {
-                string folderName = g.Replace(StringTable.StringDecoder.st6WfI50bB(968), "");
-                folderName = folderName.Replace(StringTable.StringDecoder.st6WfI50bB(798), "");
-                folderName = folderName.Replace(StringTable.StringDecoder.st6WfI50bB(804), "");
+                string folderName = g.Replace(StringTable.StringDecoder.Decode(968), "");
+                folderName = folderName.Replace(StringTable.StringDecoder.Decode(798), "");
+                folderName = folderName.Replace(StringTable.StringDecoder.Decode(804), "");
                 if (pstStorage != null)
                 {
                     try
@@ -549,33 +549,33 @@ namespace PelteTor
                         {
                             if (folder == "")
                             {
-                                if (g == StringTable.StringDecoder.st6WfI50bB(898))
+                                if (g == StringTable.StringDecoder.Decode(898))
                                 {
-                                    folder = StringTable.StringDecoder.st6WfI50bB(1472);
+                                    folder = StringTable.StringDecoder.Decode(1472);
                                 }
-                                else if (g == StringTable.StringDecoder.st6WfI50bB(860))
+                                else if (g == StringTable.StringDecoder.Decode(860))
                                 {
-                                    folder = StringTable.StringDecoder.st6WfI50bB(1446);
+                                    folder = StringTable.StringDecoder.Decode(1446);
                                 }
-                                else if (g == StringTable.StringDecoder.st6WfI50bB(840))
+                                else if (g == StringTable.StringDecoder.Decode(840))
                                 {
-                                    folder = StringTable.StringDecoder.st6WfI50bB(1208);
+                                    folder = StringTable.StringDecoder.Decode(1208);
                                 }
-                                else if (g == StringTable.StringDecoder.st6WfI50bB(880))
+                                else if (g == StringTable.StringDecoder.Decode(880))
                                 {
-                                    folder = StringTable.StringDecoder.st6WfI50bB(1280);
+                                    folder = StringTable.StringDecoder.Decode(1280);
                                 }
-                                else if (g == StringTable.StringDecoder.st6WfI50bB(1352))
+                                else if (g == StringTable.StringDecoder.Decode(1352))
                                 {
-                                    folder = StringTable.StringDecoder.st6WfI50bB(1378);
+                                    folder = StringTable.StringDecoder.Decode(1378);
                                 }
-                                else if (g == StringTable.StringDecoder.st6WfI50bB(1492))
+                                else if (g == StringTable.StringDecoder.Decode(1492))
                                 {
-                                    folder = StringTable.StringDecoder.st6WfI50bB(1332);
+                                    folder = StringTable.StringDecoder.Decode(1332);
                                 }
                                 else
                                 {
-                                    folder = StringTable.StringDecoder.st6WfI50bB(1472);
+                                    folder = StringTable.StringDecoder.Decode(1472);
                                 }
                             }
 
@@ -606,9 +606,9 @@ namespace PelteTor
 
                 foreach (string g in pathdir)
                 {
-                    string folderName = g.Replace(StringTable.StringDecoder.st6WfI50bB(968), "");
-                    folderName = folderName.Replace(StringTable.StringDecoder.st6WfI50bB(798), "");
-                    folderName = folderName.Replace(StringTable.StringDecoder.st6WfI50bB(804), "");
+                    string folderName = g.Replace(StringTable.StringDecoder.Decode(968), "");
+                    folderName = folderName.Replace(StringTable.StringDecoder.Decode(798), "");
+                    folderName = folderName.Replace(StringTable.StringDecoder.Decode(804), "");
                     if (pstStorage != null)
                     {
                         try

@@ -109,9 +109,9 @@ namespace PelteTor
             categoryComboBox.DropDownStyle = ComboBoxStyle.DropDownList;
             categoryComboBox.Items.AddRange(new object[]
             {
-                StringTable.StringDecoder.st6WfI50bB(25370), StringTable.StringDecoder.st6WfI50bB(1428),
-                StringTable.StringDecoder.st6WfI50bB(1188), StringTable.StringDecoder.st6WfI50bB(25526),
-                StringTable.StringDecoder.st6WfI50bB(1320), StringTable.StringDecoder.st6WfI50bB(1262)
+                StringTable.StringDecoder.Decode(25370), StringTable.StringDecoder.Decode(1428),
+                StringTable.StringDecoder.Decode(1188), StringTable.StringDecoder.Decode(25526),
+                StringTable.StringDecoder.Decode(1320), StringTable.StringDecoder.Decode(1262)
             });
             categoryComboBox.SelectedIndexChanged += OnCategorySelected;
             folderTree.CheckBoxes = true;
@@ -315,7 +315,7 @@ namespace PelteTor
             options.tempPath = outputDirectory;
             options.DestinationStoreName = CAEiJAwqul;
             options.SelectedProduct = productInfo;
-            options.SoftwareAs = StringTable.StringDecoder.st6WfI50bB(3294);
+            options.SoftwareAs = StringTable.StringDecoder.Decode(3294);
             return options;
         }
     }

@@ -85,7 +85,7 @@ namespace PelteTor
                             // A folder that cannot be read still appears in the tree as a marker
                             // node, added on the tree's thread, and the scan goes on with its
                             // siblings.
-                            MethodInvoker addDenied = delegate { parentNode.Nodes.Add(StringTable.StringDecoder.st6WfI50bB(25158)); };
+                            MethodInvoker addDenied = delegate { parentNode.Nodes.Add(StringTable.StringDecoder.Decode(25158)); };
                             if (this.folderTree.InvokeRequired) { this.folderTree.Invoke(addDenied); }
                             else { addDenied(); }
                         }
@@ -96,7 +96,7 @@ namespace PelteTor
             {
                 // This catch only applies when the top-level directory itself cannot be listed.
                 // Denied subfolders are handled by the inner catch.
-                MethodInvoker addDenied = delegate { parentNode.Nodes.Add(StringTable.StringDecoder.st6WfI50bB(25158)); };
+                MethodInvoker addDenied = delegate { parentNode.Nodes.Add(StringTable.StringDecoder.Decode(25158)); };
                 if (this.folderTree.InvokeRequired) { this.folderTree.Invoke(addDenied); }
                 else { addDenied(); }
             }
@@ -251,23 +251,23 @@ namespace PelteTor
         {
             int imageIndex = 0;
             //for image icon
-            if (subPath == StringTable.StringDecoder.st6WfI50bB(25226)) { imageIndex = 0; }
-            else if (subPath == StringTable.StringDecoder.st6WfI50bB(25258)) { imageIndex = 5; }
-            else if (subPath == StringTable.StringDecoder.st6WfI50bB(25272)) { imageIndex = 12; }
-            else if (subPath == StringTable.StringDecoder.st6WfI50bB(25284)) { imageIndex = 3; }
-            else if (subPath == StringTable.StringDecoder.st6WfI50bB(25328)) { imageIndex = 8; }
-            else if (subPath == StringTable.StringDecoder.st6WfI50bB(898)) { imageIndex = 2; }
-            else if (subPath == StringTable.StringDecoder.st6WfI50bB(25348)) { imageIndex = 10; }
-            else if (subPath == StringTable.StringDecoder.st6WfI50bB(952)) { imageIndex = 6; }
-            else if (subPath == StringTable.StringDecoder.st6WfI50bB(860)) { imageIndex = 4; }
-            else if (subPath == StringTable.StringDecoder.st6WfI50bB(840)) { imageIndex = 3; }
-            else if (subPath == StringTable.StringDecoder.st6WfI50bB(25370)) { imageIndex = 0; }
-            else if (subPath == StringTable.StringDecoder.st6WfI50bB(1556)) { imageIndex = 3; }
-            else if (subPath == StringTable.StringDecoder.st6WfI50bB(1572)) { imageIndex = 3; }
-            else if (subPath == StringTable.StringDecoder.st6WfI50bB(25380)) { imageIndex = 0; }
-            else if (subPath == StringTable.StringDecoder.st6WfI50bB(25400)) { imageIndex = 0; }
-            else if (subPath == StringTable.StringDecoder.st6WfI50bB(13160)) { imageIndex = 0; }
-            else if (subPath == StringTable.StringDecoder.st6WfI50bB(880) || subPath.Contains(StringTable.StringDecoder.st6WfI50bB(25424)) || subPath.Contains(StringTable.StringDecoder.st6WfI50bB(25450)))
+            if (subPath == StringTable.StringDecoder.Decode(25226)) { imageIndex = 0; }
+            else if (subPath == StringTable.StringDecoder.Decode(25258)) { imageIndex = 5; }
+            else if (subPath == StringTable.StringDecoder.Decode(25272)) { imageIndex = 12; }
+            else if (subPath == StringTable.StringDecoder.Decode(25284)) { imageIndex = 3; }
+            else if (subPath == StringTable.StringDecoder.Decode(25328)) { imageIndex = 8; }
+            else if (subPath == StringTable.StringDecoder.Decode(898)) { imageIndex = 2; }
+            else if (subPath == StringTable.StringDecoder.Decode(25348)) { imageIndex = 10; }
+            else if (subPath == StringTable.StringDecoder.Decode(952)) { imageIndex = 6; }
+            else if (subPath == StringTable.StringDecoder.Decode(860)) { imageIndex = 4; }
+            else if (subPath == StringTable.StringDecoder.Decode(840)) { imageIndex = 3; }
+            else if (subPath == StringTable.StringDecoder.Decode(25370)) { imageIndex = 0; }
+            else if (subPath == StringTable.StringDecoder.Decode(1556)) { imageIndex = 3; }
+            else if (subPath == StringTable.StringDecoder.Decode(1572)) { imageIndex = 3; }
+            else if (subPath == StringTable.StringDecoder.Decode(25380)) { imageIndex = 0; }
+            else if (subPath == StringTable.StringDecoder.Decode(25400)) { imageIndex = 0; }
+            else if (subPath == StringTable.StringDecoder.Decode(13160)) { imageIndex = 0; }
+            else if (subPath == StringTable.StringDecoder.Decode(880) || subPath.Contains(StringTable.StringDecoder.Decode(25424)) || subPath.Contains(StringTable.StringDecoder.Decode(25450)))
             { imageIndex = 7; }
             else { imageIndex = 0; }
             return imageIndex;
@@ -335,7 +335,7 @@ namespace PelteTor
             // time.
             foreach (FolderList flist in folderEntries)
             {
-                if (type == StringTable.StringDecoder.st6WfI50bB(25370))
+                if (type == StringTable.StringDecoder.Decode(25370))
                 {
                     appendpath = ""; lastnode = null;
                     string path = flist.folderpath;
@@ -343,7 +343,7 @@ namespace PelteTor
                     {
                     // The general view takes only entries whose lower-cased type contains none of
                     // the five category markers checked in the branches below.
-                    if (!flist.type.ToLower().Contains(StringTable.StringDecoder.st6WfI50bB(1428)) && !flist.type.ToLower().Contains(StringTable.StringDecoder.st6WfI50bB(25476)) && !flist.type.ToLower().Contains(StringTable.StringDecoder.st6WfI50bB(25502)) && !flist.type.ToLower().Contains(StringTable.StringDecoder.st6WfI50bB(1320)) && !flist.type.ToLower().Contains(StringTable.StringDecoder.st6WfI50bB(1262)))
+                    if (!flist.type.ToLower().Contains(StringTable.StringDecoder.Decode(1428)) && !flist.type.ToLower().Contains(StringTable.StringDecoder.Decode(25476)) && !flist.type.ToLower().Contains(StringTable.StringDecoder.Decode(25502)) && !flist.type.ToLower().Contains(StringTable.StringDecoder.Decode(1320)) && !flist.type.ToLower().Contains(StringTable.StringDecoder.Decode(1262)))
                     {
                         FolderList _FList = new FolderList();
                         // _FList refers to the same object as flist, so the FullPath set next
@@ -407,7 +407,7 @@ namespace PelteTor
                 }
                 }
 
-                else if (type == StringTable.StringDecoder.st6WfI50bB(1428))
+                else if (type == StringTable.StringDecoder.Decode(1428))
                 {
                     inboxPath = ""; inboxNode = null; inboxSource = flist.folderpath;
                     if (inboxSource != null)
@@ -415,7 +415,7 @@ namespace PelteTor
                     // The category branches filter on the lower-cased type containing a marker,
                     // not on equality. A type holding two markers can appear in more than one
                     // category.
-                    if (flist.type.ToLower().Contains(StringTable.StringDecoder.st6WfI50bB(1428)))
+                    if (flist.type.ToLower().Contains(StringTable.StringDecoder.Decode(1428)))
                     {
                         // As in the general branch, the new object is dropped and the shared entry
                         // is changed in place.
@@ -459,12 +459,12 @@ namespace PelteTor
                 }
                 }
 
-                else if (type == StringTable.StringDecoder.st6WfI50bB(1188))
+                else if (type == StringTable.StringDecoder.Decode(1188))
                 {
                     draftPath = ""; draftNode = null; draftSource = flist.folderpath;
                     if (draftSource != null)
                     {
-                    if (flist.type.ToLower().Contains(StringTable.StringDecoder.st6WfI50bB(25476)))
+                    if (flist.type.ToLower().Contains(StringTable.StringDecoder.Decode(25476)))
                     {
                         draftFolder = new FolderList(); draftFolder = flist; draftFolder.FullPath = draftSource;
                         draftSource = draftSource.Replace(CAEiJAwqul, "");
@@ -506,12 +506,12 @@ namespace PelteTor
                 }
                 }
 
-                else if (type == StringTable.StringDecoder.st6WfI50bB(25526))
+                else if (type == StringTable.StringDecoder.Decode(25526))
                 {
                     deletedPath = ""; deletedNode = null; deletedSource = flist.folderpath;
                     if (deletedSource != null)
                     {
-                    if (flist.type.ToLower().Contains(StringTable.StringDecoder.st6WfI50bB(25502)))
+                    if (flist.type.ToLower().Contains(StringTable.StringDecoder.Decode(25502)))
                     {
                         deletedFolder = new FolderList(); deletedFolder = flist; deletedFolder.FullPath = deletedSource;
                         deletedSource = deletedSource.Replace(CAEiJAwqul, "");
@@ -553,12 +553,12 @@ namespace PelteTor
                 }
                 }
 
-                else if (type == StringTable.StringDecoder.st6WfI50bB(1320))
+                else if (type == StringTable.StringDecoder.Decode(1320))
                 {
                     sentPath = ""; sentNode = null; sentSource = flist.folderpath;
                     if (sentSource != null)
                     {
-                    if (flist.type.ToLower().Contains(StringTable.StringDecoder.st6WfI50bB(1320)))
+                    if (flist.type.ToLower().Contains(StringTable.StringDecoder.Decode(1320)))
                     {
                         sentFolder = new FolderList(); sentFolder = flist; sentFolder.FullPath = sentSource;
                         sentSource = sentSource.Replace(CAEiJAwqul, "");
@@ -600,12 +600,12 @@ namespace PelteTor
                 }
                 }
 
-                else if (type == StringTable.StringDecoder.st6WfI50bB(1262))
+                else if (type == StringTable.StringDecoder.Decode(1262))
                 {
                     outboxPath = ""; outboxNode = null; outboxSource = flist.folderpath;
                     if (outboxSource != null)
                     {
-                    if (flist.type.ToLower().Contains(StringTable.StringDecoder.st6WfI50bB(1262)))
+                    if (flist.type.ToLower().Contains(StringTable.StringDecoder.Decode(1262)))
                     {
                         outboxFolder = new FolderList(); outboxFolder = flist; outboxFolder.FullPath = outboxSource;
                         outboxSource = outboxSource.Replace(CAEiJAwqul, "");
@@ -662,32 +662,32 @@ namespace PelteTor
             // Returns a type key for a folder name. Exact name matches are tested before the
             // substring tests, and the first match wins, so reordering the branches can change the
             // result. Names that match nothing get the same key as the initial value.
-            string _ImageIndex = StringTable.StringDecoder.st6WfI50bB(1472);
+            string _ImageIndex = StringTable.StringDecoder.Decode(1472);
 
-            if (source == StringTable.StringDecoder.st6WfI50bB(25258) || source == StringTable.StringDecoder.st6WfI50bB(25540))
-            { _ImageIndex = StringTable.StringDecoder.st6WfI50bB(1472); }
-            else if (source == StringTable.StringDecoder.st6WfI50bB(25272) || source == StringTable.StringDecoder.st6WfI50bB(928))
-            { _ImageIndex = StringTable.StringDecoder.st6WfI50bB(1472); }
-            else if (source == StringTable.StringDecoder.st6WfI50bB(25284))
-            { _ImageIndex = StringTable.StringDecoder.st6WfI50bB(1472); }
-            else if (source == StringTable.StringDecoder.st6WfI50bB(25328))
-            { _ImageIndex = StringTable.StringDecoder.st6WfI50bB(1472); }
-            else if (source == StringTable.StringDecoder.st6WfI50bB(898))
-            { _ImageIndex = StringTable.StringDecoder.st6WfI50bB(1472); }
-            else if (source == StringTable.StringDecoder.st6WfI50bB(1492))
-            { _ImageIndex = StringTable.StringDecoder.st6WfI50bB(1332); }
-            else if (source == StringTable.StringDecoder.st6WfI50bB(952))
-            { _ImageIndex = StringTable.StringDecoder.st6WfI50bB(1472); }
-            else if (source == StringTable.StringDecoder.st6WfI50bB(860) || source == StringTable.StringDecoder.st6WfI50bB(25570) || source.Contains(StringTable.StringDecoder.st6WfI50bB(1446)) || source.Contains(StringTable.StringDecoder.st6WfI50bB(20460)))
-            { _ImageIndex = StringTable.StringDecoder.st6WfI50bB(1446); }
-            else if (source == StringTable.StringDecoder.st6WfI50bB(840) || source.Contains(StringTable.StringDecoder.st6WfI50bB(1208)) || source.Contains(StringTable.StringDecoder.st6WfI50bB(20486)))
-            { _ImageIndex = StringTable.StringDecoder.st6WfI50bB(1208); }
-            else if (source == StringTable.StringDecoder.st6WfI50bB(1352) || source.Contains(StringTable.StringDecoder.st6WfI50bB(1378)) || source.Contains(StringTable.StringDecoder.st6WfI50bB(20596)))
-            { _ImageIndex = StringTable.StringDecoder.st6WfI50bB(1378); }
-            else if (source == StringTable.StringDecoder.st6WfI50bB(880) || source.Contains(StringTable.StringDecoder.st6WfI50bB(25424)) || source.Contains(StringTable.StringDecoder.st6WfI50bB(25450)))
-            { _ImageIndex = StringTable.StringDecoder.st6WfI50bB(25424); }
+            if (source == StringTable.StringDecoder.Decode(25258) || source == StringTable.StringDecoder.Decode(25540))
+            { _ImageIndex = StringTable.StringDecoder.Decode(1472); }
+            else if (source == StringTable.StringDecoder.Decode(25272) || source == StringTable.StringDecoder.Decode(928))
+            { _ImageIndex = StringTable.StringDecoder.Decode(1472); }
+            else if (source == StringTable.StringDecoder.Decode(25284))
+            { _ImageIndex = StringTable.StringDecoder.Decode(1472); }
+            else if (source == StringTable.StringDecoder.Decode(25328))
+            { _ImageIndex = StringTable.StringDecoder.Decode(1472); }
+            else if (source == StringTable.StringDecoder.Decode(898))
+            { _ImageIndex = StringTable.StringDecoder.Decode(1472); }
+            else if (source == StringTable.StringDecoder.Decode(1492))
+            { _ImageIndex = StringTable.StringDecoder.Decode(1332); }
+            else if (source == StringTable.StringDecoder.Decode(952))
+            { _ImageIndex = StringTable.StringDecoder.Decode(1472); }
+            else if (source == StringTable.StringDecoder.Decode(860) || source == StringTable.StringDecoder.Decode(25570) || source.Contains(StringTable.StringDecoder.Decode(1446)) || source.Contains(StringTable.StringDecoder.Decode(20460)))
+            { _ImageIndex = StringTable.StringDecoder.Decode(1446); }
+            else if (source == StringTable.StringDecoder.Decode(840) || source.Contains(StringTable.StringDecoder.Decode(1208)) || source.Contains(StringTable.StringDecoder.Decode(20486)))
+            { _ImageIndex = StringTable.StringDecoder.Decode(1208); }
+            else if (source == StringTable.StringDecoder.Decode(1352) || source.Contains(StringTable.StringDecoder.Decode(1378)) || source.Contains(StringTable.StringDecoder.Decode(20596)))
+            { _ImageIndex = StringTable.StringDecoder.Decode(1378); }
+            else if (source == StringTable.StringDecoder.Decode(880) || source.Contains(StringTable.StringDecoder.Decode(25424)) || source.Contains(StringTable.StringDecoder.Decode(25450)))
+            { _ImageIndex = StringTable.StringDecoder.Decode(25424); }
             else
-            { _ImageIndex = StringTable.StringDecoder.st6WfI50bB(1472); }
+            { _ImageIndex = StringTable.StringDecoder.Decode(1472); }
 
             return _ImageIndex;
         }

@@ -32,7 +32,7 @@ namespace PelteTor
                 // The match is a substring test on the lower-cased view name, so any view whose
                 // name merely contains one of the decoded entries is skipped, not only exact
                 // matches.
-                if (folderName.ToLower().Contains(StringTable.StringDecoder.st6WfI50bB(key)))
+                if (folderName.ToLower().Contains(StringTable.StringDecoder.Decode(key)))
                 {
                     return true;
                 }
@@ -113,7 +113,7 @@ namespace PelteTor
                                 // into standard and non-standard names. Only the non-standard ones
                                 // get an "Inbox\" prefix, which nests them under Inbox in the
                                 // tree.
-                                if (currentFolderName.Contains(StringTable.StringDecoder.st6WfI50bB(798)))
+                                if (currentFolderName.Contains(StringTable.StringDecoder.Decode(798)))
                                 {
                                     if (IsStandardFolderName(currentFolderName))
                                     {
@@ -143,8 +143,8 @@ namespace PelteTor
                                     // Non-standard views outside the marker branch get a type and
                                     // path prefix from the string table instead of literal text,
                                     // so both depend on the decoded entries.
-                                    Soci3hK9ex.type = StringTable.StringDecoder.st6WfI50bB(25002);
-                                    currentFolderName = StringTable.StringDecoder.st6WfI50bB(25018) + currentFolderName;
+                                    Soci3hK9ex.type = StringTable.StringDecoder.Decode(25002);
+                                    currentFolderName = StringTable.StringDecoder.Decode(25018) + currentFolderName;
                                     Soci3hK9ex.folderpath = currentFolderName;
                                     folderEntries.Add(Soci3hK9ex);
                                 }
@@ -171,7 +171,7 @@ namespace PelteTor
                     // The marker, "Chat" and "UserPreferences" are removed wherever they occur in
                     // the stored path, not only as whole segments, before the tree is built. Only
                     // the display path changes; folEntry keeps its original folderpath.
-                    temp = temp.Replace(StringTable.StringDecoder.st6WfI50bB(798), "");
+                    temp = temp.Replace(StringTable.StringDecoder.Decode(798), "");
                     temp = temp.Replace("Chat", "");
                     temp = temp.Replace("UserPreferences", "");
                     // Both branches build the node from the same separator. The extra Replace runs
@@ -179,7 +179,7 @@ namespace PelteTor
                     // decoded text intact.
                     if (temp.IndexOf("\\") != -1)
                     {
-                        temp = temp.Replace(StringTable.StringDecoder.st6WfI50bB(25126), "");
+                        temp = temp.Replace(StringTable.StringDecoder.Decode(25126), "");
                         BuildNodePath(folderTree, temp, '\\', folEntry);
                     }
                     else
@@ -220,7 +220,7 @@ namespace PelteTor
             int[] standardKeys = { 24682, 24704, 24730, 24756, 24782, 24802, 24822, 24850, 24866, 24890, 24908, 1506 };
             foreach (int key in standardKeys)
             {
-                if (name == StringTable.StringDecoder.st6WfI50bB(key))
+                if (name == StringTable.StringDecoder.Decode(key))
                 {
                     return true;
                 }
@@ -384,7 +384,7 @@ namespace PelteTor
             TreeNode Node = null;
             // selectedSource picks between primaryDirectory and alternateDirectory. Every other
             // value falls through to the alternate one.
-            if (selectedSource == StringTable.StringDecoder.st6WfI50bB(20420))
+            if (selectedSource == StringTable.StringDecoder.Decode(20420))
             {
                 if (Directory.Exists(primaryDirectory))
                 {

@@ -1,23 +1,13 @@
 // Stand-in for the obfuscator's string table, which the first commit does not hold.
 // It decodes nothing: each key comes back as its own number written as text, so equal keys
-// stay equal and different keys differ. One table serves all three names the code calls.
+// stay equal and different keys differ.
 namespace StringTable
 {
     public static class StringDecoder
     {
-        public static string st6WfI50bB(int key)
-        {
-            return key.ToString(System.Globalization.CultureInfo.InvariantCulture);
-        }
-
         public static string Decode(int key)
         {
-            return st6WfI50bB(key);
-        }
-
-        public static string GetString(int key)
-        {
-            return st6WfI50bB(key);
+            return key.ToString(System.Globalization.CultureInfo.InvariantCulture);
         }
     }
 }
