@@ -32,9 +32,9 @@ namespace PelteTor
         private BackgroundWorker backgroundWorker;
 
         private Domino.NotesSession notesSession;
-        private Domino.NotesDatabase lfMiSAgrxE;
-        private FolderList Soci3hK9ex;
-        private string CAEiJAwqul;
+        private Domino.NotesDatabase notesDatabase;
+        private FolderList currentFolder;
+        private string databaseFileName;
         private string currentFolderName;
         private List<FolderList> folderEntries = new List<FolderList>();
         private List<clsFolderList> folderEntries2 = new List<clsFolderList>();
@@ -206,8 +206,8 @@ namespace PelteTor
             folderEntries.Clear();
             folderTree.Nodes.Clear();
             messageListView.ClearObjects();
-            CAEiJAwqul = Path.GetFileName(filepath);
-            TreeNode root = folderTree.Nodes.Add(CAEiJAwqul);
+            databaseFileName = Path.GetFileName(filepath);
+            TreeNode root = folderTree.Nodes.Add(databaseFileName);
             RunInBackground(delegate { LoadNotesViews(filepath, root); });
         }
 
@@ -242,7 +242,7 @@ namespace PelteTor
         /// </summary>
         private void OpenFolder(string path, bool notesFolders)
         {
-            lfMiSAgrxE = null;
+            notesDatabase = null;
             folderEntries.Clear();
             folderEntries2.Clear();
             messageListView.ClearObjects();
@@ -267,9 +267,9 @@ namespace PelteTor
             loadThread.Start();
         }
 
-        private void lc3xEnGsVq(object sender, DoWorkEventArgs e)
+        private void LoadViewWork(object sender, DoWorkEventArgs e)
         {
-            ExportView(currentFolderName);
+            LoadViewMessages(currentFolderName);
         }
 
         private void OnFileFolderSelected(object sender, TreeViewEventArgs e)
@@ -310,10 +310,10 @@ namespace PelteTor
         {
             ExportNSFOptions options = new ExportNSFOptions();
             options.NSFFolderList = folderEntries;
-            options.database = lfMiSAgrxE;
+            options.database = notesDatabase;
             options.treeView = folderTree;
             options.tempPath = outputDirectory;
-            options.DestinationStoreName = CAEiJAwqul;
+            options.DestinationStoreName = databaseFileName;
             options.SelectedProduct = productInfo;
             options.SoftwareAs = StringTable.StringDecoder.Decode(3294);
             return options;

@@ -209,7 +209,7 @@ namespace PelteTor
                 // that value and applies it to the new node.
                 if (arryTreeNode.Length == 0)
                 {
-                    imageIndex = Lafx8wXeSQ(subPath, folder.type);
+                    imageIndex = GetFolderImageIndex(subPath, folder.type);
 
                     // Only nodes created in this call update folder.currentNode and folder.type.
                     // If every level already existed, the folder keeps its previous values.
@@ -220,14 +220,14 @@ namespace PelteTor
                             lastNode = treeView.Nodes.Add(subPathAgg, subPath, imageIndex, imageIndex);
                             lastNode.Checked = true;
                             folder.currentNode = lastNode;
-                            folder.type = GetFolderImageKey(subPath);
+                            folder.type = GetFolderType(subPath);
                         }
                         else
                         {
                             lastNode = lastNode.Nodes.Add(subPathAgg, subPath, imageIndex, imageIndex);
                             lastNode.Checked = true;
                             folder.currentNode = lastNode;
-                            folder.type = GetFolderImageKey(subPath);
+                            folder.type = GetFolderType(subPath);
                         }
                     };
                     if (this.folderTree.InvokeRequired) { this.folderTree.Invoke(addNode); }
@@ -247,7 +247,7 @@ namespace PelteTor
         /// Gives the image index of a tree segment from its name; the folder type does not change it.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private int Lafx8wXeSQ(string subPath, string type)
+        private int GetFolderImageIndex(string subPath, string type)
         {
             int imageIndex = 0;
             //for image icon
@@ -293,7 +293,7 @@ namespace PelteTor
             }
             // The root is added by text only, with no key, so the Find calls below never match it.
             // Paths are stripped of this root name before being split.
-            tv.Nodes.Add(CAEiJAwqul);
+            tv.Nodes.Add(databaseFileName);
 
             char _sep = '\\';
             string appendpath = "";
@@ -354,7 +354,7 @@ namespace PelteTor
 
                         // Every occurrence of the root name is removed, not only a leading one. A
                         // folder whose own name contains it would also be shortened.
-                        path = path.Replace(CAEiJAwqul, "");
+                        path = path.Replace(databaseFileName, "");
                         foreach (string subpath in path.Split(_sep))
                         {
                             // Empty segments from doubled or edge separators are skipped, so keys
@@ -363,7 +363,7 @@ namespace PelteTor
                             {
                                 appendpath = appendpath + subpath + _sep;
 
-                                Int32 _imageIndex = Lafx8wXeSQ(subpath, flist.type);
+                                Int32 _imageIndex = GetFolderImageIndex(subpath, flist.type);
 
                                 TreeNode[] arryTreeNode = tv.Nodes.Find(appendpath, true);
 
@@ -420,13 +420,13 @@ namespace PelteTor
                         // As in the general branch, the new object is dropped and the shared entry
                         // is changed in place.
                         inboxFolder = new FolderList(); inboxFolder = flist; inboxFolder.FullPath = inboxSource;
-                        inboxSource = inboxSource.Replace(CAEiJAwqul, "");
+                        inboxSource = inboxSource.Replace(databaseFileName, "");
                         foreach (String inboxPart in inboxSource.Split(_sep))
                         {
                             if (inboxPart != "")
                             {
                                 inboxPath = inboxPath + inboxPart + _sep;
-                                inboxImage = Lafx8wXeSQ(inboxPart, flist.type);
+                                inboxImage = GetFolderImageIndex(inboxPart, flist.type);
                                 inboxFound = tv.Nodes.Find(inboxPath, true);
                                 if (inboxFound.Length == 0)
                                 {
@@ -467,13 +467,13 @@ namespace PelteTor
                     if (flist.type.ToLower().Contains(StringTable.StringDecoder.Decode(25476)))
                     {
                         draftFolder = new FolderList(); draftFolder = flist; draftFolder.FullPath = draftSource;
-                        draftSource = draftSource.Replace(CAEiJAwqul, "");
+                        draftSource = draftSource.Replace(databaseFileName, "");
                         foreach (String draftPart in draftSource.Split(_sep))
                         {
                             if (draftPart != "")
                             {
                                 draftPath = draftPath + draftPart + _sep;
-                                draftImage = Lafx8wXeSQ(draftPart, flist.type);
+                                draftImage = GetFolderImageIndex(draftPart, flist.type);
                                 draftFound = tv.Nodes.Find(draftPath, true);
                                 if (draftFound.Length == 0)
                                 {
@@ -514,13 +514,13 @@ namespace PelteTor
                     if (flist.type.ToLower().Contains(StringTable.StringDecoder.Decode(25502)))
                     {
                         deletedFolder = new FolderList(); deletedFolder = flist; deletedFolder.FullPath = deletedSource;
-                        deletedSource = deletedSource.Replace(CAEiJAwqul, "");
+                        deletedSource = deletedSource.Replace(databaseFileName, "");
                         foreach (String deletedPart in deletedSource.Split(_sep))
                         {
                             if (deletedPart != "")
                             {
                                 deletedPath = deletedPath + deletedPart + _sep;
-                                deletedImage = Lafx8wXeSQ(deletedPart, flist.type);
+                                deletedImage = GetFolderImageIndex(deletedPart, flist.type);
                                 deletedFound = tv.Nodes.Find(deletedPath, true);
                                 if (deletedFound.Length == 0)
                                 {
@@ -561,13 +561,13 @@ namespace PelteTor
                     if (flist.type.ToLower().Contains(StringTable.StringDecoder.Decode(1320)))
                     {
                         sentFolder = new FolderList(); sentFolder = flist; sentFolder.FullPath = sentSource;
-                        sentSource = sentSource.Replace(CAEiJAwqul, "");
+                        sentSource = sentSource.Replace(databaseFileName, "");
                         foreach (String sentPart in sentSource.Split(_sep))
                         {
                             if (sentPart != "")
                             {
                                 sentPath = sentPath + sentPart + _sep;
-                                sentImage = Lafx8wXeSQ(sentPart, flist.type);
+                                sentImage = GetFolderImageIndex(sentPart, flist.type);
                                 sentFound = tv.Nodes.Find(sentPath, true);
                                 if (sentFound.Length == 0)
                                 {
@@ -608,13 +608,13 @@ namespace PelteTor
                     if (flist.type.ToLower().Contains(StringTable.StringDecoder.Decode(1262)))
                     {
                         outboxFolder = new FolderList(); outboxFolder = flist; outboxFolder.FullPath = outboxSource;
-                        outboxSource = outboxSource.Replace(CAEiJAwqul, "");
+                        outboxSource = outboxSource.Replace(databaseFileName, "");
                         foreach (String outboxPart in outboxSource.Split(_sep))
                         {
                             if (outboxPart != "")
                             {
                                 outboxPath = outboxPath + outboxPart + _sep;
-                                outboxImage = Lafx8wXeSQ(outboxPart, flist.type);
+                                outboxImage = GetFolderImageIndex(outboxPart, flist.type);
                                 outboxFound = tv.Nodes.Find(outboxPath, true);
                                 if (outboxFound.Length == 0)
                                 {
@@ -657,39 +657,39 @@ namespace PelteTor
         /// <param name="source"></param>
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private string GetFolderImageKey(string source)
+        private string GetFolderType(string source)
         {
             // Returns a type key for a folder name. Exact name matches are tested before the
             // substring tests, and the first match wins, so reordering the branches can change the
             // result. Names that match nothing get the same key as the initial value.
-            string _ImageIndex = StringTable.StringDecoder.Decode(1472);
+            string folderType = StringTable.StringDecoder.Decode(1472);
 
             if (source == StringTable.StringDecoder.Decode(25258) || source == StringTable.StringDecoder.Decode(25540))
-            { _ImageIndex = StringTable.StringDecoder.Decode(1472); }
+            { folderType = StringTable.StringDecoder.Decode(1472); }
             else if (source == StringTable.StringDecoder.Decode(25272) || source == StringTable.StringDecoder.Decode(928))
-            { _ImageIndex = StringTable.StringDecoder.Decode(1472); }
+            { folderType = StringTable.StringDecoder.Decode(1472); }
             else if (source == StringTable.StringDecoder.Decode(25284))
-            { _ImageIndex = StringTable.StringDecoder.Decode(1472); }
+            { folderType = StringTable.StringDecoder.Decode(1472); }
             else if (source == StringTable.StringDecoder.Decode(25328))
-            { _ImageIndex = StringTable.StringDecoder.Decode(1472); }
+            { folderType = StringTable.StringDecoder.Decode(1472); }
             else if (source == StringTable.StringDecoder.Decode(898))
-            { _ImageIndex = StringTable.StringDecoder.Decode(1472); }
+            { folderType = StringTable.StringDecoder.Decode(1472); }
             else if (source == StringTable.StringDecoder.Decode(1492))
-            { _ImageIndex = StringTable.StringDecoder.Decode(1332); }
+            { folderType = StringTable.StringDecoder.Decode(1332); }
             else if (source == StringTable.StringDecoder.Decode(952))
-            { _ImageIndex = StringTable.StringDecoder.Decode(1472); }
+            { folderType = StringTable.StringDecoder.Decode(1472); }
             else if (source == StringTable.StringDecoder.Decode(860) || source == StringTable.StringDecoder.Decode(25570) || source.Contains(StringTable.StringDecoder.Decode(1446)) || source.Contains(StringTable.StringDecoder.Decode(20460)))
-            { _ImageIndex = StringTable.StringDecoder.Decode(1446); }
+            { folderType = StringTable.StringDecoder.Decode(1446); }
             else if (source == StringTable.StringDecoder.Decode(840) || source.Contains(StringTable.StringDecoder.Decode(1208)) || source.Contains(StringTable.StringDecoder.Decode(20486)))
-            { _ImageIndex = StringTable.StringDecoder.Decode(1208); }
+            { folderType = StringTable.StringDecoder.Decode(1208); }
             else if (source == StringTable.StringDecoder.Decode(1352) || source.Contains(StringTable.StringDecoder.Decode(1378)) || source.Contains(StringTable.StringDecoder.Decode(20596)))
-            { _ImageIndex = StringTable.StringDecoder.Decode(1378); }
+            { folderType = StringTable.StringDecoder.Decode(1378); }
             else if (source == StringTable.StringDecoder.Decode(880) || source.Contains(StringTable.StringDecoder.Decode(25424)) || source.Contains(StringTable.StringDecoder.Decode(25450)))
-            { _ImageIndex = StringTable.StringDecoder.Decode(25424); }
+            { folderType = StringTable.StringDecoder.Decode(25424); }
             else
-            { _ImageIndex = StringTable.StringDecoder.Decode(1472); }
+            { folderType = StringTable.StringDecoder.Decode(1472); }
 
-            return _ImageIndex;
+            return folderType;
         }
         #endregion
     }

@@ -22,7 +22,7 @@ namespace PelteTor
         /// controls are always touched through Invoke when called off the UI thread. Any exception
         /// outside the per-entry handlers ends the walk and is shown in a message box.
         /// </summary>
-        private void ExportView(string e)
+        private void LoadViewMessages(string viewName)
         {
             try
             {
@@ -34,10 +34,10 @@ namespace PelteTor
 
                 // With no database open the method does nothing and mailLinks stays as reset
                 // above.
-                if (lfMiSAgrxE != null)
+                if (notesDatabase != null)
                 {
                     Domino.NotesView viewLookup;
-                    viewLookup = lfMiSAgrxE.GetView(e);
+                    viewLookup = notesDatabase.GetView(viewName);
                     
                     System.Collections.Generic.List<AttachmentList> attlist = new System.Collections.Generic.List<AttachmentList>();
                     
@@ -436,7 +436,7 @@ namespace PelteTor
         
         /// <summary>
         /// Finds the FolderList entry whose node is the selected node, clears the current view and
-        /// collections, and starts a background worker that runs lc3xEnGsVq. While the previous
+        /// collections, and starts a background worker that runs LoadViewWork. While the previous
         /// worker is still busy, the selection starts nothing. All exceptions are swallowed.
         /// </summary>
         private void OnFolderSelected(object sender, System.Windows.Forms.TreeViewEventArgs e)
@@ -478,7 +478,7 @@ namespace PelteTor
                     this.backgroundWorker.WorkerReportsProgress = true;
                     this.backgroundWorker.WorkerSupportsCancellation = true;
 
-                    this.backgroundWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(lc3xEnGsVq);
+                    this.backgroundWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(LoadViewWork);
 
                     if (!this.backgroundWorker.IsBusy)
                     {

@@ -55,13 +55,13 @@ namespace PelteTor
                 // ConvertMime is set to false before any documents are opened so that MIME content
                 // is not converted by the session.
                 notesSession.ConvertMime = false;
-                lfMiSAgrxE = notesSession.GetDatabase("", filepath, false);
-                if (lfMiSAgrxE != null)
+                notesDatabase = notesSession.GetDatabase("", filepath, false);
+                if (notesDatabase != null)
                 {
                     int isecondsValue = 0;
                     // If Views is not an object array, the cast yields null and the foreach
                     // throws. That is caught by the outer handler and shown as a message.
-                    object[] views = lfMiSAgrxE.Views as object[];
+                    object[] views = notesDatabase.Views as object[];
                     foreach (object view in views)
                     {
                         isecondsValue = isecondsValue + 1;
@@ -90,22 +90,22 @@ namespace PelteTor
                         {
                             NotesView subview = view as NotesView;
                             currentFolderName = subview.Name.ToString();
-                            Soci3hK9ex = new FolderList();
+                            currentFolder = new FolderList();
                             var aliasName = subview.Aliases;
-                            Soci3hK9ex.foldername = subview.Name.ToString();
-                            Soci3hK9ex.record = subview.EntryCount;
+                            currentFolder.foldername = subview.Name.ToString();
+                            currentFolder.record = subview.EntryCount;
                             if (this.folderTree.InvokeRequired)
                             {
                                 this.folderTree.Invoke((MethodInvoker)delegate
                                 {
                                     this.progressBar.Value = isecondsValue;
-                                    statusLabel.Text = "Scanning" + " " + Soci3hK9ex.foldername.ToString() + " " + "Folder";
+                                    statusLabel.Text = "Scanning" + " " + currentFolder.foldername.ToString() + " " + "Folder";
                                 });
                             }
                             else
                             {
                                 this.progressBar.Value = isecondsValue;
-                                statusLabel.Text = "Scanning" + " " + Soci3hK9ex.foldername.ToString() + " " + "Folder";
+                                statusLabel.Text = "Scanning" + " " + currentFolder.foldername.ToString() + " " + "Folder";
                             }
                             if (!IsExcludedFolder(currentFolderName))
                             {
@@ -117,36 +117,36 @@ namespace PelteTor
                                 {
                                     if (IsStandardFolderName(currentFolderName))
                                     {
-                                        Soci3hK9ex.folderpath = currentFolderName;
-                                        Soci3hK9ex.type = "Mail";
-                                        folderEntries.Add(Soci3hK9ex);
+                                        currentFolder.folderpath = currentFolderName;
+                                        currentFolder.type = "Mail";
+                                        folderEntries.Add(currentFolder);
                                     }
                                     else
                                     {
-                                        Soci3hK9ex.type = "Mail including Subfolders";
+                                        currentFolder.type = "Mail including Subfolders";
                                         // Prefixing with "Inbox\" makes BuildNodePath create the
                                         // view as a child of an Inbox node rather than as a root
                                         // node.
                                         currentFolderName = "Inbox\\" + currentFolderName;
-                                        Soci3hK9ex.folderpath = currentFolderName;
-                                        folderEntries.Add(Soci3hK9ex);
+                                        currentFolder.folderpath = currentFolderName;
+                                        folderEntries.Add(currentFolder);
                                     }
                                 }
                                 else if (IsStandardFolderName(currentFolderName))
                                 {
-                                    Soci3hK9ex.folderpath = currentFolderName;
-                                    Soci3hK9ex.type = "Mail";
-                                    folderEntries.Add(Soci3hK9ex);
+                                    currentFolder.folderpath = currentFolderName;
+                                    currentFolder.type = "Mail";
+                                    folderEntries.Add(currentFolder);
                                 }
                                 else
                                 {
                                     // Non-standard views outside the marker branch get a type and
                                     // path prefix from the string table instead of literal text,
                                     // so both depend on the decoded entries.
-                                    Soci3hK9ex.type = StringTable.StringDecoder.Decode(25002);
+                                    currentFolder.type = StringTable.StringDecoder.Decode(25002);
                                     currentFolderName = StringTable.StringDecoder.Decode(25018) + currentFolderName;
-                                    Soci3hK9ex.folderpath = currentFolderName;
-                                    folderEntries.Add(Soci3hK9ex);
+                                    currentFolder.folderpath = currentFolderName;
+                                    folderEntries.Add(currentFolder);
                                 }
                             }
                         }

@@ -16,7 +16,7 @@ namespace PelteTor.Tests
     /// </summary>
     public class NotesDatabaseTests
     {
-        // The item names ExportView reads, from the literals it reads them under.
+        // The item names LoadViewMessages reads, from the literals it reads them under.
         private static readonly string Subject = NotesFile.Named("U3ViamVjdA==");
         private static readonly string SendTo = NotesFile.Named("U2VuZFRv");
         private static readonly string Principal = NotesFile.Named("UHJpbmNpcGFs");
@@ -131,7 +131,7 @@ namespace PelteTor.Tests
                     watcher.Join();
                     Assert.NotNull(seen);
                     Assert.Equal(new[] { "1506", "Work", "x798y" }, views.Select(v => v.foldername));
-                    Assert.Same(Ui.Get<object>(form, "lfMiSAgrxE"), seen.database);
+                    Assert.Same(Ui.Get<object>(form, "notesDatabase"), seen.database);
                     Assert.Equal("3294", edition);
                     Assert.Empty(boxes.Seen);
                 }
