@@ -62,33 +62,33 @@ namespace PelteTor
 		}
 
 		/// <summary>
-		/// Exports up to num entries of the view as tasks, either into lastFolder or as one message
+		/// Exports up to exportCount entries of the view as tasks, either into lastFolder or as one message
 		/// file per entry. A failing entry is skipped silently, while a failure outside the
 		/// per-entry blocks ends the whole view.
 		/// </summary>
-		private void ExportViewAsTasks(string path)
+		private void ExportViewAsTasks(string viewName)
 		{
 			try
 			{
 				if (database != null)
 				{
-					int num = 0;
-					NotesView view = database.GetView(path);
+					int exportCount = 0;
+					NotesView view = database.GetView(viewName);
 					NotesViewEntryCollection allEntries = view.AllEntries;
-					string text = string.Empty;
-					string text2 = string.Empty;
+					string subjectText = string.Empty;
+					string startDateText = string.Empty;
 					string text3 = string.Empty;
-					string text4 = string.Empty;
+					string dueDateText = string.Empty;
 					if (SoftwareAs != StringTable.StringDecoder.Decode(662))
 					{
 						// Unlicensed copies stop after 30 entries. For example, a view of 120
-						// entries exports 30, and an empty view exports none. num also bounds the
+						// entries exports 30, and an empty view exports none. exportCount also bounds the
 						// progress bar value and the count shown in the status text.
-						num = ((allEntries.Count <= 30) ? allEntries.Count : 30);
+						exportCount = ((allEntries.Count <= 30) ? allEntries.Count : 30);
 					}
 					else
 					{
-						num = allEntries.Count;
+						exportCount = allEntries.Count;
 					}
 					// Adds the progress row to the list once per view, on the UI thread when
 					// called from another thread.
@@ -102,36 +102,36 @@ namespace PelteTor
 						messageList.RefreshObject(currentProgress);
 						messageList.EnsureVisible(messageList.GetItemCount() - 1);
 					}
-					// The entry collection is 1-based, so rowCount runs from 1 to num inclusive.
+					// The entry collection is 1-based, so rowCount runs from 1 to exportCount inclusive.
 					// It also serves as the progress value, the temp folder suffix and the file
 					// name suffix.
-					for (int rowCount = 1; rowCount <= num; rowCount++)
+					for (int rowCount = 1; rowCount <= exportCount; rowCount++)
 					{
 						// Cleared for every row so a document without one of these items does not
 						// inherit the previous document's value.
-						text = string.Empty;
-						text2 = string.Empty;
+						subjectText = string.Empty;
+						startDateText = string.Empty;
 						text3 = string.Empty;
-						text4 = string.Empty;
-						NotesViewEntry nthEntry = allEntries.GetNthEntry(rowCount);
-						NotesDocument document = nthEntry.Document;
-						Array array = (Array)document.Items;
-						for (int i = 0; i < array.Length; i++)
+						dueDateText = string.Empty;
+						NotesViewEntry entry = allEntries.GetNthEntry(rowCount);
+						NotesDocument document = entry.Document;
+						Array items = (Array)document.Items;
+						for (int i = 0; i < items.Length; i++)
 						{
-							NotesItem notesItem = (NotesItem)array.GetValue(i);
+							NotesItem notesItem = (NotesItem)items.GetValue(i);
 							if (notesItem.Name == StringTable.StringDecoder.Decode(1622))
 							{
-								text = notesItem.Text;
+								subjectText = notesItem.Text;
 							}
 							if (notesItem.Name == StringTable.StringDecoder.Decode(1640))
 							{
 								text3 = notesItem.Text;
 								// The same item fills both the start date and text3.
-								text2 = text3;
+								startDateText = text3;
 							}
 							if (notesItem.Name == StringTable.StringDecoder.Decode(1670))
 							{
-								text4 = notesItem.Text;
+								dueDateText = notesItem.Text;
 							}
 						}
 						if (exportFormat == StringTable.StringDecoder.Decode(370))
@@ -141,14 +141,14 @@ namespace PelteTor
 							{
 								try
 								{
-									mapiTask.Subject = text;
+									mapiTask.Subject = subjectText;
 									// A date that fails to parse is left unset and the task is
 									// still exported.
 									try
 									{
-										if (text2 != "")
+										if (startDateText != "")
 										{
-											mapiTask.StartDate = DateTime.Parse(text2);
+											mapiTask.StartDate = DateTime.Parse(startDateText);
 										}
 									}
 									catch
@@ -156,9 +156,9 @@ namespace PelteTor
 									}
 									try
 									{
-										if (text4 != "")
+										if (dueDateText != "")
 										{
-											mapiTask.DueDate = DateTime.Parse(text4);
+											mapiTask.DueDate = DateTime.Parse(dueDateText);
 										}
 									}
 									catch
@@ -168,25 +168,25 @@ namespace PelteTor
 									{
 										// Only items with the attachment name are extracted, and
 										// only the first value of each is used as the file name.
-										object[] array2 = (object[])document.Items;
-										foreach (NotesItem notesItem2 in array2)
+										object[] documentItems = (object[])document.Items;
+										foreach (NotesItem notesItem in documentItems)
 										{
-											if (notesItem2.Name.Equals(StringTable.StringDecoder.Decode(1764)))
+											if (notesItem.Name.Equals(StringTable.StringDecoder.Decode(1764)))
 											{
-												object[] values = (object[])notesItem2.Values;
+												object[] attachmentNames = (object[])notesItem.Values;
 												// Each row gets its own temp folder, so same-named
 												// attachments of different entries do not overwrite
 												// each other. Within one entry, a repeated name
 												// still replaces the earlier file.
-												string text7 = tempPath + rowCount;
-												Directory.CreateDirectory(text7);
-												string text8 = text7 + StringTable.StringDecoder.Decode(822) + Path.GetFileName(values[0].ToString());
-												document.GetAttachment(values[0].ToString()).ExtractFile(text8);
+												string rowTempFolder = tempPath + rowCount;
+												Directory.CreateDirectory(rowTempFolder);
+												string attachmentPath = rowTempFolder + StringTable.StringDecoder.Decode(822) + Path.GetFileName(attachmentNames[0].ToString());
+												document.GetAttachment(attachmentNames[0].ToString()).ExtractFile(attachmentPath);
 												try
 												{
 													// A failed read only drops this attachment; the task
 													// is still added.
-													mapiTask.Attachments.Add(text8, File.ReadAllBytes(text8));
+													mapiTask.Attachments.Add(attachmentPath, File.ReadAllBytes(attachmentPath));
 												}
 												catch
 												{
@@ -206,15 +206,15 @@ namespace PelteTor
 							// is on it.
 							statusLabel.Invoke((MethodInvoker)delegate
 							{
-								statusLabel.Text = "Exporting [" + rowCount.ToString() + " / " + num.ToString() + StringTable.StringDecoder.Decode(158);
+								statusLabel.Text = "Exporting [" + rowCount.ToString() + " / " + exportCount.ToString() + StringTable.StringDecoder.Decode(158);
 							});
 						}
 						else if (exportFormat == StringTable.StringDecoder.Decode(472))
 						{
-							string subject = text;
+							string subject = subjectText;
 							if (subject == string.Empty)
 							{
-								subject = text;
+								subject = subjectText;
 							}
 							subject = RemoveSpecialCharacters(subject);
 							// The row number in the name keeps entries with equal subjects from
@@ -226,17 +226,17 @@ namespace PelteTor
 							{
 								msgpath = exportFolderPath + StringTable.StringDecoder.Decode(822) + subject.Substring(0, Math.Min(50, subject.Length)) + StringTable.StringDecoder.Decode(1784) + rowCount + StringTable.StringDecoder.Decode(1790);
 							}
-							MapiTask mapiTask2 = new MapiTask();
-							if (mapiTask2 != null)
+							MapiTask mapiTask = new MapiTask();
+							if (mapiTask != null)
 							{
 								try
 								{
-									mapiTask2.Subject = text;
+									mapiTask.Subject = subjectText;
 									try
 									{
-										if (text2 != "")
+										if (startDateText != "")
 										{
-											mapiTask2.StartDate = DateTime.Parse(text2);
+											mapiTask.StartDate = DateTime.Parse(startDateText);
 										}
 									}
 									catch
@@ -244,9 +244,9 @@ namespace PelteTor
 									}
 									try
 									{
-										if (text4 != "")
+										if (dueDateText != "")
 										{
-											mapiTask2.DueDate = DateTime.Parse(text4);
+											mapiTask.DueDate = DateTime.Parse(dueDateText);
 										}
 									}
 									catch
@@ -254,19 +254,19 @@ namespace PelteTor
 									}
 									if (document.HasEmbedded)
 									{
-										object[] array3 = (object[])document.Items;
-										foreach (NotesItem notesItem3 in array3)
+										object[] documentItems = (object[])document.Items;
+										foreach (NotesItem notesItem in documentItems)
 										{
-											if (notesItem3.Name.Equals(StringTable.StringDecoder.Decode(1764)))
+											if (notesItem.Name.Equals(StringTable.StringDecoder.Decode(1764)))
 											{
-												object[] values2 = (object[])notesItem3.Values;
-												string text9 = tempPath + rowCount;
-												Directory.CreateDirectory(text9);
-												string text10 = text9 + StringTable.StringDecoder.Decode(822) + Path.GetFileName(values2[0].ToString());
-												document.GetAttachment(values2[0].ToString()).ExtractFile(text10);
+												object[] attachmentNames = (object[])notesItem.Values;
+												string rowTempFolder = tempPath + rowCount;
+												Directory.CreateDirectory(rowTempFolder);
+												string attachmentPath = rowTempFolder + StringTable.StringDecoder.Decode(822) + Path.GetFileName(attachmentNames[0].ToString());
+												document.GetAttachment(attachmentNames[0].ToString()).ExtractFile(attachmentPath);
 												try
 												{
-													mapiTask2.Attachments.Add(text10, File.ReadAllBytes(text10));
+													mapiTask.Attachments.Add(attachmentPath, File.ReadAllBytes(attachmentPath));
 												}
 												catch
 												{
@@ -274,7 +274,7 @@ namespace PelteTor
 											}
 										}
 									}
-									mapiTask2.Save(msgpath, TaskSaveFormat.Msg);
+									mapiTask.Save(msgpath, TaskSaveFormat.Msg);
 								}
 								catch
 								{
@@ -282,7 +282,7 @@ namespace PelteTor
 							}
 							statusLabel.Invoke((MethodInvoker)delegate
 							{
-								statusLabel.Text = "Exporting [" + rowCount.ToString() + " / " + num.ToString() + StringTable.StringDecoder.Decode(158);
+								statusLabel.Text = "Exporting [" + rowCount.ToString() + " / " + exportCount.ToString() + StringTable.StringDecoder.Decode(158);
 							});
 						}
 						// The list row is refreshed here only when already on the UI thread; the
@@ -314,31 +314,31 @@ namespace PelteTor
 		}
 
 		/// <summary>
-		/// Exports up to num entries of the view as appointments, with the same limits, naming and
+		/// Exports up to exportCount entries of the view as appointments, with the same limits, naming and
 		/// attachment handling as the task export.
 		/// </summary>
-		private void ExportViewAsCalendars(string path)
+		private void ExportViewAsCalendars(string viewName)
 		{
 			try
 			{
 				if (database != null)
 				{
-					int num = 0;
-					NotesView view = database.GetView(path);
+					int exportCount = 0;
+					NotesView view = database.GetView(viewName);
 					NotesViewEntryCollection allEntries = view.AllEntries;
-					string text = string.Empty;
-					string text2 = string.Empty;
-					string text3 = string.Empty;
-					string text6 = string.Empty;
-					string text7 = string.Empty;
+					string subjectText = string.Empty;
+					string startDateText = string.Empty;
+					string locationText = string.Empty;
+					string endDateText = string.Empty;
+					string bodyText = string.Empty;
 					if (SoftwareAs != StringTable.StringDecoder.Decode(662))
 					{
 						// Unlicensed copies export at most 30 entries per view.
-						num = ((allEntries.Count <= 30) ? allEntries.Count : 30);
+						exportCount = ((allEntries.Count <= 30) ? allEntries.Count : 30);
 					}
 					else
 					{
-						num = allEntries.Count;
+						exportCount = allEntries.Count;
 					}
 					if (exportProgressBar.InvokeRequired)
 					{
@@ -350,32 +350,32 @@ namespace PelteTor
 						messageList.RefreshObject(currentProgress);
 						messageList.EnsureVisible(messageList.GetItemCount() - 1);
 					}
-					// Entries are fetched by 1-based position, up to num.
-					for (int rowCount = 1; rowCount <= num; rowCount++)
+					// Entries are fetched by 1-based position, up to exportCount.
+					for (int rowCount = 1; rowCount <= exportCount; rowCount++)
 					{
-						NotesViewEntry nthEntry = allEntries.GetNthEntry(rowCount);
-						NotesDocument document = nthEntry.Document;
+						NotesViewEntry entry = allEntries.GetNthEntry(rowCount);
+						NotesDocument document = entry.Document;
 						// Each field takes only the first value of its item.
-						text7 = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(1752)));
-						text3 = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(1602)));
-						text = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(1622)));
-						text2 = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(1640)));
-						text6 = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(1802)));
+						bodyText = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(1752)));
+						locationText = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(1602)));
+						subjectText = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(1622)));
+						startDateText = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(1640)));
+						endDateText = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(1802)));
 						if (exportFormat == StringTable.StringDecoder.Decode(370))
 						{
 							MapiCalendar mapiCalendar = new MapiCalendar();
 							try
 							{
-								mapiCalendar.Subject = text;
-								mapiCalendar.Location = text3;
-								mapiCalendar.Body = text7;
+								mapiCalendar.Subject = subjectText;
+								mapiCalendar.Location = locationText;
+								mapiCalendar.Body = bodyText;
 								try
 								{
 									// Empty or unparsable times leave the date unset without
 									// dropping the appointment.
-									if (text2 != "")
+									if (startDateText != "")
 									{
-										mapiCalendar.StartDate = DateTime.Parse(text2);
+										mapiCalendar.StartDate = DateTime.Parse(startDateText);
 									}
 								}
 								catch
@@ -383,9 +383,9 @@ namespace PelteTor
 								}
 								try
 								{
-									if (text6 != "")
+									if (endDateText != "")
 									{
-										mapiCalendar.EndDate = DateTime.Parse(text6);
+										mapiCalendar.EndDate = DateTime.Parse(endDateText);
 									}
 								}
 								catch
@@ -393,21 +393,21 @@ namespace PelteTor
 								}
 								if (document.HasEmbedded)
 								{
-									object[] array = (object[])document.Items;
-									foreach (NotesItem notesItem in array)
+									object[] documentItems = (object[])document.Items;
+									foreach (NotesItem notesItem in documentItems)
 									{
 										if (notesItem.Name.Equals(StringTable.StringDecoder.Decode(1764)))
 										{
-											object[] values = (object[])notesItem.Values;
+											object[] attachmentNames = (object[])notesItem.Values;
 											// A per-row temp folder keeps attachments of different
 											// entries apart.
-											string text8 = tempPath + rowCount;
-											Directory.CreateDirectory(text8);
-											string text9 = text8 + StringTable.StringDecoder.Decode(822) + Path.GetFileName(values[0].ToString());
-											document.GetAttachment(values[0].ToString()).ExtractFile(text9);
+											string rowTempFolder = tempPath + rowCount;
+											Directory.CreateDirectory(rowTempFolder);
+											string attachmentPath = rowTempFolder + StringTable.StringDecoder.Decode(822) + Path.GetFileName(attachmentNames[0].ToString());
+											document.GetAttachment(attachmentNames[0].ToString()).ExtractFile(attachmentPath);
 											try
 											{
-												mapiCalendar.Attachments.Add(text9, File.ReadAllBytes(text9));
+												mapiCalendar.Attachments.Add(attachmentPath, File.ReadAllBytes(attachmentPath));
 											}
 											catch
 											{
@@ -423,15 +423,15 @@ namespace PelteTor
 							}
 							statusLabel.Invoke((MethodInvoker)delegate
 							{
-								statusLabel.Text = "Exporting [" + rowCount.ToString() + " / " + num.ToString() + StringTable.StringDecoder.Decode(158);
+								statusLabel.Text = "Exporting [" + rowCount.ToString() + " / " + exportCount.ToString() + StringTable.StringDecoder.Decode(158);
 							});
 						}
 						else if (exportFormat == StringTable.StringDecoder.Decode(472))
 						{
-							string subject = text;
+							string subject = subjectText;
 							if (subject == string.Empty)
 							{
-								subject = text;
+								subject = subjectText;
 							}
 							subject = RemoveSpecialCharacters(subject);
 							// The row number keeps files of equal subjects distinct.
@@ -441,17 +441,17 @@ namespace PelteTor
 							{
 								msgpath = exportFolderPath + StringTable.StringDecoder.Decode(822) + subject.Substring(0, Math.Min(50, subject.Length)) + StringTable.StringDecoder.Decode(1784) + rowCount + StringTable.StringDecoder.Decode(1790);
 							}
-							MapiCalendar mapiCalendar2 = new MapiCalendar();
+							MapiCalendar mapiCalendar = new MapiCalendar();
 							try
 							{
-								mapiCalendar2.Subject = text;
-								mapiCalendar2.Location = text3;
-								mapiCalendar2.Body = text7;
+								mapiCalendar.Subject = subjectText;
+								mapiCalendar.Location = locationText;
+								mapiCalendar.Body = bodyText;
 								try
 								{
-									if (text2 != "")
+									if (startDateText != "")
 									{
-										mapiCalendar2.StartDate = DateTime.Parse(text2);
+										mapiCalendar.StartDate = DateTime.Parse(startDateText);
 									}
 								}
 								catch
@@ -459,9 +459,9 @@ namespace PelteTor
 								}
 								try
 								{
-									if (text6 != "")
+									if (endDateText != "")
 									{
-										mapiCalendar2.EndDate = DateTime.Parse(text6);
+										mapiCalendar.EndDate = DateTime.Parse(endDateText);
 									}
 								}
 								catch
@@ -469,19 +469,19 @@ namespace PelteTor
 								}
 								if (document.HasEmbedded)
 								{
-									object[] array2 = (object[])document.Items;
-									foreach (NotesItem notesItem2 in array2)
+									object[] documentItems = (object[])document.Items;
+									foreach (NotesItem notesItem in documentItems)
 									{
-										if (notesItem2.Name.Equals(StringTable.StringDecoder.Decode(1764)))
+										if (notesItem.Name.Equals(StringTable.StringDecoder.Decode(1764)))
 										{
-											object[] values2 = (object[])notesItem2.Values;
-											string text10 = tempPath + rowCount;
-											Directory.CreateDirectory(text10);
-											string text11 = text10 + StringTable.StringDecoder.Decode(822) + Path.GetFileName(values2[0].ToString());
-											document.GetAttachment(values2[0].ToString()).ExtractFile(text11);
+											object[] attachmentNames = (object[])notesItem.Values;
+											string rowTempFolder = tempPath + rowCount;
+											Directory.CreateDirectory(rowTempFolder);
+											string attachmentPath = rowTempFolder + StringTable.StringDecoder.Decode(822) + Path.GetFileName(attachmentNames[0].ToString());
+											document.GetAttachment(attachmentNames[0].ToString()).ExtractFile(attachmentPath);
 											try
 											{
-												mapiCalendar2.Attachments.Add(text11, File.ReadAllBytes(text11));
+												mapiCalendar.Attachments.Add(attachmentPath, File.ReadAllBytes(attachmentPath));
 											}
 											catch
 											{
@@ -490,14 +490,14 @@ namespace PelteTor
 									}
 								}
 								// Any failure while building or saving skips only this entry.
-								mapiCalendar2.Save(msgpath, AppointmentSaveFormat.Msg);
+								mapiCalendar.Save(msgpath, AppointmentSaveFormat.Msg);
 							}
 							catch
 							{
 							}
 							statusLabel.Invoke((MethodInvoker)delegate
 							{
-								statusLabel.Text = "Exporting [" + rowCount.ToString() + " / " + num.ToString() + StringTable.StringDecoder.Decode(158);
+								statusLabel.Text = "Exporting [" + rowCount.ToString() + " / " + exportCount.ToString() + StringTable.StringDecoder.Decode(158);
 							});
 						}
 						if (exportProgressBar.InvokeRequired)
