@@ -15,7 +15,6 @@ namespace PelteTor
 		/// </summary>
 		public void Export_Data(string path)
 		{
-			string text = path;
 			currentProgress = new savingLogProgress();
 			currentProgress.mailbox_name = DestinationStoreName;
 			currentProgress.folder_path = path;
@@ -35,29 +34,29 @@ namespace PelteTor
 			}
 			// The first matching test wins, so the order matters. Contact views are tested before
 			// calendar and task views, and any view that matches no test is exported as mail.
-			if (text.IndexOf(StringTable.StringDecoder.Decode(1410)) != -1)
+			if (path.IndexOf(StringTable.StringDecoder.Decode(1410)) != -1)
 			{
-				ExportViewAsContacts(text);
+				ExportViewAsContacts(path);
 			}
-			else if (text.IndexOf(StringTable.StringDecoder.Decode(840)) != -1)
+			else if (path.IndexOf(StringTable.StringDecoder.Decode(840)) != -1)
 			{
-				ExportViewAsCalendars(text);
+				ExportViewAsCalendars(path);
 			}
-			else if (text == StringTable.StringDecoder.Decode(1506))
+			else if (path == StringTable.StringDecoder.Decode(1506))
 			{
-				ExportViewAsCalendars(text);
+				ExportViewAsCalendars(path);
 			}
-			else if (text.IndexOf(StringTable.StringDecoder.Decode(1556)) != -1)
+			else if (path.IndexOf(StringTable.StringDecoder.Decode(1556)) != -1)
 			{
-				ExportViewAsTasks(text);
+				ExportViewAsTasks(path);
 			}
-			else if (text.IndexOf(StringTable.StringDecoder.Decode(1572)) != -1)
+			else if (path.IndexOf(StringTable.StringDecoder.Decode(1572)) != -1)
 			{
-				ExportViewAsTasks(text);
+				ExportViewAsTasks(path);
 			}
 			else
 			{
-				ExportViewAsMails(text);
+				ExportViewAsMails(path);
 			}
 		}
 
@@ -77,7 +76,6 @@ namespace PelteTor
 					NotesViewEntryCollection allEntries = view.AllEntries;
 					string subjectText = string.Empty;
 					string startDateText = string.Empty;
-					string text3 = string.Empty;
 					string dueDateText = string.Empty;
 					if (SoftwareAs != StringTable.StringDecoder.Decode(662))
 					{
@@ -111,7 +109,6 @@ namespace PelteTor
 						// inherit the previous document's value.
 						subjectText = string.Empty;
 						startDateText = string.Empty;
-						text3 = string.Empty;
 						dueDateText = string.Empty;
 						NotesViewEntry entry = allEntries.GetNthEntry(rowCount);
 						NotesDocument document = entry.Document;
@@ -125,9 +122,7 @@ namespace PelteTor
 							}
 							if (notesItem.Name == StringTable.StringDecoder.Decode(1640))
 							{
-								text3 = notesItem.Text;
-								// The same item fills both the start date and text3.
-								startDateText = text3;
+								startDateText = notesItem.Text;
 							}
 							if (notesItem.Name == StringTable.StringDecoder.Decode(1670))
 							{
