@@ -304,7 +304,7 @@ namespace PelteTor
 			{
 				// Any uncaught failure stops the rest of this view and shows only the message
 				// text.
-				MessageBox.Show(ex.Message.ToString());
+				MessageBox.Show(ex.Message);
 			}
 		}
 
@@ -515,7 +515,7 @@ namespace PelteTor
 			}
 			catch (Exception ex)
 			{
-				MessageBox.Show(ex.Message.ToString());
+				MessageBox.Show(ex.Message);
 			}
 		}
 	}
