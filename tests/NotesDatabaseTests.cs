@@ -11,7 +11,7 @@ using Xunit;
 namespace PelteTor.Tests
 {
     /// <summary>
-    /// Issue #3: open a Notes mail database, list its views and messages, show a category, open
+    /// Opening a Notes mail database, listing its views and messages, showing a category, opening
     /// the convert dialog.
     /// </summary>
     public class NotesDatabaseTests

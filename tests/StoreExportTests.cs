@@ -16,7 +16,7 @@ namespace PelteTor.Tests
     /// <summary>
     /// Runs the Convert dialog as the main window opens it, on a database the main window opened,
     /// and reads back what the export wrote. Under de-DE, whose short date has no '/', so the store
-    /// file named from the clock is a plain file name (PLAN.md).
+    /// file named from the clock is a plain file name.
     /// </summary>
     public abstract class ExportRun : IDisposable
     {
