@@ -20,22 +20,22 @@ namespace PelteTor
         /// NoInlining keeps this method as its own frame; the JIT never merges it into a caller.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void ExportViewAsContacts(string strNotesView)
+        private void ExportViewAsContacts(string viewName)
         {
             try
             {
                 string csv_data = "";
                 // Only the delimited-file format writes to this path; the other formats build one
                 // path per contact inside the loop.
-                string _nameOfFile = exportFolderPath + StringTable.StringDecoder.Decode(1828);
+                string csvFilePath = exportFolderPath + StringTable.StringDecoder.Decode(1828);
 
                 // With no open database, nothing is exported and no message is shown.
                 if (database != null)
                 {
                     // GetView yields null for a view name the database does not hold. The next
                     // line then throws, and the outer handler shows the message.
-                    Domino.NotesView View = database.GetView(strNotesView);
-                    Domino.NotesViewEntryCollection collection = View.AllEntries;
+                    Domino.NotesView view = database.GetView(viewName);
+                    Domino.NotesViewEntryCollection collection = view.AllEntries;
                     // The bar's range and fEntriesCount come from the full collection count and
                     // are set only when the view holds more than 100 entries. Invoke moves the
                     // work onto the thread that owns the control.
@@ -59,7 +59,7 @@ namespace PelteTor
                     {
                         // StreamWriter(path) creates the file or overwrites an existing one of the
                         // same name.
-                        OutputFile = new StreamWriter(_nameOfFile);
+                        OutputFile = new StreamWriter(csvFilePath);
 
                         csv_data = StringTable.StringDecoder.Decode(1856);
                         // The header ends with Environment.NewLine, the same ending every data row
@@ -109,13 +109,13 @@ namespace PelteTor
                     // export then holds only the header line.
                     for (int rowCount = 1; rowCount <= noOfRows; rowCount++)
                     {
-                        string _body = "";                   
+                        string body = "";                   
                         // Each row has its own handler, so a failure in one entry is reported and
                         // the loop goes on with the next. The progress update at the end of the
                         // body is skipped for that row.
                         try
                         {
-                            Domino.NotesViewEntry _notesViewEntry = collection.GetNthEntry(rowCount);
+                            Domino.NotesViewEntry viewEntry = collection.GetNthEntry(rowCount);
                             string txtAbbreviation = "";
                             string txtCompanyName = "";
                             string txtJobTitle = "";
@@ -172,75 +172,75 @@ namespace PelteTor
                             string txtAttachments = "";
                             // Every output below reads from this one document, so fields and
                             // attachments always come from the same entry.
-                            Domino.NotesDocument nDoc = _notesViewEntry.Document;
-                            if (_notesViewEntry != null)
+                            Domino.NotesDocument document = viewEntry.Document;
+                            if (viewEntry != null)
                             {
                                 // If any read throws, the fields after it stay empty and the row
                                 // is still exported with whatever was read before the failure.
                                 try
                                 {
-                                    // _body only reaches the contact outputs; the delimited row
+                                    // body only reaches the contact outputs; the delimited row
                                     // built below has no column for it.
-                                    _body = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(1752)));
+                                    body = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(1752)));
                                     // In every edition except the one matching the value at 662,
                                     // demoContenetText is put in front of the body text.
                                     if (SoftwareAs != StringTable.StringDecoder.Decode(662))
-                                        _body = demoContenetText + _body;
-                                    txtAbbreviation = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3306)));
-                                    txtCompanyName = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3328)));
+                                        body = demoContenetText + body;
+                                    txtAbbreviation = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(3306)));
+                                    txtCompanyName = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(3328)));
 
-                                    txtJobTitle = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3354)));
-                                    txtDepartment = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3374)));
-                                    txtAddress = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(1602)));
-                                    txtNotes = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3398)));
-                                    txtCsvField1 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3416)));
-                                    txtCsvField2 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3438)));
-                                    txtspouse = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3456)));
-                                    txtchildren = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3472)));
-                                    txtBusinessPhone = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3492)));
-                                    txtBusinessFax = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3530)));
-                                    txtcario = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3574)));
-                                    txtbusiness2 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3608)));
-                                    txthphone = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3638)));
-                                    txthfax = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3664)));
-                                    txtpersonalhomepage = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3704)));
-                                    txtWZipCode = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3722)));
-                                    txtWCountry = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3744)));
-                                    txtHomezip = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3774)));
-                                    txtHomecountry = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3784)));
-                                    txtbirthday = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3802)));
-                                    txtemail = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3822)));
-                                    txtemail1answame = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3834)));
-                                    txtFullName = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3860)));
-                                    txtCsvField3 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3880)));
-                                    txtTDDPhone1 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3914)));
-                                    txtCsvField4 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3938)));
-                                    txtCsvField5 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3962)));
-                                    txtPager = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(3986)));
-                                    txtanniversary = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4008)));
-                                    txtCsvField6 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4034)));
-                                    txtCsvField7 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4068)));
-                                    txtCsvField8 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4092)));
-                                    txtCsvField9 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4116)));
-                                    txtMiddleinitial = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4150)));
-                                    txtlastname = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4164)));
-                                    txtCsvField10 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4180)));
-                                    txtWstreet = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4204)));
-                                    txtWCity = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4246)));
-                                    txtWState = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4270)));
-                                    txthStreet = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4296)));
-                                    txthCity = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4326)));
-                                    txthState = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4338)));
-                                    txtfirstname = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4352)));
-                                    txtCInitial = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4374)));
-                                    txtClastname = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4404)));
-                                    txtHAddress = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4424)));
-                                    txtCsvField11 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4450)));
-                                    txtCsvField12 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4476)));
+                                    txtJobTitle = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(3354)));
+                                    txtDepartment = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(3374)));
+                                    txtAddress = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(1602)));
+                                    txtNotes = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(3398)));
+                                    txtCsvField1 = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(3416)));
+                                    txtCsvField2 = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(3438)));
+                                    txtspouse = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(3456)));
+                                    txtchildren = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(3472)));
+                                    txtBusinessPhone = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(3492)));
+                                    txtBusinessFax = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(3530)));
+                                    txtcario = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(3574)));
+                                    txtbusiness2 = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(3608)));
+                                    txthphone = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(3638)));
+                                    txthfax = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(3664)));
+                                    txtpersonalhomepage = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(3704)));
+                                    txtWZipCode = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(3722)));
+                                    txtWCountry = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(3744)));
+                                    txtHomezip = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(3774)));
+                                    txtHomecountry = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(3784)));
+                                    txtbirthday = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(3802)));
+                                    txtemail = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(3822)));
+                                    txtemail1answame = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(3834)));
+                                    txtFullName = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(3860)));
+                                    txtCsvField3 = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(3880)));
+                                    txtTDDPhone1 = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(3914)));
+                                    txtCsvField4 = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(3938)));
+                                    txtCsvField5 = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(3962)));
+                                    txtPager = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(3986)));
+                                    txtanniversary = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(4008)));
+                                    txtCsvField6 = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(4034)));
+                                    txtCsvField7 = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(4068)));
+                                    txtCsvField8 = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(4092)));
+                                    txtCsvField9 = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(4116)));
+                                    txtMiddleinitial = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(4150)));
+                                    txtlastname = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(4164)));
+                                    txtCsvField10 = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(4180)));
+                                    txtWstreet = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(4204)));
+                                    txtWCity = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(4246)));
+                                    txtWState = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(4270)));
+                                    txthStreet = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(4296)));
+                                    txthCity = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(4326)));
+                                    txthState = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(4338)));
+                                    txtfirstname = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(4352)));
+                                    txtCInitial = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(4374)));
+                                    txtClastname = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(4404)));
+                                    txtHAddress = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(4424)));
+                                    txtCsvField11 = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(4450)));
+                                    txtCsvField12 = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(4476)));
 
-                                    txtOAddress = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4518)));
-                                    txtWAddress = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4552)));
-                                    txtCsvField13 = FirstElementToString(nDoc.GetItemValue(StringTable.StringDecoder.Decode(4586)));
+                                    txtOAddress = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(4518)));
+                                    txtWAddress = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(4552)));
+                                    txtCsvField13 = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(4586)));
                                     txtAttachments = "";
                                 }
                                 catch (Exception)
@@ -252,7 +252,7 @@ namespace PelteTor
                                 // Each row opens and closes with the piece at 4616, and fields are
                                 // joined by the piece at 4622; EscapeCsvField doubles that quote
                                 // piece inside a value. The 53 fields must keep the order of the
-                                // header line written before the loop. txtAttachments and _body
+                                // header line written before the loop. txtAttachments and body
                                 // are not part of the row.
                                 csv_data = StringTable.StringDecoder.Decode(4616) + EscapeCsvField(txtAbbreviation) + StringTable.StringDecoder.Decode(4622);
 
@@ -415,19 +415,19 @@ namespace PelteTor
                                     contact.PhysicalAddresses.OtherAddress.Address = txtOAddress;
                                 if (txtWAddress != "")
                                     contact.PhysicalAddresses.WorkAddress.Address = txtWAddress;
-                                // Comes after the txtNotes assignment, so a non-empty _body
+                                // Comes after the txtNotes assignment, so a non-empty body
                                 // replaces the notes text as the contact body.
-                                if (_body != "")
-                                    contact.Body = _body;
+                                if (body != "")
+                                    contact.Body = body;
                                 // Every item whose name equals the value at 1764 is treated as an
                                 // attachment reference. Only the first value of each such item is
                                 // taken as the attachment name.
-                                if (nDoc.HasEmbedded == true)
+                                if (document.HasEmbedded == true)
                                 {
                                     // Items comes back through COM as an object array whose
                                     // elements are NotesItem objects.
-                                    object[] embeddedObjects = (object[])nDoc.Items;
-                                    foreach (Domino.NotesItem item in embeddedObjects)
+                                    object[] items = (object[])document.Items;
+                                    foreach (Domino.NotesItem item in items)
                                     {
                                         if (item.Name.Equals(StringTable.StringDecoder.Decode(1764)))
                                         {
@@ -438,20 +438,20 @@ namespace PelteTor
                                             // different contacts do not overwrite each other.
                                             // tempPath is joined without a separator: for row 7
                                             // the folder is tempPath followed directly by 7.
-                                            string _fileAppend = tempPath + rowCount.ToString();
-                                            Directory.CreateDirectory(_fileAppend);
+                                            string attachmentFolder = tempPath + rowCount.ToString();
+                                            Directory.CreateDirectory(attachmentFolder);
                                             // Path.GetFileName keeps only the last part of the
                                             // stored name, so the extracted file lands directly in
                                             // the row folder. Two attachments with the same name
                                             // in one contact are written to the same file.
-                                            string _filepath = _fileAppend + StringTable.StringDecoder.Decode(822) + Path.GetFileName(itValues[0].ToString());
-                                            Domino.NotesEmbeddedObject EmbObj = nDoc.GetAttachment(itValues[0].ToString());
-                                            EmbObj.ExtractFile(_filepath);
+                                            string attachmentPath = attachmentFolder + StringTable.StringDecoder.Decode(822) + Path.GetFileName(itValues[0].ToString());
+                                            Domino.NotesEmbeddedObject EmbObj = document.GetAttachment(itValues[0].ToString());
+                                            EmbObj.ExtractFile(attachmentPath);
                                             // A file that cannot be read is left out, and the
                                             // contact is still stored without it.
                                             try
                                             {
-                                                contact.Attachments.Add(_filepath, File.ReadAllBytes(_filepath));
+                                                contact.Attachments.Add(attachmentPath, File.ReadAllBytes(attachmentPath));
                                             }
                                             catch
                                             {
@@ -476,13 +476,13 @@ namespace PelteTor
                                
                                 // The row number in the name keeps files unique within one run,
                                 // even when several contacts share a name.
-                                string msgpath = exportFolderPath + StringTable.StringDecoder.Decode(822) + vFullName + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(1790);
+                                string contactPath = exportFolderPath + StringTable.StringDecoder.Decode(822) + vFullName + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(1790);
                                 // Past 250 characters, the name part is cut to its first 50
                                 // characters. The folder, the row number and the extension stay as
                                 // they are.
-                                if (msgpath.Length > 250)
+                                if (contactPath.Length > 250)
                                 {
-                                    msgpath = exportFolderPath + StringTable.StringDecoder.Decode(822) + vFullName.Substring(0, Math.Min(50, vFullName.Length)) + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(1790);
+                                    contactPath = exportFolderPath + StringTable.StringDecoder.Decode(822) + vFullName.Substring(0, Math.Min(50, vFullName.Length)) + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(1790);
                                 }
                                 
                                 // This mapping repeats the folder branch field for field, with the
@@ -572,27 +572,27 @@ namespace PelteTor
                                     contact.PhysicalAddresses.OtherAddress.Address = txtOAddress;
                                 if (txtWAddress != "")
                                     contact.PhysicalAddresses.WorkAddress.Address = txtWAddress;
-                                // A non-empty _body replaces txtNotes here as well.
-                                if (_body != "")
-                                    contact.Body = _body;
+                                // A non-empty body replaces txtNotes here as well.
+                                if (body != "")
+                                    contact.Body = body;
 
-                                if (nDoc.HasEmbedded == true)
+                                if (document.HasEmbedded == true)
                                 {
-                                    object[] embeddedObjects = (object[])nDoc.Items;
-                                    foreach (Domino.NotesItem item in embeddedObjects)
+                                    object[] items = (object[])document.Items;
+                                    foreach (Domino.NotesItem item in items)
                                     {
                                         if (item.Name.Equals(StringTable.StringDecoder.Decode(1764)))
                                         {
                                             object[] itValues = (object[])item.Values;
                                             txtAttachments = txtAttachments + itValues[0].ToString() + StringTable.StringDecoder.Decode(1778);
-                                            string _fileAppend = tempPath + rowCount.ToString();
-                                            Directory.CreateDirectory(_fileAppend);
-                                            string _filepath = _fileAppend + StringTable.StringDecoder.Decode(822) + Path.GetFileName(itValues[0].ToString());
-                                            Domino.NotesEmbeddedObject EmbObj = nDoc.GetAttachment(itValues[0].ToString());
-                                            EmbObj.ExtractFile(_filepath);
+                                            string attachmentFolder = tempPath + rowCount.ToString();
+                                            Directory.CreateDirectory(attachmentFolder);
+                                            string attachmentPath = attachmentFolder + StringTable.StringDecoder.Decode(822) + Path.GetFileName(itValues[0].ToString());
+                                            Domino.NotesEmbeddedObject EmbObj = document.GetAttachment(itValues[0].ToString());
+                                            EmbObj.ExtractFile(attachmentPath);
                                             try
                                             {
-                                                contact.Attachments.Add(_filepath, File.ReadAllBytes(_filepath));
+                                                contact.Attachments.Add(attachmentPath, File.ReadAllBytes(attachmentPath));
                                             }
                                             catch
                                             {
@@ -600,8 +600,8 @@ namespace PelteTor
                                         }
                                     }
                                 }
-                                // One MSG file per contact at msgpath.
-                                contact.Save(msgpath, Aspose.Email.Mapi.ContactSaveFormat.Msg);
+                                // One MSG file per contact at contactPath.
+                                contact.Save(contactPath, Aspose.Email.Mapi.ContactSaveFormat.Msg);
 
                                 statusLabel.Invoke(new MethodInvoker(delegate() { statusLabel.Text = StringTable.StringDecoder.Decode(7068) + rowCount.ToString() + StringTable.StringDecoder.Decode(7172) + collection.Count; }));
 
@@ -615,11 +615,11 @@ namespace PelteTor
                                 vFullName = RemoveSpecialCharacters(vFullName);
                                 // Same naming and 250-character rule as the MSG branch, with the
                                 // extension piece at 4632 in place of the one at 1790.
-                                string msgpath = exportFolderPath + StringTable.StringDecoder.Decode(822) + vFullName + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(4632);
+                                string contactPath = exportFolderPath + StringTable.StringDecoder.Decode(822) + vFullName + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(4632);
 
-                                if (msgpath.Length > 250)
+                                if (contactPath.Length > 250)
                                 {
-                                    msgpath = exportFolderPath + StringTable.StringDecoder.Decode(822) + vFullName.Substring(0, Math.Min(50, vFullName.Length)) + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(4632);
+                                    contactPath = exportFolderPath + StringTable.StringDecoder.Decode(822) + vFullName.Substring(0, Math.Min(50, vFullName.Length)) + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(4632);
                                 }
 
                                 // Same mapping and order as the other two contact branches.
@@ -707,26 +707,26 @@ namespace PelteTor
                                     contact.PhysicalAddresses.OtherAddress.Address = txtOAddress;
                                 if (txtWAddress != "")
                                     contact.PhysicalAddresses.WorkAddress.Address = txtWAddress;
-                                if (_body != "")
-                                    contact.Body = _body;
+                                if (body != "")
+                                    contact.Body = body;
 
-                                if (nDoc.HasEmbedded == true)
+                                if (document.HasEmbedded == true)
                                 {
-                                    object[] embeddedObjects = (object[])nDoc.Items;
-                                    foreach (Domino.NotesItem item in embeddedObjects)
+                                    object[] items = (object[])document.Items;
+                                    foreach (Domino.NotesItem item in items)
                                     {
                                         if (item.Name.Equals(StringTable.StringDecoder.Decode(1764)))
                                         {
                                             object[] itValues = (object[])item.Values;
                                             txtAttachments = txtAttachments + itValues[0].ToString() + StringTable.StringDecoder.Decode(1778);
-                                            string _fileAppend = tempPath + rowCount.ToString();
-                                            Directory.CreateDirectory(_fileAppend);
-                                            string _filepath = _fileAppend + StringTable.StringDecoder.Decode(822) + Path.GetFileName(itValues[0].ToString());
-                                            Domino.NotesEmbeddedObject EmbObj = nDoc.GetAttachment(itValues[0].ToString());
-                                            EmbObj.ExtractFile(_filepath);
+                                            string attachmentFolder = tempPath + rowCount.ToString();
+                                            Directory.CreateDirectory(attachmentFolder);
+                                            string attachmentPath = attachmentFolder + StringTable.StringDecoder.Decode(822) + Path.GetFileName(itValues[0].ToString());
+                                            Domino.NotesEmbeddedObject EmbObj = document.GetAttachment(itValues[0].ToString());
+                                            EmbObj.ExtractFile(attachmentPath);
                                             try
                                             {
-                                                contact.Attachments.Add(_filepath, File.ReadAllBytes(_filepath));
+                                                contact.Attachments.Add(attachmentPath, File.ReadAllBytes(attachmentPath));
                                             }
                                             catch
                                             {
@@ -736,7 +736,7 @@ namespace PelteTor
                                 }
                                 // Saved as vCard instead of MSG; apart from the format and the
                                 // extension, this branch matches the MSG one.
-                                contact.Save(msgpath, Aspose.Email.Mapi.ContactSaveFormat.VCard);
+                                contact.Save(contactPath, Aspose.Email.Mapi.ContactSaveFormat.VCard);
 
                                 statusLabel.Invoke(new MethodInvoker(delegate() { statusLabel.Text = StringTable.StringDecoder.Decode(7068) + rowCount.ToString() + StringTable.StringDecoder.Decode(7172) + collection.Count; }));
 
