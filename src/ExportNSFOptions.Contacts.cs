@@ -762,7 +762,7 @@ namespace PelteTor
                         {
                             // MessageBox.Show blocks the calling thread until the user closes it,
                             // so the export pauses on each failed row.
-                            MessageBox.Show(ex.Message.ToString());
+                            MessageBox.Show(ex.Message);
                         }
                     }
                     // Closed only for the format that opened it.
@@ -776,7 +776,7 @@ namespace PelteTor
             {
                 // Errors outside the per-row handler end the whole export after the message is
                 // closed.
-                MessageBox.Show(exx.Message.ToString());
+                MessageBox.Show(exx.Message);
             }
         }
     }
