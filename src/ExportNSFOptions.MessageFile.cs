@@ -68,7 +68,7 @@ namespace PelteTor {
                                     // The sender block after this loop follows the same rules and
                                     // also strips two substrings from the display name before use.
                                     if ((partCount) > (1))
-                                    { displayName = recipientParts[0]; address = recipientParts[1]; string cleanedAddress = address.Replace((StringTable.StringDecoder.Decode(4656)), (StringTable.StringDecoder.Decode(4662))); address = cleanedAddress; }
+                                    { displayName = recipientParts[0]; address = recipientParts[1]; address = address.Replace((StringTable.StringDecoder.Decode(4656)), (StringTable.StringDecoder.Decode(4662))); }
                                     else { }
                                     // When name and address are equal, the single-argument form
                                     // avoids writing the same text twice.
@@ -84,7 +84,7 @@ namespace PelteTor {
                 }
                 catch { }
                 // Add the addresses into a list
-                if ((from != (""))) { try { mainEntity.From = new AddressList(); from = from.Trim(); string[] senders = System.Text.RegularExpressions.Regex.Split(from, (StringTable.StringDecoder.Decode(4644))); foreach (var sender in senders) { if ((sender != (""))) { string[] senderParts = System.Text.RegularExpressions.Regex.Split(sender, (StringTable.StringDecoder.Decode(4650))); int senderPartCount = (0); senderPartCount = senderParts.Length; if ((senderPartCount) == (1)) { mainEntity.From.Add(new MailboxAddress(sender)); } else { string senderName = (""); string senderAddress = (""); if ((senderPartCount) > (1)) { senderName = senderParts[(0)]; senderName = senderName.Replace((StringTable.StringDecoder.Decode(822)), ("")); senderName = senderName.Replace((StringTable.StringDecoder.Decode(4616)), ("")); senderAddress = senderParts[(1)]; string cleanedSenderAddress = senderAddress.Replace((StringTable.StringDecoder.Decode(4656)), (StringTable.StringDecoder.Decode(4662))); senderAddress = cleanedSenderAddress; } else { } if ((senderName) == (senderAddress)) { mainEntity.From.Add(new MailboxAddress(senderName)); } else { mainEntity.From.Add(new MailboxAddress(senderName, senderAddress)); } } } else { } } } catch { } }
+                if ((from != (""))) { try { mainEntity.From = new AddressList(); from = from.Trim(); string[] senders = System.Text.RegularExpressions.Regex.Split(from, (StringTable.StringDecoder.Decode(4644))); foreach (var sender in senders) { if ((sender != (""))) { string[] senderParts = System.Text.RegularExpressions.Regex.Split(sender, (StringTable.StringDecoder.Decode(4650))); int senderPartCount = (0); senderPartCount = senderParts.Length; if ((senderPartCount) == (1)) { mainEntity.From.Add(new MailboxAddress(sender)); } else { string senderName = (""); string senderAddress = (""); if ((senderPartCount) > (1)) { senderName = senderParts[(0)]; senderName = senderName.Replace((StringTable.StringDecoder.Decode(822)), ("")); senderName = senderName.Replace((StringTable.StringDecoder.Decode(4616)), ("")); senderAddress = senderParts[(1)]; senderAddress = senderAddress.Replace((StringTable.StringDecoder.Decode(4656)), (StringTable.StringDecoder.Decode(4662))); } else { } if ((senderName) == (senderAddress)) { mainEntity.From.Add(new MailboxAddress(senderName)); } else { mainEntity.From.Add(new MailboxAddress(senderName, senderAddress)); } } } else { } } } catch { } }
                 if (date != null)
                 {
                     // DateTime.Parse follows the current culture. Text it cannot read leaves Date
@@ -185,16 +185,16 @@ namespace PelteTor {
         {
             // Reads one character at a time and drops NUL characters. Each append copies the whole
             // string, so the cost grows with the square of the file length.
-            System.IO.StreamReader reader; string text = (""); char character; int
+            System.IO.StreamReader reader; string fileText = (""); char character; int
             count = (0); {
 
                 // The true argument lets a byte order mark in the file override UTF-8.
                 reader = new System.IO.StreamReader(path, System.Text.Encoding.UTF8,
                 true); while (!reader.EndOfStream) { character = ((char)(reader.Read())); if (System.Convert.ToInt32(character)
                  != 0)
-                          { text = (text + character); } count++; } reader.Close(); reader.Dispose();
+                          { fileText = (fileText + character); } count++; } reader.Close(); reader.Dispose();
             }
-            return text;
+            return fileText;
         }
 
         /// <summary>
