@@ -345,11 +345,9 @@ namespace PelteTor
                     // the five category markers checked in the branches below.
                     if (!flist.type.ToLower().Contains(StringTable.StringDecoder.Decode(1428)) && !flist.type.ToLower().Contains(StringTable.StringDecoder.Decode(25476)) && !flist.type.ToLower().Contains(StringTable.StringDecoder.Decode(25502)) && !flist.type.ToLower().Contains(StringTable.StringDecoder.Decode(1320)) && !flist.type.ToLower().Contains(StringTable.StringDecoder.Decode(1262)))
                     {
-                        FolderList _FList = new FolderList();
                         // _FList refers to the same object as flist, so the FullPath set next
-                        // changes the shared entry in folderEntries. The new FolderList created
-                        // above is discarded.
-                        _FList = flist;
+                        // changes the shared entry in folderEntries.
+                        FolderList _FList = flist;
                         _FList.FullPath = path;
 
                         // Every occurrence of the root name is removed, not only a leading one. A
@@ -417,9 +415,8 @@ namespace PelteTor
                     // category.
                     if (flist.type.ToLower().Contains(StringTable.StringDecoder.Decode(1428)))
                     {
-                        // As in the general branch, the new object is dropped and the shared entry
-                        // is changed in place.
-                        inboxFolder = new FolderList(); inboxFolder = flist; inboxFolder.FullPath = inboxSource;
+                        // As in the general branch, the shared entry is changed in place.
+                        inboxFolder = flist; inboxFolder.FullPath = inboxSource;
                         inboxSource = inboxSource.Replace(databaseFileName, "");
                         foreach (String inboxPart in inboxSource.Split(_sep))
                         {
@@ -466,7 +463,7 @@ namespace PelteTor
                     {
                     if (flist.type.ToLower().Contains(StringTable.StringDecoder.Decode(25476)))
                     {
-                        draftFolder = new FolderList(); draftFolder = flist; draftFolder.FullPath = draftSource;
+                        draftFolder = flist; draftFolder.FullPath = draftSource;
                         draftSource = draftSource.Replace(databaseFileName, "");
                         foreach (String draftPart in draftSource.Split(_sep))
                         {
@@ -513,7 +510,7 @@ namespace PelteTor
                     {
                     if (flist.type.ToLower().Contains(StringTable.StringDecoder.Decode(25502)))
                     {
-                        deletedFolder = new FolderList(); deletedFolder = flist; deletedFolder.FullPath = deletedSource;
+                        deletedFolder = flist; deletedFolder.FullPath = deletedSource;
                         deletedSource = deletedSource.Replace(databaseFileName, "");
                         foreach (String deletedPart in deletedSource.Split(_sep))
                         {
@@ -560,7 +557,7 @@ namespace PelteTor
                     {
                     if (flist.type.ToLower().Contains(StringTable.StringDecoder.Decode(1320)))
                     {
-                        sentFolder = new FolderList(); sentFolder = flist; sentFolder.FullPath = sentSource;
+                        sentFolder = flist; sentFolder.FullPath = sentSource;
                         sentSource = sentSource.Replace(databaseFileName, "");
                         foreach (String sentPart in sentSource.Split(_sep))
                         {
@@ -607,7 +604,7 @@ namespace PelteTor
                     {
                     if (flist.type.ToLower().Contains(StringTable.StringDecoder.Decode(1262)))
                     {
-                        outboxFolder = new FolderList(); outboxFolder = flist; outboxFolder.FullPath = outboxSource;
+                        outboxFolder = flist; outboxFolder.FullPath = outboxSource;
                         outboxSource = outboxSource.Replace(databaseFileName, "");
                         foreach (String outboxPart in outboxSource.Split(_sep))
                         {

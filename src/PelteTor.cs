@@ -99,13 +99,13 @@ namespace PelteTor
                                 this.folderTree.Invoke((MethodInvoker)delegate
                                 {
                                     this.progressBar.Value = isecondsValue;
-                                    statusLabel.Text = "Scanning" + " " + currentFolder.foldername.ToString() + " " + "Folder";
+                                    statusLabel.Text = "Scanning" + " " + currentFolder.foldername + " " + "Folder";
                                 });
                             }
                             else
                             {
                                 this.progressBar.Value = isecondsValue;
-                                statusLabel.Text = "Scanning" + " " + currentFolder.foldername.ToString() + " " + "Folder";
+                                statusLabel.Text = "Scanning" + " " + currentFolder.foldername + " " + "Folder";
                             }
                             if (!IsExcludedFolder(currentFolderName))
                             {
@@ -315,23 +315,22 @@ namespace PelteTor
         void PopulateFileSystemNode(string directoryValue, TreeNode parentNode)
         {
             clsFolderList onefol;
-            TreeNode Node1 = parentNode;
             try
             {
                 onefol = new clsFolderList();
-                onefol.TreeNode = Node1;
+                onefol.TreeNode = parentNode;
                 folderEntries2.Add(onefol);
                 // Recursively populate the sub-directories.
-                PopulateFolderTreeView(directoryValue, Node1);
+                PopulateFolderTreeView(directoryValue, parentNode);
 
                 if (this.folderTree.InvokeRequired)
                 {
                     this.folderTree.Invoke((MethodInvoker)delegate
                     {
-                        if (Node1 != null)
+                        if (parentNode != null)
                         {
-                            Node1.Expand();
-                            folderTree.SelectedNode = Node1;
+                            parentNode.Expand();
+                            folderTree.SelectedNode = parentNode;
                             // The root is highlighted only on the Invoke path; the direct path
                             // selects it without a colour.
                             folderTree.SelectedNode.BackColor = Color.LightBlue;
@@ -339,10 +338,10 @@ namespace PelteTor
                     });
 
                 }
-                else if (Node1 != null)
+                else if (parentNode != null)
                 {
-                    Node1.Expand();
-                    folderTree.SelectedNode = Node1;
+                    parentNode.Expand();
+                    folderTree.SelectedNode = parentNode;
                 }
             }
             catch (Exception ex)
@@ -487,32 +486,31 @@ namespace PelteTor
         void PopulateDirectoryNode(string directoryValue, TreeNode parentNode)
         {
             clsFolderList onefol;
-            TreeNode Node1 = parentNode;
             try
             {
                 onefol = new clsFolderList();
-                onefol.TreeNode = Node1;
+                onefol.TreeNode = parentNode;
                 folderEntries2.Add(onefol);
                 // Recursively populate the sub-directories.
-                EMLPopulateFolderTreeView(directoryValue, Node1);
+                EMLPopulateFolderTreeView(directoryValue, parentNode);
 
                 if (this.folderTree.InvokeRequired)
                 {
                     this.folderTree.Invoke((MethodInvoker)delegate
                     {
-                        if (Node1 != null)
+                        if (parentNode != null)
                         {
-                            Node1.Expand();
-                            folderTree.SelectedNode = Node1;
+                            parentNode.Expand();
+                            folderTree.SelectedNode = parentNode;
                             folderTree.SelectedNode.BackColor = Color.LightBlue;
                         }
                     });
 
                 }
-                else if (Node1 != null)
+                else if (parentNode != null)
                 {
-                    Node1.Expand();
-                    folderTree.SelectedNode = Node1;
+                    parentNode.Expand();
+                    folderTree.SelectedNode = parentNode;
                 }
             }
             catch (Exception ex)
