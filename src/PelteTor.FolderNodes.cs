@@ -24,33 +24,33 @@ namespace PelteTor
             // Entries are appended to folderEntries2 in visiting order.
             try
             {
-                string[] directoryArray = Directory.GetDirectories(directoryValue); //Directories on the local system.
+                string[] subDirs = Directory.GetDirectories(directoryValue); //Directories on the local system.
                 // An empty directory adds nothing, and its parent node stays a leaf.
-                if (directoryArray.Length != 0)
+                if (subDirs.Length != 0)
                 {
-                    foreach (string directory in directoryArray)
+                    foreach (string subDir in subDirs)
                     {
                         try
                         {
                             // Takes the last part of the path as the node label, for example
                             // "C:\Mail\Archive" gives "Archive".
-                            string directoryName = Path.GetFileName(directory);
-                            TreeNode myNode = new TreeNode(directoryName);
-                            myNode.ImageIndex = 0; myNode.StateImageIndex = 0; myNode.SelectedImageIndex = 0;
+                            string directoryName = Path.GetFileName(subDir);
+                            TreeNode folderNode = new TreeNode(directoryName);
+                            folderNode.ImageIndex = 0; folderNode.StateImageIndex = 0; folderNode.SelectedImageIndex = 0;
 
-                            clsFolderList temp = new clsFolderList();
-                            temp.TreeNode = myNode;
-                            temp.type = "Folder";
-                            folderEntries2.Add(temp);
+                            clsFolderList folderEntry = new clsFolderList();
+                            folderEntry.TreeNode = folderNode;
+                            folderEntry.type = "Folder";
+                            folderEntries2.Add(folderEntry);
                             // Tree nodes may only be changed on the thread that owns the control.
-                            // Invoke is synchronous, so myNode is attached before its files and
+                            // Invoke is synchronous, so folderNode is attached before its files and
                             // subfolders are added beneath it.
-                            MethodInvoker addFolder = delegate { parentNode.Nodes.Add(myNode); };
+                            MethodInvoker addFolder = delegate { parentNode.Nodes.Add(folderNode); };
                             if (this.folderTree.InvokeRequired) { this.folderTree.Invoke(addFolder); }
                             else { addFolder(); }
 
                             //Showing Files under Directory
-                            DirectoryInfo dir = new DirectoryInfo(directory);
+                            DirectoryInfo dir = new DirectoryInfo(subDir);
                             foreach (FileInfo theFile in dir.GetFiles())
                             {
                                 // Every file in the folder is opened and read to decide this, so
@@ -63,12 +63,12 @@ namespace PelteTor
                                     // the "Folder" entries in folderEntries2.
                                     MethodInvoker addFile = delegate
                                     {
-                                        TreeNode _child = myNode.Nodes.Add(theFile.Name, theFile.Name, 14, 14);
+                                        TreeNode fileNode = folderNode.Nodes.Add(theFile.Name, theFile.Name, 14, 14);
 
-                                        clsFolderList temp0 = new clsFolderList();
-                                        temp0.TreeNode = _child;
-                                        temp0.type = "File";
-                                        folderEntries2.Add(temp0);
+                                        clsFolderList fileEntry = new clsFolderList();
+                                        fileEntry.TreeNode = fileNode;
+                                        fileEntry.type = "File";
+                                        folderEntries2.Add(fileEntry);
                                     };
                                     if (this.folderTree.InvokeRequired) { this.folderTree.Invoke(addFile); }
                                     else { addFile(); }
@@ -76,8 +76,8 @@ namespace PelteTor
                             }
 
                             //Load Subfolders under Folders
-                            try { PopulateFolderTreeView(directory, myNode); }
-                            catch (Exception ex1) { MessageBox.Show(ex1.Message); }
+                            try { PopulateFolderTreeView(subDir, folderNode); }
+                            catch (Exception ex) { MessageBox.Show(ex.Message); }
 
                         }
                         catch (UnauthorizedAccessException)
@@ -120,11 +120,11 @@ namespace PelteTor
                 {
                     while (!sr.EndOfStream)
                     {
-                        string s2 = sr.ReadLine();
+                        string line = sr.ReadLine();
                         // Substring(0, 4) is only reached when the line has at least five
                         // characters, so it cannot throw here.
-                        if (s2.Length > 4)
-                            if (s2.Substring(0, 4) == "****")
+                        if (line.Length > 4)
+                            if (line.Substring(0, 4) == "****")
                             {
                                 // The reader is closed on both the matching and the non-matching
                                 // return paths.
@@ -179,11 +179,11 @@ namespace PelteTor
         /// Adds the nodes of a folder path to a TreeView.
         /// </summary>
         /// <param name="treeView"></param>
-        /// <param name="sourcepath"></param>
-        /// <param name="walkstring"></param>
+        /// <param name="path"></param>
+        /// <param name="separator"></param>
         /// <param name="folder"></param>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void BuildNodePath(TreeView treeView, string sourcepath, char walkstring, FolderList folder)
+        private void BuildNodePath(TreeView treeView, string path, char separator, FolderList folder)
         {
             // Builds one branch of the tree from a path such as "Mail\Inbox". Each level's key is
             // the accumulated path with a trailing separator: "Mail\" and then "Mail\Inbox\".
@@ -198,16 +198,16 @@ namespace PelteTor
 
             // A leading or trailing separator produces an empty segment. That segment is still
             // added as a level, with a key ending in two separators.
-            string[] subPaths = sourcepath.Split(new char[] { walkstring });
+            string[] subPaths = path.Split(new char[] { separator });
             foreach (string subPath in subPaths)
             {
-                subPathAgg = subPathAgg + subPath + walkstring;
+                subPathAgg = subPathAgg + subPath + separator;
                 // Nodes.Find matches on the node key (Name), searching all levels. Two branches
                 // that share a prefix therefore meet at the same node.
-                TreeNode[] arryTreeNode = treeView.Nodes.Find(subPathAgg, true);
+                TreeNode[] foundNodes = treeView.Nodes.Find(subPathAgg, true);
                 // The image index is worked out before the delegate runs. The delegate captures
                 // that value and applies it to the new node.
-                if (arryTreeNode.Length == 0)
+                if (foundNodes.Length == 0)
                 {
                     imageIndex = GetFolderImageIndex(subPath, folder.type);
 
@@ -237,7 +237,7 @@ namespace PelteTor
                 {
                     // An existing node becomes the parent for the next segment, so later segments
                     // nest under it.
-                    lastNode = arryTreeNode[0];
+                    lastNode = foundNodes[0];
                 }
             }
             lastNode = null;
@@ -277,9 +277,9 @@ namespace PelteTor
         /// Show the folders of the given type on the treeview.
         /// </summary>
         /// <param name="type"></param>
-        /// <param name="tv"></param>
+        /// <param name="treeView"></param>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void BuildFolderNodes(string type, TreeView tv)
+        private void BuildFolderNodes(string type, TreeView treeView)
         {
             // With no entries the method returns before clearing, so the tree keeps whatever it
             // showed before.
@@ -287,17 +287,17 @@ namespace PelteTor
             {
                 return;
             }
-            if (tv.Nodes != null)
+            if (treeView.Nodes != null)
             {
-                tv.Nodes.Clear();
+                treeView.Nodes.Clear();
             }
             // The root is added by text only, with no key, so the Find calls below never match it.
             // Paths are stripped of this root name before being split.
-            tv.Nodes.Add(databaseFileName);
+            treeView.Nodes.Add(databaseFileName);
 
-            char _sep = '\\';
-            string appendpath = "";
-            TreeNode lastnode = null;
+            char separator = '\\';
+            string generalPath = "";
+            TreeNode generalNode = null;
             String inboxPath;
             TreeNode inboxNode;
             String inboxSource;
@@ -337,70 +337,70 @@ namespace PelteTor
             {
                 if (type == StringTable.StringDecoder.Decode(25370))
                 {
-                    appendpath = ""; lastnode = null;
-                    string path = flist.folderpath;
-                    if (path != null)
+                    generalPath = ""; generalNode = null;
+                    string generalSource = flist.folderpath;
+                    if (generalSource != null)
                     {
                     // The general view takes only entries whose lower-cased type contains none of
                     // the five category markers checked in the branches below.
                     if (!flist.type.ToLower().Contains(StringTable.StringDecoder.Decode(1428)) && !flist.type.ToLower().Contains(StringTable.StringDecoder.Decode(25476)) && !flist.type.ToLower().Contains(StringTable.StringDecoder.Decode(25502)) && !flist.type.ToLower().Contains(StringTable.StringDecoder.Decode(1320)) && !flist.type.ToLower().Contains(StringTable.StringDecoder.Decode(1262)))
                     {
-                        // _FList refers to the same object as flist, so the FullPath set next
+                        // generalFolder refers to the same object as flist, so the FullPath set next
                         // changes the shared entry in folderEntries.
-                        FolderList _FList = flist;
-                        _FList.FullPath = path;
+                        FolderList generalFolder = flist;
+                        generalFolder.FullPath = generalSource;
 
                         // Every occurrence of the root name is removed, not only a leading one. A
                         // folder whose own name contains it would also be shortened.
-                        path = path.Replace(databaseFileName, "");
-                        foreach (string subpath in path.Split(_sep))
+                        generalSource = generalSource.Replace(databaseFileName, "");
+                        foreach (string generalPart in generalSource.Split(separator))
                         {
                             // Empty segments from doubled or edge separators are skipped, so keys
                             // never contain an empty level.
-                            if (subpath != "")
+                            if (generalPart != "")
                             {
-                                appendpath = appendpath + subpath + _sep;
+                                generalPath = generalPath + generalPart + separator;
 
-                                Int32 _imageIndex = GetFolderImageIndex(subpath, flist.type);
+                                Int32 generalImage = GetFolderImageIndex(generalPart, flist.type);
 
-                                TreeNode[] arryTreeNode = tv.Nodes.Find(appendpath, true);
+                                TreeNode[] generalFound = treeView.Nodes.Find(generalPath, true);
 
-                                if (arryTreeNode.Length == 0)
+                                if (generalFound.Length == 0)
                                 {
-                                    if (lastnode == null)
+                                    if (generalNode == null)
                                     {
-                                        lastnode = tv.Nodes[0].Nodes.Add(appendpath, subpath, _imageIndex, _imageIndex);
-                                        lastnode.Checked = true;
+                                        generalNode = treeView.Nodes[0].Nodes.Add(generalPath, generalPart, generalImage, generalImage);
+                                        generalNode.Checked = true;
                                         // currentNode must already be set on every entry that
                                         // reaches this line, or this line throws. It is replaced
                                         // with the new node only when both keys (the paths they
                                         // were added under) match; the old node left the tree
                                         // when it was cleared, so it has no FullPath.
-                                        if (_FList.currentNode.Name == lastnode.Name)
+                                        if (generalFolder.currentNode.Name == generalNode.Name)
                                         {
-                                            _FList.currentNode = lastnode;
+                                            generalFolder.currentNode = generalNode;
                                         }
                                     }
                                     else
                                     {
-                                        lastnode = lastnode.Nodes.Add(appendpath, subpath, _imageIndex, _imageIndex);
-                                        lastnode.Checked = true;
-                                        if (_FList.currentNode.Name == lastnode.Name)
+                                        generalNode = generalNode.Nodes.Add(generalPath, generalPart, generalImage, generalImage);
+                                        generalNode.Checked = true;
+                                        if (generalFolder.currentNode.Name == generalNode.Name)
                                         {
-                                            _FList.currentNode = lastnode;
+                                            generalFolder.currentNode = generalNode;
                                         }
                                     }
                                 }
                                 else
                                 {
-                                    lastnode = arryTreeNode[0];
+                                    generalNode = generalFound[0];
                                 }
                                 // Each node on the path is expanded as it is reached, and
                                 // ExpandAll at the end opens the rest.
-                                lastnode.Expand();
+                                generalNode.Expand();
                             }
                         }
-                        generalFolders.Add(_FList);
+                        generalFolders.Add(generalFolder);
                     }
                 }
                 }
@@ -418,18 +418,18 @@ namespace PelteTor
                         // As in the general branch, the shared entry is changed in place.
                         inboxFolder = flist; inboxFolder.FullPath = inboxSource;
                         inboxSource = inboxSource.Replace(databaseFileName, "");
-                        foreach (String inboxPart in inboxSource.Split(_sep))
+                        foreach (String inboxPart in inboxSource.Split(separator))
                         {
                             if (inboxPart != "")
                             {
-                                inboxPath = inboxPath + inboxPart + _sep;
+                                inboxPath = inboxPath + inboxPart + separator;
                                 inboxImage = GetFolderImageIndex(inboxPart, flist.type);
-                                inboxFound = tv.Nodes.Find(inboxPath, true);
+                                inboxFound = treeView.Nodes.Find(inboxPath, true);
                                 if (inboxFound.Length == 0)
                                 {
                                     if (inboxNode == null)
                                     {
-                                        inboxNode = tv.Nodes[0].Nodes.Add(inboxPath, inboxPart, inboxImage, inboxImage); inboxNode.Checked = true;
+                                        inboxNode = treeView.Nodes[0].Nodes.Add(inboxPath, inboxPart, inboxImage, inboxImage); inboxNode.Checked = true;
                                         if (inboxFolder.currentNode.Name == inboxNode.Name)
                                         {
                                             inboxFolder.currentNode = inboxNode;
@@ -465,18 +465,18 @@ namespace PelteTor
                     {
                         draftFolder = flist; draftFolder.FullPath = draftSource;
                         draftSource = draftSource.Replace(databaseFileName, "");
-                        foreach (String draftPart in draftSource.Split(_sep))
+                        foreach (String draftPart in draftSource.Split(separator))
                         {
                             if (draftPart != "")
                             {
-                                draftPath = draftPath + draftPart + _sep;
+                                draftPath = draftPath + draftPart + separator;
                                 draftImage = GetFolderImageIndex(draftPart, flist.type);
-                                draftFound = tv.Nodes.Find(draftPath, true);
+                                draftFound = treeView.Nodes.Find(draftPath, true);
                                 if (draftFound.Length == 0)
                                 {
                                     if (draftNode == null)
                                     {
-                                        draftNode = tv.Nodes[0].Nodes.Add(draftPath, draftPart, draftImage, draftImage); draftNode.Checked = true;
+                                        draftNode = treeView.Nodes[0].Nodes.Add(draftPath, draftPart, draftImage, draftImage); draftNode.Checked = true;
                                         if (draftFolder.currentNode.Name == draftNode.Name)
                                         {
                                             draftFolder.currentNode = draftNode;
@@ -512,18 +512,18 @@ namespace PelteTor
                     {
                         deletedFolder = flist; deletedFolder.FullPath = deletedSource;
                         deletedSource = deletedSource.Replace(databaseFileName, "");
-                        foreach (String deletedPart in deletedSource.Split(_sep))
+                        foreach (String deletedPart in deletedSource.Split(separator))
                         {
                             if (deletedPart != "")
                             {
-                                deletedPath = deletedPath + deletedPart + _sep;
+                                deletedPath = deletedPath + deletedPart + separator;
                                 deletedImage = GetFolderImageIndex(deletedPart, flist.type);
-                                deletedFound = tv.Nodes.Find(deletedPath, true);
+                                deletedFound = treeView.Nodes.Find(deletedPath, true);
                                 if (deletedFound.Length == 0)
                                 {
                                     if (deletedNode == null)
                                     {
-                                        deletedNode = tv.Nodes[0].Nodes.Add(deletedPath, deletedPart, deletedImage, deletedImage); deletedNode.Checked = true;
+                                        deletedNode = treeView.Nodes[0].Nodes.Add(deletedPath, deletedPart, deletedImage, deletedImage); deletedNode.Checked = true;
                                         if (deletedFolder.currentNode.Name == deletedNode.Name)
                                         {
                                             deletedFolder.currentNode = deletedNode;
@@ -559,18 +559,18 @@ namespace PelteTor
                     {
                         sentFolder = flist; sentFolder.FullPath = sentSource;
                         sentSource = sentSource.Replace(databaseFileName, "");
-                        foreach (String sentPart in sentSource.Split(_sep))
+                        foreach (String sentPart in sentSource.Split(separator))
                         {
                             if (sentPart != "")
                             {
-                                sentPath = sentPath + sentPart + _sep;
+                                sentPath = sentPath + sentPart + separator;
                                 sentImage = GetFolderImageIndex(sentPart, flist.type);
-                                sentFound = tv.Nodes.Find(sentPath, true);
+                                sentFound = treeView.Nodes.Find(sentPath, true);
                                 if (sentFound.Length == 0)
                                 {
                                     if (sentNode == null)
                                     {
-                                        sentNode = tv.Nodes[0].Nodes.Add(sentPath, sentPart, sentImage, sentImage); sentNode.Checked = true;
+                                        sentNode = treeView.Nodes[0].Nodes.Add(sentPath, sentPart, sentImage, sentImage); sentNode.Checked = true;
                                         if (sentFolder.currentNode.Name == sentNode.Name)
                                         {
                                             sentFolder.currentNode = sentNode;
@@ -606,18 +606,18 @@ namespace PelteTor
                     {
                         outboxFolder = flist; outboxFolder.FullPath = outboxSource;
                         outboxSource = outboxSource.Replace(databaseFileName, "");
-                        foreach (String outboxPart in outboxSource.Split(_sep))
+                        foreach (String outboxPart in outboxSource.Split(separator))
                         {
                             if (outboxPart != "")
                             {
-                                outboxPath = outboxPath + outboxPart + _sep;
+                                outboxPath = outboxPath + outboxPart + separator;
                                 outboxImage = GetFolderImageIndex(outboxPart, flist.type);
-                                outboxFound = tv.Nodes.Find(outboxPath, true);
+                                outboxFound = treeView.Nodes.Find(outboxPath, true);
                                 if (outboxFound.Length == 0)
                                 {
                                     if (outboxNode == null)
                                     {
-                                        outboxNode = tv.Nodes[0].Nodes.Add(outboxPath, outboxPart, outboxImage, outboxImage); outboxNode.Checked = true;
+                                        outboxNode = treeView.Nodes[0].Nodes.Add(outboxPath, outboxPart, outboxImage, outboxImage); outboxNode.Checked = true;
                                         if (outboxFolder.currentNode.Name == outboxNode.Name)
                                         {
                                             outboxFolder.currentNode = outboxNode;
@@ -645,7 +645,7 @@ namespace PelteTor
                 }
             }
             // Leaves the whole rebuilt tree expanded, including branches created by earlier calls.
-            tv.ExpandAll();
+            treeView.ExpandAll();
         }
 
         /// <summary>

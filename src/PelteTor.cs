@@ -58,19 +58,19 @@ namespace PelteTor
                 notesDatabase = notesSession.GetDatabase("", filepath, false);
                 if (notesDatabase != null)
                 {
-                    int isecondsValue = 0;
+                    int progressValue = 0;
                     // If Views is not an object array, the cast yields null and the foreach
                     // throws. That is caught by the outer handler and shown as a message.
                     object[] views = notesDatabase.Views as object[];
                     foreach (object view in views)
                     {
-                        isecondsValue = isecondsValue + 1;
+                        progressValue = progressValue + 1;
                         // The counter wraps back to 0 after 99 so the progress bar always stays in
                         // 0 to 99, whatever the number of views. For example, the 100th view shows
                         // 0 and the 101st shows 1.
-                        if (isecondsValue > 99)
+                        if (progressValue > 99)
                         {
-                            isecondsValue = 0;
+                            progressValue = 0;
                         }
                         // The method may run on a worker thread, so every control update is
                         // marshalled through Invoke when the tree reports that it is required.
@@ -78,33 +78,33 @@ namespace PelteTor
                         {
                             this.folderTree.Invoke((MethodInvoker)delegate
                             {
-                                this.progressBar.Value = isecondsValue;
+                                this.progressBar.Value = progressValue;
                             });
                         }
                         else
                         {
-                            this.progressBar.Value = isecondsValue;
+                            this.progressBar.Value = progressValue;
                         }
 
                         try
                         {
-                            NotesView subview = view as NotesView;
-                            currentFolderName = subview.Name.ToString();
+                            NotesView notesView = view as NotesView;
+                            currentFolderName = notesView.Name.ToString();
                             currentFolder = new FolderList();
-                            var aliasName = subview.Aliases;
-                            currentFolder.foldername = subview.Name.ToString();
-                            currentFolder.record = subview.EntryCount;
+                            var aliasName = notesView.Aliases;
+                            currentFolder.foldername = notesView.Name.ToString();
+                            currentFolder.record = notesView.EntryCount;
                             if (this.folderTree.InvokeRequired)
                             {
                                 this.folderTree.Invoke((MethodInvoker)delegate
                                 {
-                                    this.progressBar.Value = isecondsValue;
+                                    this.progressBar.Value = progressValue;
                                     statusLabel.Text = "Scanning" + " " + currentFolder.foldername + " " + "Folder";
                                 });
                             }
                             else
                             {
-                                this.progressBar.Value = isecondsValue;
+                                this.progressBar.Value = progressValue;
                                 statusLabel.Text = "Scanning" + " " + currentFolder.foldername + " " + "Folder";
                             }
                             if (!IsExcludedFolder(currentFolderName))
@@ -165,26 +165,26 @@ namespace PelteTor
 
                 // This loop runs even when the database was not found, so entries left in
                 // folderEntries from earlier calls are still added to the tree.
-                foreach (FolderList folEntry in folderEntries)
+                foreach (FolderList folderEntry in folderEntries)
                 {
-                    string temp = folEntry.folderpath;
+                    string displayPath = folderEntry.folderpath;
                     // The marker, "Chat" and "UserPreferences" are removed wherever they occur in
                     // the stored path, not only as whole segments, before the tree is built. Only
-                    // the display path changes; folEntry keeps its original folderpath.
-                    temp = temp.Replace(StringTable.StringDecoder.Decode(798), "");
-                    temp = temp.Replace("Chat", "");
-                    temp = temp.Replace("UserPreferences", "");
+                    // the display path changes; folderEntry keeps its original folderpath.
+                    displayPath = displayPath.Replace(StringTable.StringDecoder.Decode(798), "");
+                    displayPath = displayPath.Replace("Chat", "");
+                    displayPath = displayPath.Replace("UserPreferences", "");
                     // Both branches build the node from the same separator. The extra Replace runs
                     // only when the path has a backslash, so a single-level name keeps that
                     // decoded text intact.
-                    if (temp.IndexOf("\\") != -1)
+                    if (displayPath.IndexOf("\\") != -1)
                     {
-                        temp = temp.Replace(StringTable.StringDecoder.Decode(25126), "");
-                        BuildNodePath(folderTree, temp, '\\', folEntry);
+                        displayPath = displayPath.Replace(StringTable.StringDecoder.Decode(25126), "");
+                        BuildNodePath(folderTree, displayPath, '\\', folderEntry);
                     }
                     else
                     {
-                        BuildNodePath(folderTree, temp, '\\', folEntry);
+                        BuildNodePath(folderTree, displayPath, '\\', folderEntry);
                     }
                 }
             }
@@ -257,8 +257,8 @@ namespace PelteTor
         }
         void LoadFileSystemRoot()
         {
-            TreeNode Node = null;
-            // If the directory does not exist, no root node is added and Node stays null. The null
+            TreeNode rootNode = null;
+            // If the directory does not exist, no root node is added and rootNode stays null. The null
             // checks below then skip the expand.
             if (Directory.Exists(singleDirectory))
             {
@@ -266,21 +266,21 @@ namespace PelteTor
                 {
                     this.folderTree.Invoke((MethodInvoker)delegate
                     {
-                        // Node is assigned inside the delegate. Invoke is synchronous, so Node is
+                        // rootNode is assigned inside the delegate. Invoke is synchronous, so rootNode is
                         // set before PopulateFileSystemNode reads it.
-                        Node = folderTree.Nodes.Add(singleDirectory);
+                        rootNode = folderTree.Nodes.Add(singleDirectory);
                     });
                 }
                 else
                 {
-                    Node = folderTree.Nodes.Add(singleDirectory);
+                    rootNode = folderTree.Nodes.Add(singleDirectory);
                 }
 
                 try
                 {
                     // The licence is applied before the tree is populated from disk.
                     ApplyAsposeLicense();
-                    PopulateFileSystemNode(singleDirectory, Node);
+                    PopulateFileSystemNode(singleDirectory, rootNode);
                 }
                 catch (Exception ex)
                 {
@@ -293,18 +293,18 @@ namespace PelteTor
                 this.folderTree.Invoke((MethodInvoker)delegate
                 {
                     progressBar.Value = 0;
-                    if (Node != null)
+                    if (rootNode != null)
                     {
-                        Node.Expand();
+                        rootNode.Expand();
                     }
                 });
             }
             else
             {
                 progressBar.Value = 0;
-                if (Node != null)
+                if (rootNode != null)
                 {
-                    Node.Expand();
+                    rootNode.Expand();
                 }
             }
         }
@@ -314,12 +314,12 @@ namespace PelteTor
         /// </summary>
         void PopulateFileSystemNode(string directoryValue, TreeNode parentNode)
         {
-            clsFolderList onefol;
+            clsFolderList rootEntry;
             try
             {
-                onefol = new clsFolderList();
-                onefol.TreeNode = parentNode;
-                folderEntries2.Add(onefol);
+                rootEntry = new clsFolderList();
+                rootEntry.TreeNode = parentNode;
+                folderEntries2.Add(rootEntry);
                 // Recursively populate the sub-directories.
                 PopulateFolderTreeView(directoryValue, parentNode);
 
@@ -380,7 +380,7 @@ namespace PelteTor
         }
         void LoadDirectoryRoots()
         {
-            TreeNode Node = null;
+            TreeNode rootNode = null;
             // selectedSource picks between primaryDirectory and alternateDirectory. Every other
             // value falls through to the alternate one.
             if (selectedSource == StringTable.StringDecoder.Decode(20420))
@@ -391,18 +391,18 @@ namespace PelteTor
                     {
                         this.folderTree.Invoke((MethodInvoker)delegate
                         {
-                            Node = folderTree.Nodes.Add(primaryDirectory);
+                            rootNode = folderTree.Nodes.Add(primaryDirectory);
                         });
                     }
                     else
                     {
-                        Node = folderTree.Nodes.Add(primaryDirectory);
+                        rootNode = folderTree.Nodes.Add(primaryDirectory);
                     }
 
                     try
                     {
                         ApplyAsposeLicense();
-                        PopulateDirectoryNode(primaryDirectory, Node);
+                        PopulateDirectoryNode(primaryDirectory, rootNode);
                     }
                     catch (Exception ex)
                     {
@@ -415,18 +415,18 @@ namespace PelteTor
                     this.folderTree.Invoke((MethodInvoker)delegate
                     {
                         progressBar.Value = 0;
-                        if (Node != null)
+                        if (rootNode != null)
                         {
-                            Node.Expand();
+                            rootNode.Expand();
                         }
                     });
                 }
                 else
                 {
                     progressBar.Value = 0;
-                    if (Node != null)
+                    if (rootNode != null)
                     {
-                        Node.Expand();
+                        rootNode.Expand();
                     }
                 }
             }
@@ -438,18 +438,18 @@ namespace PelteTor
                     {
                         this.folderTree.Invoke((MethodInvoker)delegate
                         {
-                            Node = folderTree.Nodes.Add(alternateDirectory);
+                            rootNode = folderTree.Nodes.Add(alternateDirectory);
                         });
                     }
                     else
                     {
-                        Node = folderTree.Nodes.Add(alternateDirectory);
+                        rootNode = folderTree.Nodes.Add(alternateDirectory);
                     }
 
                     try
                     {
                         ApplyAsposeLicense();
-                        PopulateDirectoryNode(alternateDirectory, Node);
+                        PopulateDirectoryNode(alternateDirectory, rootNode);
                     }
                     catch (Exception ex)
                     {
@@ -462,18 +462,18 @@ namespace PelteTor
                     this.folderTree.Invoke((MethodInvoker)delegate
                     {
                         progressBar.Value = 0;
-                        if (Node != null)
+                        if (rootNode != null)
                         {
-                            Node.Expand();
+                            rootNode.Expand();
                         }
                     });
                 }
                 else
                 {
                     progressBar.Value = 0;
-                    if (Node != null)
+                    if (rootNode != null)
                     {
-                        Node.Expand();
+                        rootNode.Expand();
                     }
                 }
             }
@@ -485,12 +485,12 @@ namespace PelteTor
         /// </summary>
         void PopulateDirectoryNode(string directoryValue, TreeNode parentNode)
         {
-            clsFolderList onefol;
+            clsFolderList rootEntry;
             try
             {
-                onefol = new clsFolderList();
-                onefol.TreeNode = parentNode;
-                folderEntries2.Add(onefol);
+                rootEntry = new clsFolderList();
+                rootEntry.TreeNode = parentNode;
+                folderEntries2.Add(rootEntry);
                 // Recursively populate the sub-directories.
                 EMLPopulateFolderTreeView(directoryValue, parentNode);
 
@@ -535,36 +535,36 @@ namespace PelteTor
                     {
                         // Takes the last part of the path as the node label. For example,
                         // "C:\Mail\Inbox" gives "Inbox".
-                        string String1 = Path.GetFileName(subDir);
+                        string directoryName = Path.GetFileName(subDir);
 
                         try
                         {
                             //Create the node
-                            TreeNode myNode = new TreeNode(String1);
-                            myNode.ImageIndex = 0;
-                            myNode.StateImageIndex = 0;
-                            myNode.SelectedImageIndex = 0;
-                            clsFolderList onefol = new clsFolderList();
-                            onefol.TreeNode = myNode;
-                            folderEntries2.Add(onefol);
+                            TreeNode folderNode = new TreeNode(directoryName);
+                            folderNode.ImageIndex = 0;
+                            folderNode.StateImageIndex = 0;
+                            folderNode.SelectedImageIndex = 0;
+                            clsFolderList folderEntry = new clsFolderList();
+                            folderEntry.TreeNode = folderNode;
+                            folderEntries2.Add(folderEntry);
 
                             if (this.folderTree.InvokeRequired)
                             {
                                 this.folderTree.Invoke((MethodInvoker)delegate
                                 {
-                                    parentNode.Nodes.Add(myNode);
+                                    parentNode.Nodes.Add(folderNode);
                                 });
                             }
                             else
                             {
-                                parentNode.Nodes.Add(myNode);
+                                parentNode.Nodes.Add(folderNode);
                             }
                             // Recursively populate the sub-directories.
                             try
                             {
                                 // Errors inside a subdirectory are swallowed here, so the node
                                 // stays in the tree but its children may be missing.
-                                EMLPopulateFolderTreeView(subDir, myNode);
+                                EMLPopulateFolderTreeView(subDir, folderNode);
                             }
                             catch
                             {
