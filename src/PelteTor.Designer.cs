@@ -37,7 +37,7 @@ namespace PelteTor
         private string databaseFileName;
         private string currentFolderName;
         private List<FolderList> folderEntries = new List<FolderList>();
-        private List<clsFolderList> folderEntries2 = new List<clsFolderList>();
+        private List<clsFolderList> fileSystemEntries = new List<clsFolderList>();
         private List<FolderList> generalFolders = new List<FolderList>();
         private List<FolderList> inboxFolders = new List<FolderList>();
         private List<FolderList> draftFolders = new List<FolderList>();
@@ -244,7 +244,7 @@ namespace PelteTor
         {
             notesDatabase = null;
             folderEntries.Clear();
-            folderEntries2.Clear();
+            fileSystemEntries.Clear();
             messageListView.ClearObjects();
             if (notesFolders)
             {
@@ -278,7 +278,7 @@ namespace PelteTor
             {
                 return;
             }
-            rootFolders = folderEntries2.Find(entry => entry.TreeNode == e.Node);
+            rootFolders = fileSystemEntries.Find(entry => entry.TreeNode == e.Node);
             if (rootFolders != null)
             {
                 messageListView.ClearObjects();

@@ -21,7 +21,7 @@ namespace PelteTor
         {
             // Walks the directory tree depth first. Each folder is added as a node, followed by
             // the files that pass HasMailStoreHeader, and then its subfolders through recursion.
-            // Entries are appended to folderEntries2 in visiting order.
+            // Entries are appended to fileSystemEntries in visiting order.
             try
             {
                 string[] subDirs = Directory.GetDirectories(directoryValue); //Directories on the local system.
@@ -41,7 +41,7 @@ namespace PelteTor
                             clsFolderList folderEntry = new clsFolderList();
                             folderEntry.TreeNode = folderNode;
                             folderEntry.type = "Folder";
-                            folderEntries2.Add(folderEntry);
+                            fileSystemEntries.Add(folderEntry);
                             // Tree nodes may only be changed on the thread that owns the control.
                             // Invoke is synchronous, so folderNode is attached before its files and
                             // subfolders are added beneath it.
@@ -60,7 +60,7 @@ namespace PelteTor
                                 {
                                     // Each matching file becomes a child of its folder node with
                                     // image 14. Its entry is recorded with type "File", next to
-                                    // the "Folder" entries in folderEntries2.
+                                    // the "Folder" entries in fileSystemEntries.
                                     MethodInvoker addFile = delegate
                                     {
                                         TreeNode fileNode = folderNode.Nodes.Add(theFile.Name, theFile.Name, 14, 14);
@@ -68,7 +68,7 @@ namespace PelteTor
                                         clsFolderList fileEntry = new clsFolderList();
                                         fileEntry.TreeNode = fileNode;
                                         fileEntry.type = "File";
-                                        folderEntries2.Add(fileEntry);
+                                        fileSystemEntries.Add(fileEntry);
                                     };
                                     if (this.folderTree.InvokeRequired) { this.folderTree.Invoke(addFile); }
                                     else { addFile(); }

@@ -309,7 +309,7 @@ namespace PelteTor
             }
         }
         /// <summary>
-        /// Records the root node in folderEntries2, fills its children, and then selects and
+        /// Records the root node in fileSystemEntries, fills its children, and then selects and
         /// expands it. Any exception is shown in a message box.
         /// </summary>
         void PopulateFileSystemNode(string directoryValue, TreeNode parentNode)
@@ -319,7 +319,7 @@ namespace PelteTor
             {
                 rootEntry = new clsFolderList();
                 rootEntry.TreeNode = parentNode;
-                folderEntries2.Add(rootEntry);
+                fileSystemEntries.Add(rootEntry);
                 // Recursively populate the sub-directories.
                 PopulateFolderTreeView(directoryValue, parentNode);
 
@@ -490,7 +490,7 @@ namespace PelteTor
             {
                 rootEntry = new clsFolderList();
                 rootEntry.TreeNode = parentNode;
-                folderEntries2.Add(rootEntry);
+                fileSystemEntries.Add(rootEntry);
                 // Recursively populate the sub-directories.
                 EMLPopulateFolderTreeView(directoryValue, parentNode);
 
@@ -520,7 +520,7 @@ namespace PelteTor
         }
         /// <summary>
         /// Adds one node per subdirectory, recursing depth-first. Every node is also recorded in
-        /// folderEntries2, including nodes created for directories that later fail.
+        /// fileSystemEntries, including nodes created for directories that later fail.
         /// </summary>
         public void EMLPopulateFolderTreeView(string directoryValue, TreeNode parentNode)
         {
@@ -546,7 +546,7 @@ namespace PelteTor
                             folderNode.SelectedImageIndex = 0;
                             clsFolderList folderEntry = new clsFolderList();
                             folderEntry.TreeNode = folderNode;
-                            folderEntries2.Add(folderEntry);
+                            fileSystemEntries.Add(folderEntry);
 
                             if (this.folderTree.InvokeRequired)
                             {
