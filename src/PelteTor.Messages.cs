@@ -36,13 +36,13 @@ namespace PelteTor
                 // above.
                 if (notesDatabase != null)
                 {
-                    Domino.NotesView viewLookup;
-                    viewLookup = notesDatabase.GetView(viewName);
+                    Domino.NotesView view;
+                    view = notesDatabase.GetView(viewName);
                     
                     System.Collections.Generic.List<AttachmentList> attlist = new System.Collections.Generic.List<AttachmentList>();
                     
-                    Domino.NotesViewEntryCollection notesViewCollection;
-                    notesViewCollection = viewLookup.AllEntries;
+                    Domino.NotesViewEntryCollection viewEntries;
+                    viewEntries = view.AllEntries;
                     
                     if (folderTree.InvokeRequired)
                     {
@@ -51,18 +51,18 @@ namespace PelteTor
                             // The bar's Maximum is raised only for views with more entries than
                             // it (100 at start, less after a folder of few files); smaller views
                             // keep whatever Maximum the bar already had.
-                            if (notesViewCollection.Count > progressBar.Maximum)
+                            if (viewEntries.Count > progressBar.Maximum)
                             {
-                                progressBar.Maximum = notesViewCollection.Count;
+                                progressBar.Maximum = viewEntries.Count;
                             }
                         }
                         )
                         );
                     } else
                     {
-                        if (notesViewCollection.Count > progressBar.Maximum)
+                        if (viewEntries.Count > progressBar.Maximum)
                         {
-                            progressBar.Maximum = notesViewCollection.Count;
+                            progressBar.Maximum = viewEntries.Count;
                         }
 
                     }
@@ -70,7 +70,7 @@ namespace PelteTor
                     // View entries are fetched by position starting at 1, so the loop runs from 1
                     // through Count inclusive.
                     int rowCount = 1;
-                    while (rowCount <= notesViewCollection.Count) {
+                    while (rowCount <= viewEntries.Count) {
                         // Cancellation is checked once per entry, so the entry in progress always
                         // finishes before the loop stops.
                         if (cancelRequested) {
@@ -83,24 +83,24 @@ namespace PelteTor
                         string body = "";
                         string plaintext = "";
                         string plainbody = "";
-                        string attstat = "";
+                        string partText = "";
 
                         // A failure while reading the body only loses the body; the header pass
                         // below still runs for the same entry.
                         try
                         {
-                            Domino.NotesViewEntry notesViewDocument;
-                            notesViewDocument = notesViewCollection.GetNthEntry(rowCount);
+                            Domino.NotesViewEntry bodyEntry;
+                            bodyEntry = viewEntries.GetNthEntry(rowCount);
                             
-                            if (notesViewDocument != null)
+                            if (bodyEntry != null)
                             {
-                                Domino.NotesDocument docLookup;
-                                docLookup = notesViewDocument.Document;
+                                Domino.NotesDocument document;
+                                document = bodyEntry.Document;
                                 
                                 Domino.NotesItem item;
-                                item = docLookup.GetFirstItem(System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("Qm9keQ==")));
+                                item = document.GetFirstItem(System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("Qm9keQ==")));
                                 
-                                string richbody = "";
+                                string htmlBody = "";
                                 // Without this item both body and plainbody stay empty for this
                                 // entry.
                                 if (item != null)
@@ -131,28 +131,28 @@ namespace PelteTor
                                                 {
                                                     if (child.ContentSubType.ToLower().ToString() == System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("aHRtbA==")))
                                                     {
-                                                        attstat = child.ContentAsText;
-                                                        attstat = ExportNSFOptions.DecodeBase64Text(attstat);
+                                                        partText = child.ContentAsText;
+                                                        partText = ExportNSFOptions.DecodeBase64Text(partText);
                                                         // The two Replace calls run in this order: soft line
                                                         // ends become a marker first, then the marker with
                                                         // its following line end is removed.
-                                                        attstat = attstat.Replace("=" + System.Environment.NewLine, System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("fg==")));
-                                                        attstat = attstat.Replace(System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("fg==")) + System.Environment.NewLine, "");
+                                                        partText = partText.Replace("=" + System.Environment.NewLine, System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("fg==")));
+                                                        partText = partText.Replace(System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("fg==")) + System.Environment.NewLine, "");
                                                         // HTML parts are concatenated, so several HTML
                                                         // children end up in one body string.
-                                                        richbody += attstat;
+                                                        htmlBody += partText;
                                                     } else if (child.ContentSubType.ToLower().ToString() == System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("cGxhaW4=")))
                                                     {
-                                                        attstat = child.ContentAsText;
-                                                        plaintext += ExportNSFOptions.DecodeBase64Text(attstat);
+                                                        partText = child.ContentAsText;
+                                                        plaintext += ExportNSFOptions.DecodeBase64Text(partText);
                                                     }
 
                                                 } else if (child.ContentSubType.ToLower().ToString() == System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("aHRtbA==")))
                                                 {
-                                                    attstat = child.ContentAsText;
-                                                    attstat = attstat.Replace("=" + System.Environment.NewLine, System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("fg==")));
-                                                    attstat = attstat.Replace(System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("fg==")) + System.Environment.NewLine, "");
-                                                    richbody += attstat;
+                                                    partText = child.ContentAsText;
+                                                    partText = partText.Replace("=" + System.Environment.NewLine, System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("fg==")));
+                                                    partText = partText.Replace(System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("fg==")) + System.Environment.NewLine, "");
+                                                    htmlBody += partText;
 
                                                 } else if (child.ContentSubType.ToLower().ToString() == System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("cGxhaW4=")))
                                                 {
@@ -189,19 +189,19 @@ namespace PelteTor
                                                 {
                                                     if (entity.ContentSubType.ToLower().ToString() == System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("aHRtbA==")))
                                                     {
-                                                        attstat = entity.ContentAsText;
-                                                        attstat = ExportNSFOptions.DecodeBase64Text(attstat);
-                                                        attstat = attstat.Replace("=" + System.Environment.NewLine, System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("fg==")));
+                                                        partText = entity.ContentAsText;
+                                                        partText = ExportNSFOptions.DecodeBase64Text(partText);
+                                                        partText = partText.Replace("=" + System.Environment.NewLine, System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("fg==")));
                                                         // In the single-part branch the second Replace
                                                         // removes a different string than in the multipart
                                                         // branch.
-                                                        attstat = attstat.Replace(System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("IA==")), "");
-                                                        richbody += attstat;
+                                                        partText = partText.Replace(System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("IA==")), "");
+                                                        htmlBody += partText;
 
                                                     } else if (entity.ContentSubType.ToLower().ToString() == System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("cGxhaW4=")))
                                                     {
-                                                        attstat = entity.ContentAsText;
-                                                        plaintext += ExportNSFOptions.DecodeBase64Text(attstat);
+                                                        partText = entity.ContentAsText;
+                                                        plaintext += ExportNSFOptions.DecodeBase64Text(partText);
                                                     }
 
                                                 } catch (System.Exception ex)
@@ -216,7 +216,7 @@ namespace PelteTor
                                                     {
                                                         // Assignment rather than append: an unencoded HTML
                                                         // part replaces anything already gathered.
-                                                        richbody = entity.ContentAsText;
+                                                        htmlBody = entity.ContentAsText;
                                                     } else if (entity.ContentSubType.ToLower().ToString() == System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("cGxhaW4=")))
                                                     {
                                                         plaintext += entity.ContentAsText;
@@ -228,8 +228,8 @@ namespace PelteTor
 
                                             // If ContentAsText produced null, the item's text
                                             // becomes the rich body instead.
-                                            if (richbody == null) {
-                                                richbody = item.Text;
+                                            if (htmlBody == null) {
+                                                htmlBody = item.Text;
                                             }
                                         }
 
@@ -245,13 +245,13 @@ namespace PelteTor
                                         }
                                     }
 
-                                    body = richbody;
+                                    body = htmlBody;
                                     plainbody = plaintext;
                                 }
 
                             }
 
-                            notesViewDocument = null;
+                            bodyEntry = null;
                         } catch (System.Exception ex)
                         {
                         }
@@ -259,44 +259,44 @@ namespace PelteTor
                         
                         // The same position is fetched a second time for the header pass, so that
                         // pass does not depend on the body pass having succeeded.
-                        Domino.NotesViewEntry notesViewDocument6;
-                        notesViewDocument6 = notesViewCollection.GetNthEntry(rowCount);
+                        Domino.NotesViewEntry headerEntry;
+                        headerEntry = viewEntries.GetNthEntry(rowCount);
                         
                         subject = "";
                         string from = "";
                         string to = "";
                         string cc = "";
                         string bcc = "";
-                        string dt = "";
-                        string strAttStat = "";
+                        string date = "";
+                        string attachmentNames = "";
                         // Reset for every entry before the header pass, so attachments never carry
                         // over from the previous message, even when this entry's lookups fail.
                         attlist = new System.Collections.Generic.List<AttachmentList>();
 
-                        if (notesViewDocument6 != null)
+                        if (headerEntry != null)
                         {
                             try
                             {
-                                Domino.NotesDocument docLookup;
-                                docLookup = notesViewDocument6.Document;
+                                Domino.NotesDocument document;
+                                document = headerEntry.Document;
                                 // Every header value goes through FirstElementToString, so each field is a
                                 // string no matter what GetItemValue returns.
-                                subject = ExportNSFOptions.FirstElementToString(docLookup.GetItemValue(System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("U3ViamVjdA=="))));
-                                to = ExportNSFOptions.FirstElementToString(docLookup.GetItemValue(System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("U2VuZFRv"))));
-                                cc = ExportNSFOptions.FirstElementToString(docLookup.GetItemValue(System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("Q29weVRv"))));
-                                bcc = ExportNSFOptions.FirstElementToString(docLookup.GetItemValue(System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("Qmxp"))));
-                                from = ExportNSFOptions.FirstElementToString(docLookup.GetItemValue(System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("UHJpbmNpcGFs"))));
-                                dt = ExportNSFOptions.FirstElementToString(docLookup.GetItemValue(System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("UG9zdGVkRGF0ZQ=="))));
+                                subject = ExportNSFOptions.FirstElementToString(document.GetItemValue(System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("U3ViamVjdA=="))));
+                                to = ExportNSFOptions.FirstElementToString(document.GetItemValue(System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("U2VuZFRv"))));
+                                cc = ExportNSFOptions.FirstElementToString(document.GetItemValue(System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("Q29weVRv"))));
+                                bcc = ExportNSFOptions.FirstElementToString(document.GetItemValue(System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("Qmxp"))));
+                                from = ExportNSFOptions.FirstElementToString(document.GetItemValue(System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("UHJpbmNpcGFs"))));
+                                date = ExportNSFOptions.FirstElementToString(document.GetItemValue(System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("UG9zdGVkRGF0ZQ=="))));
 
                                 try
                                 {
                                     if (from.Contains("<"))
                                     {
-                                        System.Text.RegularExpressions.Regex r;
-                                        r = new System.Text.RegularExpressions.Regex("<(.+)>");
-                                        System.Text.RegularExpressions.Match m = r.Match(from);
+                                        System.Text.RegularExpressions.Regex addressPattern;
+                                        addressPattern = new System.Text.RegularExpressions.Regex("<(.+)>");
+                                        System.Text.RegularExpressions.Match addressMatch = addressPattern.Match(from);
 
-                                        from = m.Groups[1].ToString();
+                                        from = addressMatch.Groups[1].ToString();
                                         if (from.Contains(" "))
                                         {
                                             string[] tokens;
@@ -312,60 +312,60 @@ namespace PelteTor
 
                                 // When the first date item gives null or empty, a second item is
                                 // read as the date instead.
-                                if (dt == "" || dt == null) {
-                                    dt = ExportNSFOptions.FirstElementToString(docLookup.GetItemValue(System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("RGF0ZQ=="))));
+                                if (date == "" || date == null) {
+                                    date = ExportNSFOptions.FirstElementToString(document.GetItemValue(System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("RGF0ZQ=="))));
                                 }
 
-                                strAttStat = "";
+                                attachmentNames = "";
 
-                                if (docLookup.HasEmbedded)
+                                if (document.HasEmbedded)
                                 {
-                                    object[] names;
+                                    object[] items;
                                     // Items come back as a COM array and are cast to NotesItem one
                                     // at a time. Only items whose name matches are treated as
                                     // attachments.
-                                    names = (object[])docLookup.Items;
+                                    items = (object[])document.Items;
 
-                                    for (int i = 0; i < names.Length; i++) {
+                                    for (int i = 0; i < items.Length; i++) {
                                         Domino.NotesItem attachmentItem;
-                                        attachmentItem = (Domino.NotesItem)names[i];
+                                        attachmentItem = (Domino.NotesItem)items[i];
                                         if (attachmentItem.Name.Equals(System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("RmlsZQ==")))) {
-                                            object[] aVals;
-                                            aVals = (object[])attachmentItem.Values;
+                                            object[] itemValues;
+                                            itemValues = (object[])attachmentItem.Values;
 
                                             // Each attachment name is followed by ';', so two
                                             // files give "a.txt;b.pdf;".
-                                            strAttStat = strAttStat + aVals[0].ToString() + ";";
+                                            attachmentNames = attachmentNames + itemValues[0].ToString() + ";";
 
                                             string attName;
-                                            attName = aVals[0].ToString();
-                                            string filePath;
+                                            attName = itemValues[0].ToString();
+                                            string attachmentFolder;
                                             // Files are extracted into a folder named by appending
                                             // the entry's position to outputDirectory.
                                             // CreateDirectory does nothing if the folder already
                                             // exists.
-                                            filePath = outputDirectory + rowCount.ToString();
+                                            attachmentFolder = outputDirectory + rowCount.ToString();
 
-                                            System.IO.Directory.CreateDirectory(filePath);
-                                            string destFolderPath;
+                                            System.IO.Directory.CreateDirectory(attachmentFolder);
+                                            string attachmentPath;
                                             // Only the file-name part of the stored name is kept,
                                             // so any path inside the attachment name is dropped.
-                                            destFolderPath = filePath + "\\" + System.IO.Path.GetFileName(attName);
+                                            attachmentPath = attachmentFolder + "\\" + System.IO.Path.GetFileName(attName);
 
                                             AttachmentList attachment;
                                             attachment = new AttachmentList();
                                             attachment.fileName = attName;
-                                            attachment.filepath = destFolderPath;
+                                            attachment.filepath = attachmentPath;
                                             attlist.Add(attachment);
 
-                                            Domino.NotesEmbeddedObject giEmbeddedObject;
-                                            giEmbeddedObject = docLookup.GetAttachment(aVals[0].ToString());
+                                            Domino.NotesEmbeddedObject embeddedObject;
+                                            embeddedObject = document.GetAttachment(itemValues[0].ToString());
 
                                             // Extraction happens after the entry is added to
                                             // attlist. If it throws, the catch below ends the
                                             // attachment loop, but the entries already listed
                                             // remain.
-                                            giEmbeddedObject.ExtractFile(destFolderPath);
+                                            embeddedObject.ExtractFile(attachmentPath);
                                         }
                                     }
 
@@ -376,36 +376,36 @@ namespace PelteTor
                             }
                         }
                         
-                        notesViewDocument6 = null;
-                        MailLinkList mail_node1;
-                        mail_node1 = new MailLinkList();
-                        mail_node1.szNo = rowCount;
-                        mail_node1.szFrom = from;
-                        mail_node1.szTo = to;
-                        mail_node1.szCc = cc;
-                        mail_node1.szBcc = bcc;
-                        mail_node1.szSubject = subject;
-                        mail_node1.body = body;
-                        mail_node1.plainbody = plainbody;
-                        mail_node1.szDate = dt;
-                        mail_node1.szTYPE = System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("UGVyc29u"));
+                        headerEntry = null;
+                        MailLinkList mailLink;
+                        mailLink = new MailLinkList();
+                        mailLink.szNo = rowCount;
+                        mailLink.szFrom = from;
+                        mailLink.szTo = to;
+                        mailLink.szCc = cc;
+                        mailLink.szBcc = bcc;
+                        mailLink.szSubject = subject;
+                        mailLink.body = body;
+                        mailLink.plainbody = plainbody;
+                        mailLink.szDate = date;
+                        mailLink.szTYPE = System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("UGVyc29u"));
 
                         // The status text depends only on whether attlist has entries, not on
                         // whether extraction succeeded.
                         if (attlist.Count > 0) {
-                            mail_node1.szATTSTAT = System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("SGFzIEF0dGFjaG1lbnRzIGZyb20gQVNQTkU="));
-                            mail_node1.List_Attachment = attlist;
+                            mailLink.szATTSTAT = System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("SGFzIEF0dGFjaG1lbnRzIGZyb20gQVNQTkU="));
+                            mailLink.List_Attachment = attlist;
                         } else
                         {
-                            mail_node1.szATTSTAT = System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("VW5yZWFkIEFTUE5FIEl0ZW1zIGZyb20gQVNQTkU="));
+                            mailLink.szATTSTAT = System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("VW5yZWFkIEFTUE5FIEl0ZW1zIGZyb20gQVNQTkU="));
                         }
 
-                        mailLinks.Add(mail_node1);
+                        mailLinks.Add(mailLink);
                         if (folderTree.InvokeRequired)
                         {
                             folderTree.Invoke((System.Windows.Forms.MethodInvoker)(() => 
                             {
-                                messageListView.AddObject(mail_node1);
+                                messageListView.AddObject(mailLink);
                                 progressBar.Value = rowCount;
                                 statusLabel.Text = System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("Q29ycnVwdGlvbiBjaGVja3NjaGVtYSBFJiBFWC4gUGxlYXNlIGNoZWNrIHRoZSBzZWN1cml0eSBhbmQgdGhlIGFib3ZlIG5lY2Vzc2FyeSBmbGFncyBvZiB5b3VyIGluc3RhbGxhdGlvbi4=")) + subject + System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("ewk="));
                                 // This second assignment overwrites the first, so the label ends
@@ -416,7 +416,7 @@ namespace PelteTor
                             );
                         } else
                         {
-                            messageListView.AddObject(mail_node1);
+                            messageListView.AddObject(mailLink);
                             progressBar.Value = rowCount;
                             statusLabel.Text = System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("Q29ycnVwdGlvbiBjaGVja3NjaGVtYSBFJiBFWC4gUGxlYXNlIGNoZWNrIHRoZSBzZWN1cml0eSBhbmQgdGhlIGFib3ZlIG5lY2Vzc2FyeSBmbGFncyBvZiB5b3VyIGluc3RhbGxhdGlvbi4=")) + subject + System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("ewk="));
                             statusLabel.Text = subject;
@@ -448,20 +448,20 @@ namespace PelteTor
                     return;
                 }
                 cancelRequested = false;
-                System.Windows.Forms.TreeNode mainNode = this.folderTree.SelectedNode;
-                String gInfo = "";
+                System.Windows.Forms.TreeNode selectedNode = this.folderTree.SelectedNode;
+                String nodePath = "";
                 currentFolderName = "";
-                gInfo = mainNode.FullPath;
+                nodePath = selectedNode.FullPath;
 
                 // If several entries match the node, the last one wins. If none match,
                 // currentFolderName stays empty and nothing is loaded.
-                if ((gInfo != ""))
+                if ((nodePath != ""))
                 {
-                    foreach (FolderList bNewFolders in folderEntries)
+                    foreach (FolderList folderEntry in folderEntries)
                     {
-                        if ((mainNode == bNewFolders.currentNode))
+                        if ((selectedNode == folderEntry.currentNode))
                         {
-                            currentFolderName = bNewFolders.foldername;
+                            currentFolderName = folderEntry.foldername;
                         }
                     }
 
@@ -541,11 +541,11 @@ namespace PelteTor
                 // The tree node's FullPath is used directly as a file-system path, so the node
                 // texts must form a valid directory path.
                 objFolderInfo = new System.IO.DirectoryInfo(cFolderInfo.TreeNode.FullPath);
-                System.IO.FileInfo[] fiMSGFiles;
-                fiMSGFiles = objFolderInfo.GetFiles();
+                System.IO.FileInfo[] files;
+                files = objFolderInfo.GetFiles();
 
                 int countfile;
-                countfile = fiMSGFiles.Count();
+                countfile = files.Count();
                 if (countfile > 0)
                 {
                     if (this.progressLabel.InvokeRequired)
@@ -574,10 +574,10 @@ namespace PelteTor
                         i = 0;
                         // The folder is listed a second time here. Only matching extensions are
                         // parsed, and the comparison is ordinal and case-sensitive.
-                        foreach (System.IO.FileInfo File in objFolderInfo.GetFiles()) {
+                        foreach (System.IO.FileInfo file in objFolderInfo.GetFiles()) {
 
                             string strFileExtnsn;
-                            strFileExtnsn = File.Extension;
+                            strFileExtnsn = file.Extension;
                             if (strFileExtnsn == System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("Lm1pbWU=")))
                             {
                                 try
@@ -587,10 +587,10 @@ namespace PelteTor
 
                                     // Parse returns a new object, so the instance created just
                                     // above is replaced.
-                                    mime = Mime.Parse(File.FullName);
+                                    mime = Mime.Parse(file.FullName);
                                     this.mimeMessages.Add(mime);
-                                    clsMessageHeader tempheader;
-                                    tempheader = new clsMessageHeader();
+                                    clsMessageHeader header;
+                                    header = new clsMessageHeader();
 
                                     string strfrom = "";
                                     string strcc = "";
@@ -738,38 +738,38 @@ namespace PelteTor
                                         strDate = mime.MainEntity.Date.ToString();
                                     }
 
-                                    tempheader.szATTSTAT = System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("VW5yZWFkIEFTUE5FIEl0ZW1zIGZyb20gQVNQTkU="));
+                                    header.szATTSTAT = System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("VW5yZWFkIEFTUE5FIEl0ZW1zIGZyb20gQVNQTkU="));
                                     // Any attachment with a disposition file name switches the
                                     // status to the "has attachments" text.
                                     for (int j = 0; j < mime.Attachments.Length; j++) {
                                         if (!((mime.Attachments[j].ContentDisposition_FileName == null))) {
-                                            tempheader.szATTSTAT = System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("SGFzIEF0dGFjaG1lbnRzIGZyb20gQVNQTkU="));
+                                            header.szATTSTAT = System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("SGFzIEF0dGFjaG1lbnRzIGZyb20gQVNQTkU="));
                                         }
 
                                     }
 
                                     // i counts only messages parsed successfully, so numbering and
                                     // progress skip files that fail to parse.
-                                    tempheader.no = i;
-                                    tempheader.szDate = strDate.ToString();
-                                    tempheader.szFrom = strfrom;
-                                    tempheader.szSubject = subject;
+                                    header.no = i;
+                                    header.szDate = strDate.ToString();
+                                    header.szFrom = strfrom;
+                                    header.szSubject = subject;
                                     if (this.messageListView.InvokeRequired)
                                     {
                                         this.messageListView.Invoke((System.Windows.Forms.MethodInvoker)(() => 
                                         {
                                             this.progressBar.Value = i;
-                                            this.messageListView.AddObject(tempheader);
+                                            this.messageListView.AddObject(header);
                                         }
                                         )
                                         );
                                     } else
                                     {
                                         this.progressBar.Value = i;
-                                        this.messageListView.AddObject(tempheader);
+                                        this.messageListView.AddObject(header);
                                     }
 
-                                    this.messageHeaders.Add(tempheader);
+                                    this.messageHeaders.Add(header);
                                     i++;
                                     if (this.progressLabel.InvokeRequired)
                                     {
