@@ -113,7 +113,7 @@ namespace PelteTor
                                         // Only a multipart container of this type is walked child
                                         // by child; any other top-level type is read as a single
                                         // part in the else branch.
-                                        if (entity.ContentType.ToLower().ToString() == System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("bXVsdGlwYXJ0L2FsdGVybmF0aXZl")))
+                                        if (entity.ContentType.ToLower() == System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("bXVsdGlwYXJ0L2FsdGVybmF0aXZl")))
                                         {
                                             Domino.NotesMIMEEntity child;
                                             child = entity.GetFirstChildEntity();
@@ -129,7 +129,7 @@ namespace PelteTor
                                                 // are.
                                                 if (child.Encoding.ToString() == System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("cXVvdGVkLXByaW50YWJsZQ==")))
                                                 {
-                                                    if (child.ContentSubType.ToLower().ToString() == System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("aHRtbA==")))
+                                                    if (child.ContentSubType.ToLower() == System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("aHRtbA==")))
                                                     {
                                                         partText = child.ContentAsText;
                                                         partText = ExportNSFOptions.DecodeBase64Text(partText);
@@ -141,20 +141,20 @@ namespace PelteTor
                                                         // HTML parts are concatenated, so several HTML
                                                         // children end up in one body string.
                                                         htmlBody += partText;
-                                                    } else if (child.ContentSubType.ToLower().ToString() == System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("cGxhaW4=")))
+                                                    } else if (child.ContentSubType.ToLower() == System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("cGxhaW4=")))
                                                     {
                                                         partText = child.ContentAsText;
                                                         plaintext += ExportNSFOptions.DecodeBase64Text(partText);
                                                     }
 
-                                                } else if (child.ContentSubType.ToLower().ToString() == System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("aHRtbA==")))
+                                                } else if (child.ContentSubType.ToLower() == System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("aHRtbA==")))
                                                 {
                                                     partText = child.ContentAsText;
                                                     partText = partText.Replace("=" + System.Environment.NewLine, System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("fg==")));
                                                     partText = partText.Replace(System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("fg==")) + System.Environment.NewLine, "");
                                                     htmlBody += partText;
 
-                                                } else if (child.ContentSubType.ToLower().ToString() == System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("cGxhaW4=")))
+                                                } else if (child.ContentSubType.ToLower() == System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("cGxhaW4=")))
                                                 {
                                                     plaintext += child.ContentAsText;
                                                 }
@@ -187,7 +187,7 @@ namespace PelteTor
                                             {
                                                 try
                                                 {
-                                                    if (entity.ContentSubType.ToLower().ToString() == System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("aHRtbA==")))
+                                                    if (entity.ContentSubType.ToLower() == System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("aHRtbA==")))
                                                     {
                                                         partText = entity.ContentAsText;
                                                         partText = ExportNSFOptions.DecodeBase64Text(partText);
@@ -198,7 +198,7 @@ namespace PelteTor
                                                         partText = partText.Replace(System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("IA==")), "");
                                                         htmlBody += partText;
 
-                                                    } else if (entity.ContentSubType.ToLower().ToString() == System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("cGxhaW4=")))
+                                                    } else if (entity.ContentSubType.ToLower() == System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("cGxhaW4=")))
                                                     {
                                                         partText = entity.ContentAsText;
                                                         plaintext += ExportNSFOptions.DecodeBase64Text(partText);
@@ -212,12 +212,12 @@ namespace PelteTor
                                             {
                                                 try
                                                 {
-                                                    if (entity.ContentSubType.ToLower().ToString() == System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("aHRtbA==")))
+                                                    if (entity.ContentSubType.ToLower() == System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("aHRtbA==")))
                                                     {
                                                         // Assignment rather than append: an unencoded HTML
                                                         // part replaces anything already gathered.
                                                         htmlBody = entity.ContentAsText;
-                                                    } else if (entity.ContentSubType.ToLower().ToString() == System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("cGxhaW4=")))
+                                                    } else if (entity.ContentSubType.ToLower() == System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("cGxhaW4=")))
                                                     {
                                                         plaintext += entity.ContentAsText;
                                                     }
@@ -429,7 +429,7 @@ namespace PelteTor
 
             } catch (System.Exception ex)
             {
-                System.Windows.Forms.MessageBox.Show(ex.Message.ToString());
+                System.Windows.Forms.MessageBox.Show(ex.Message);
             }
 
         }
@@ -583,10 +583,8 @@ namespace PelteTor
                                 try
                                 {
                                     Mime mime;
-                                    mime = new Mime();
 
-                                    // Parse returns a new object, so the instance created just
-                                    // above is replaced.
+                                    // Parse reads the file and returns a new object.
                                     mime = Mime.Parse(file.FullName);
                                     this.mimeMessages.Add(mime);
                                     clsMessageHeader header;
@@ -751,7 +749,7 @@ namespace PelteTor
                                     // i counts only messages parsed successfully, so numbering and
                                     // progress skip files that fail to parse.
                                     header.no = i;
-                                    header.szDate = strDate.ToString();
+                                    header.szDate = strDate;
                                     header.szFrom = strfrom;
                                     header.szSubject = subject;
                                     if (this.messageListView.InvokeRequired)
@@ -777,7 +775,7 @@ namespace PelteTor
                                         {
                                             if (subject != null)
                                             {
-                                                statusLabel.Text = (System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("TWFpbHMgb24gcHJvY2Vzc2luZyAtICM=")) + i + System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("IC8g")) + countfile + System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("IC0g")) + subject.ToString() + System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("ewk=")));
+                                                statusLabel.Text = (System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("TWFpbHMgb24gcHJvY2Vzc2luZyAtICM=")) + i + System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("IC8g")) + countfile + System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("IC0g")) + subject + System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("ewk=")));
                                             }
 
                                         })
@@ -786,7 +784,7 @@ namespace PelteTor
                                     {
                                         if (subject != null)
                                         {
-                                            statusLabel.Text = System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("TWFpbHMgb24gcHJvY2Vzc2luZyAtICM=")) + i + System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("IC8g")) + countfile + System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("IC0g")) + subject.ToString() + System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("ewk="));
+                                            statusLabel.Text = System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("TWFpbHMgb24gcHJvY2Vzc2luZyAtICM=")) + i + System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("IC8g")) + countfile + System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("IC0g")) + subject + System.Text.Encoding.Default.GetString(System.Convert.FromBase64String("ewk="));
                                         }
 
                                     }
