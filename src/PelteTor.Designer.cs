@@ -246,16 +246,15 @@ namespace PelteTor
             folderEntries.Clear();
             fileSystemEntries.Clear();
             messageListView.ClearObjects();
+            folderWork = LoadFoldersWork;
             if (notesFolders)
             {
                 alternateDirectory = path;
-                folderWork = ScanFoldersWork;
                 RunInBackground(delegate { RefreshNotesTree(path); });
             }
             else
             {
                 singleDirectory = path;
-                folderWork = LoadFoldersWork;
                 RunInBackground(delegate { RefreshFileSystemTree(path); });
             }
         }

@@ -811,40 +811,5 @@ namespace PelteTor
             }
 
         }
-        
-        /// <summary>
-        /// Background work: the folder tree is disabled while ParseFolderMessages runs over rootFolders and
-        /// enabled again afterwards. An exception from that call leaves it disabled.
-        /// </summary>
-        private void ScanFoldersWork(object sender, DoWorkEventArgs e)
-        {
-            if (this.folderTree.InvokeRequired)
-            {
-                folderTree.Invoke((System.Windows.Forms.MethodInvoker)(() => 
-                {
-                    this.folderTree.Enabled = false;
-                }
-                )
-                );
-            } else
-            {
-                this.folderTree.Enabled = false;
-            }
-
-            ParseFolderMessages(this.rootFolders);
-            if (this.folderTree.InvokeRequired)
-            {
-                folderTree.Invoke((System.Windows.Forms.MethodInvoker)(() => 
-                {
-                    this.folderTree.Enabled = true;
-                }
-                )
-                );
-            } else
-            {
-                this.folderTree.Enabled = true;
-            }
-
-        }
     }
 }
