@@ -116,7 +116,7 @@ namespace PelteTor
                                     var entity = result.GetMIMEEntity();
                                     if (entity != null)
                                     {
-                                        if (entity.ContentType.ToLower().ToString() == StringTable.StringDecoder.Decode(5988))
+                                        if (entity.ContentType.ToLower() == StringTable.StringDecoder.Decode(5988))
                                         {
                                             NotesMIMEEntity childEntity1;
 
@@ -125,7 +125,7 @@ namespace PelteTor
                                             {
                                                 if (childEntity.Encoding.ToString() == StringTable.StringDecoder.Decode(6010))
                                                 {
-                                                    if (childEntity.ContentSubType.ToLower().ToString() == StringTable.StringDecoder.Decode(4764))
+                                                    if (childEntity.ContentSubType.ToLower() == StringTable.StringDecoder.Decode(4764))
                                                     {
                                                         body1 = childEntity.ContentAsText;
 
@@ -143,7 +143,7 @@ namespace PelteTor
 
                                                         resM += body1;
                                                     }
-                                                    else if (childEntity.ContentSubType.ToLower().ToString() == StringTable.StringDecoder.Decode(6050))
+                                                    else if (childEntity.ContentSubType.ToLower() == StringTable.StringDecoder.Decode(6050))
                                                     {
                                                         body1 = childEntity.ContentAsText;
                                                         body2 += DecodeBase64Text(body1);
@@ -151,14 +151,14 @@ namespace PelteTor
                                                 }
                                                 else
                                                 {
-                                                    if (childEntity.ContentSubType.ToLower().ToString() == StringTable.StringDecoder.Decode(4764))
+                                                    if (childEntity.ContentSubType.ToLower() == StringTable.StringDecoder.Decode(4764))
                                                     {
                                                         body1 = childEntity.ContentAsText;
                                                         body1 = body1.Replace(StringTable.StringDecoder.Decode(6034), StringTable.StringDecoder.Decode(6044));
                                                         body1 = body1.Replace(StringTable.StringDecoder.Decode(6044) + System.Environment.NewLine, "");
                                                         resM += body1;
                                                     }
-                                                    else if (childEntity.ContentSubType.ToLower().ToString() == StringTable.StringDecoder.Decode(6050))
+                                                    else if (childEntity.ContentSubType.ToLower() == StringTable.StringDecoder.Decode(6050))
                                                     {
                                                         body2 += childEntity.ContentAsText;
                                                     }
@@ -190,7 +190,7 @@ namespace PelteTor
                                             {
                                                 try
                                                 {
-                                                    if (entity.ContentSubType.ToLower().ToString() == StringTable.StringDecoder.Decode(4764))
+                                                    if (entity.ContentSubType.ToLower() == StringTable.StringDecoder.Decode(4764))
                                                     {
                                                         body1 = entity.ContentAsText;
 
@@ -201,7 +201,7 @@ namespace PelteTor
                                                         resM += body1;
 
                                                     }
-                                                    else if (entity.ContentSubType.ToLower().ToString() == StringTable.StringDecoder.Decode(6050))
+                                                    else if (entity.ContentSubType.ToLower() == StringTable.StringDecoder.Decode(6050))
                                                     {
                                                         body1 = entity.ContentAsText;
                                                         body2 += DecodeBase64Text(body1);
@@ -215,11 +215,11 @@ namespace PelteTor
                                             {
                                                 try
                                                 {
-                                                    if (entity.ContentSubType.ToLower().ToString() == StringTable.StringDecoder.Decode(4764))
+                                                    if (entity.ContentSubType.ToLower() == StringTable.StringDecoder.Decode(4764))
                                                     {
                                                         resM = entity.ContentAsText;
                                                     }
-                                                    else if (entity.ContentSubType.ToLower().ToString() == StringTable.StringDecoder.Decode(6050))
+                                                    else if (entity.ContentSubType.ToLower() == StringTable.StringDecoder.Decode(6050))
                                                     {
                                                         body2 += entity.ContentAsText;
                                                     }
@@ -284,13 +284,13 @@ namespace PelteTor
                             try
                             {
                                 var row = viewEntry1.Document;
-                                subject = FirstElementToString((object)row.GetItemValue(StringTable.StringDecoder.Decode(6072)));
-                                senderEmailAddress = FirstElementToString((object)row.GetItemValue(StringTable.StringDecoder.Decode(6090)));
-                                FirstElementToString((object)row.GetItemValue(StringTable.StringDecoder.Decode(6106)));
-                                FirstElementToString((object)row.GetItemValue(StringTable.StringDecoder.Decode(6122)));
+                                subject = FirstElementToString(row.GetItemValue(StringTable.StringDecoder.Decode(6072)));
+                                senderEmailAddress = FirstElementToString(row.GetItemValue(StringTable.StringDecoder.Decode(6090)));
+                                FirstElementToString(row.GetItemValue(StringTable.StringDecoder.Decode(6106)));
+                                FirstElementToString(row.GetItemValue(StringTable.StringDecoder.Decode(6122)));
 
-                                senderDisplayName = FirstElementToString((object)row.GetItemValue(StringTable.StringDecoder.Decode(6148)));
-                                recipientsNames = FirstElementToString((object)row.GetItemValue(StringTable.StringDecoder.Decode(4586)));
+                                senderDisplayName = FirstElementToString(row.GetItemValue(StringTable.StringDecoder.Decode(6148)));
+                                recipientsNames = FirstElementToString(row.GetItemValue(StringTable.StringDecoder.Decode(4586)));
 
                                 receivedTime = row.GetReceivedItemText();
                                 emlAttachments = "";
@@ -912,7 +912,7 @@ namespace PelteTor
                 // Per-message errors are swallowed inside the loop. Only an error outside them,
                 // such as opening the view or the shared writer, ends the export and is shown to
                 // the user.
-                MessageBox.Show(ex.Message.ToString());
+                MessageBox.Show(ex.Message);
                 if (sw != null)
                 {
                     sw.Close();
