@@ -21,19 +21,19 @@ namespace PelteTor
         {
             // The writer is opened only for the combined-file format, so it stays null for every
             // other format. The cancel path, the end of the loop and the error path close it.
-            StreamWriter sw = null;
+            StreamWriter mboxWriter = null;
             try
             {
 
                 // Nothing is exported when no database is open.
                 if (database != null)
                 {
-                    string tempString = "";
-                    string fromDate = "";
+                    string bodyFormat = "";
+                    string messageDate = "";
 
-                    int fromInt = 0;
+                    int exportCount = 0;
 
-                    fromInt = 0;
+                    exportCount = 0;
                     NotesView notesView = database.GetView(viewName);
 
                     List<AttachmentList> attachmentList = new List<AttachmentList>();
@@ -51,12 +51,12 @@ namespace PelteTor
                     // 12 exports all 12.
                     if (SoftwareAs != StringTable.StringDecoder.Decode(662))
                     {
-                        if (notesViewCollection.Count > 30) { fromInt = 30; }
-                        else { fromInt = notesViewCollection.Count; }
+                        if (notesViewCollection.Count > 30) { exportCount = 30; }
+                        else { exportCount = notesViewCollection.Count; }
                     }
                     else
                     {
-                        fromInt = notesViewCollection.Count;
+                        exportCount = notesViewCollection.Count;
                     }
                     // The loaded count is the full view size, even when the export is capped.
                     currentProgress.loaded_message_count = notesViewCollection.Count;
@@ -79,25 +79,25 @@ namespace PelteTor
 
                     if (exportFormat == StringTable.StringDecoder.Decode(408))
                     {
-                        string sw1 = (exportFolderPath + StringTable.StringDecoder.Decode(822) + Path.GetFileName(viewName) + StringTable.StringDecoder.Decode(5974));
-                        sw = new StreamWriter(sw1);
+                        string mboxPath = (exportFolderPath + StringTable.StringDecoder.Decode(822) + Path.GetFileName(viewName) + StringTable.StringDecoder.Decode(5974));
+                        mboxWriter = new StreamWriter(mboxPath);
                     }
 
-                    // GetNthEntry counts from 1, so the loop runs from 1 to fromInt inclusive. The
+                    // GetNthEntry counts from 1, so the loop runs from 1 to exportCount inclusive. The
                     // row number also serves as a unique suffix for file names and temp folders.
-                    for (int rowCount = 1; rowCount <= fromInt; rowCount++)
+                    for (int rowCount = 1; rowCount <= exportCount; rowCount++)
                     {
                         // On cancel the shared writer is closed before returning. Files already
                         // written for earlier messages stay on disk.
                         if (cancelRequested == 1)
                         {
-                            if (sw != null)
+                            if (mboxWriter != null)
                             {
-                                sw.Close();
+                                mboxWriter.Close();
                             }
                             return;
                         }
-                        string res = "", body1 = "", body2 = "", attachName = "";
+                        string bodyText = "", partText = "", plainText = "", fallbackBody = "";
 
                         try
                         {
@@ -105,62 +105,62 @@ namespace PelteTor
 
                             if (viewEntry != null)
                             {
-                                var row = viewEntry.Document;
+                                var document = viewEntry.Document;
                                 
-                                var result = row.GetFirstItem(StringTable.StringDecoder.Decode(1752));
-                                string resM = "";
+                                var bodyItem = document.GetFirstItem(StringTable.StringDecoder.Decode(1752));
+                                string htmlText = "";
 
-                                if (result != null)
+                                if (bodyItem != null)
                                 {
 
-                                    var entity = result.GetMIMEEntity();
+                                    var entity = bodyItem.GetMIMEEntity();
                                     if (entity != null)
                                     {
                                         if (entity.ContentType.ToLower() == StringTable.StringDecoder.Decode(5988))
                                         {
-                                            NotesMIMEEntity childEntity1;
+                                            NotesMIMEEntity nextEntity;
 
                                             for (var childEntity = entity.GetFirstChildEntity(); childEntity != null;
-                                             childEntity = childEntity1)
+                                             childEntity = nextEntity)
                                             {
                                                 if (childEntity.Encoding.ToString() == StringTable.StringDecoder.Decode(6010))
                                                 {
                                                     if (childEntity.ContentSubType.ToLower() == StringTable.StringDecoder.Decode(4764))
                                                     {
-                                                        body1 = childEntity.ContentAsText;
+                                                        partText = childEntity.ContentAsText;
 
                                                         // Only parts whose encoding matches this value are
                                                         // Base64-decoded; other parts keep their text as
                                                         // read.
-                                                        body1 = DecodeBase64Text(body1);
+                                                        partText = DecodeBase64Text(partText);
 
                                                         // The first replacement normalises a line-break
                                                         // sequence, and the second then removes the
                                                         // normalised marker where it is followed by a
                                                         // newline.
-                                                        body1 = body1.Replace(StringTable.StringDecoder.Decode(6034), StringTable.StringDecoder.Decode(6044));
-                                                        body1 = body1.Replace(StringTable.StringDecoder.Decode(6044) + System.Environment.NewLine, "");
+                                                        partText = partText.Replace(StringTable.StringDecoder.Decode(6034), StringTable.StringDecoder.Decode(6044));
+                                                        partText = partText.Replace(StringTable.StringDecoder.Decode(6044) + System.Environment.NewLine, "");
 
-                                                        resM += body1;
+                                                        htmlText += partText;
                                                     }
                                                     else if (childEntity.ContentSubType.ToLower() == StringTable.StringDecoder.Decode(6050))
                                                     {
-                                                        body1 = childEntity.ContentAsText;
-                                                        body2 += DecodeBase64Text(body1);
+                                                        partText = childEntity.ContentAsText;
+                                                        plainText += DecodeBase64Text(partText);
                                                     }
                                                 }
                                                 else
                                                 {
                                                     if (childEntity.ContentSubType.ToLower() == StringTable.StringDecoder.Decode(4764))
                                                     {
-                                                        body1 = childEntity.ContentAsText;
-                                                        body1 = body1.Replace(StringTable.StringDecoder.Decode(6034), StringTable.StringDecoder.Decode(6044));
-                                                        body1 = body1.Replace(StringTable.StringDecoder.Decode(6044) + System.Environment.NewLine, "");
-                                                        resM += body1;
+                                                        partText = childEntity.ContentAsText;
+                                                        partText = partText.Replace(StringTable.StringDecoder.Decode(6034), StringTable.StringDecoder.Decode(6044));
+                                                        partText = partText.Replace(StringTable.StringDecoder.Decode(6044) + System.Environment.NewLine, "");
+                                                        htmlText += partText;
                                                     }
                                                     else if (childEntity.ContentSubType.ToLower() == StringTable.StringDecoder.Decode(6050))
                                                     {
-                                                        body2 += childEntity.ContentAsText;
+                                                        plainText += childEntity.ContentAsText;
                                                     }
                                                 }
                                                 // This steps through the MIME tree depth-first. It
@@ -168,17 +168,17 @@ namespace PelteTor
                                                 // then to the parent's next sibling. The walk climbs
                                                 // at most one level before moving on, and it ends
                                                 // when every step returns null.
-                                                childEntity1 = childEntity.GetFirstChildEntity();
+                                                nextEntity = childEntity.GetFirstChildEntity();
 
-                                                if (childEntity1 == null)
+                                                if (nextEntity == null)
                                                 {
-                                                    childEntity1 = childEntity.GetNextSibling();
-                                                    if (childEntity1 == null)
+                                                    nextEntity = childEntity.GetNextSibling();
+                                                    if (nextEntity == null)
                                                     {
-                                                        childEntity1 = childEntity.GetParentEntity();
-                                                        if (childEntity1 != null)
+                                                        nextEntity = childEntity.GetParentEntity();
+                                                        if (nextEntity != null)
                                                         {
-                                                            childEntity1 = childEntity1.GetNextSibling();
+                                                            nextEntity = nextEntity.GetNextSibling();
                                                         }
                                                     }
                                                 }
@@ -192,19 +192,19 @@ namespace PelteTor
                                                 {
                                                     if (entity.ContentSubType.ToLower() == StringTable.StringDecoder.Decode(4764))
                                                     {
-                                                        body1 = entity.ContentAsText;
+                                                        partText = entity.ContentAsText;
 
-                                                        body1 = DecodeBase64Text(body1);
+                                                        partText = DecodeBase64Text(partText);
 
-                                                        body1 = body1.Replace(StringTable.StringDecoder.Decode(6034), StringTable.StringDecoder.Decode(6044));
-                                                        body1 = body1.Replace(StringTable.StringDecoder.Decode(6064), "");
-                                                        resM += body1;
+                                                        partText = partText.Replace(StringTable.StringDecoder.Decode(6034), StringTable.StringDecoder.Decode(6044));
+                                                        partText = partText.Replace(StringTable.StringDecoder.Decode(6064), "");
+                                                        htmlText += partText;
 
                                                     }
                                                     else if (entity.ContentSubType.ToLower() == StringTable.StringDecoder.Decode(6050))
                                                     {
-                                                        body1 = entity.ContentAsText;
-                                                        body2 += DecodeBase64Text(body1);
+                                                        partText = entity.ContentAsText;
+                                                        plainText += DecodeBase64Text(partText);
                                                     }
                                                 }
                                                 catch (Exception ex)
@@ -217,11 +217,11 @@ namespace PelteTor
                                                 {
                                                     if (entity.ContentSubType.ToLower() == StringTable.StringDecoder.Decode(4764))
                                                     {
-                                                        resM = entity.ContentAsText;
+                                                        htmlText = entity.ContentAsText;
                                                     }
                                                     else if (entity.ContentSubType.ToLower() == StringTable.StringDecoder.Decode(6050))
                                                     {
-                                                        body2 += entity.ContentAsText;
+                                                        plainText += entity.ContentAsText;
                                                     }
 
                                                 }
@@ -230,9 +230,9 @@ namespace PelteTor
                                                 }
                                             }
 
-                                            if (resM == null)
+                                            if (htmlText == null)
                                             {
-                                                resM = result.Text;
+                                                htmlText = bodyItem.Text;
                                             }
                                         }
                                     }
@@ -241,18 +241,18 @@ namespace PelteTor
                                         try
                                         {
                                             // For a body item with no MIME entity, the item's
-                                            // text goes to body2, which becomes the fallback
+                                            // text goes to plainText, which becomes the fallback
                                             // body.
-                                            body2 = result.Text;
+                                            plainText = bodyItem.Text;
                                         }
                                         catch
                                         {
                                         }
                                     }
 
-                                    res = resM;
+                                    bodyText = htmlText;
 
-                                    attachName = body2;
+                                    fallbackBody = plainText;
 
                                 }
                             }
@@ -270,7 +270,7 @@ namespace PelteTor
                         // The entry is fetched again outside the body try block. A failure while
                         // reading the body then still lets the subject, sender, recipients and
                         // attachments be read.
-                        var viewEntry1 = notesViewCollection.GetNthEntry(rowCount);
+                        var detailEntry = notesViewCollection.GetNthEntry(rowCount);
                         string subject = "",
                             senderDisplayName = "",
                             senderEmailAddress = "",
@@ -279,30 +279,30 @@ namespace PelteTor
 
                         object receivedTime = null;
 
-                        if (viewEntry1 != null)
+                        if (detailEntry != null)
                         {
                             try
                             {
-                                var row = viewEntry1.Document;
-                                subject = FirstElementToString(row.GetItemValue(StringTable.StringDecoder.Decode(6072)));
-                                senderEmailAddress = FirstElementToString(row.GetItemValue(StringTable.StringDecoder.Decode(6090)));
-                                FirstElementToString(row.GetItemValue(StringTable.StringDecoder.Decode(6106)));
-                                FirstElementToString(row.GetItemValue(StringTable.StringDecoder.Decode(6122)));
+                                var document = detailEntry.Document;
+                                subject = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(6072)));
+                                senderEmailAddress = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(6090)));
+                                FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(6106)));
+                                FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(6122)));
 
-                                senderDisplayName = FirstElementToString(row.GetItemValue(StringTable.StringDecoder.Decode(6148)));
-                                recipientsNames = FirstElementToString(row.GetItemValue(StringTable.StringDecoder.Decode(4586)));
+                                senderDisplayName = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(6148)));
+                                recipientsNames = FirstElementToString(document.GetItemValue(StringTable.StringDecoder.Decode(4586)));
 
-                                receivedTime = row.GetReceivedItemText();
+                                receivedTime = document.GetReceivedItemText();
                                 emlAttachments = "";
 
                                 // The list is rebuilt for every message so that attachments never
                                 // carry over from the previous one.
                                 attachmentList = new List<AttachmentList>();
-                                if (row.HasEmbedded)
+                                if (document.HasEmbedded)
                                 {
                                     // Items comes from COM as an object array, and each element is
                                     // cast to NotesItem.
-                                    object[] items = (object[])row.Items;
+                                    object[] items = (object[])document.Items;
                                     foreach (NotesItem item in items)
                                     {
                                         if (item.Name.Equals(StringTable.StringDecoder.Decode(1764)))
@@ -321,22 +321,22 @@ namespace PelteTor
 
                                             Directory.CreateDirectory(dirPath);
 
-                                            string getpathString = dirPath + StringTable.StringDecoder.Decode(822) + Path.GetFileName(attachFilename);
+                                            string extractPath = dirPath + StringTable.StringDecoder.Decode(822) + Path.GetFileName(attachFilename);
 
                                             
-                                            AttachmentList aList = new AttachmentList();
-                                            aList.fileName = attachFilename;
-                                            aList.filepath = getpathString;
-                                            attachmentList.Add(aList);
+                                            AttachmentList attachment = new AttachmentList();
+                                            attachment.fileName = attachFilename;
+                                            attachment.filepath = extractPath;
+                                            attachmentList.Add(attachment);
 
                                             // The attachment is extracted to the per-message temp
                                             // path recorded in the list just above.
-                                            row.GetAttachment(itemVals[0].ToString()).ExtractFile(getpathString);
+                                            document.GetAttachment(itemVals[0].ToString()).ExtractFile(extractPath);
 
                                             // Extracted attachment paths are joined with a
                                             // separator into one string that WriteMessageFile
                                             // receives.
-                                            emlAttachments = emlAttachments + getpathString + StringTable.StringDecoder.Decode(1778);
+                                            emlAttachments = emlAttachments + extractPath + StringTable.StringDecoder.Decode(1778);
                                         }
                                     }
 
@@ -349,36 +349,36 @@ namespace PelteTor
 
                             }
                         }
-                        viewEntry1 = null;
+                        detailEntry = null;
 
                         // When no body text was found, the content type marker switches and the
-                        // text gathered into attachName (body2) is used as the body instead.
-                        if (!string.IsNullOrEmpty(res))
+                        // text gathered into fallbackBody (plainText) is used as the body instead.
+                        if (!string.IsNullOrEmpty(bodyText))
                         {
-                            tempString = StringTable.StringDecoder.Decode(4764);
+                            bodyFormat = StringTable.StringDecoder.Decode(4764);
                             // These replacements strip or swap fixed fragments out of the body
                             // before it is written. Their order matters where one fragment
                             // overlaps another.
-                            res = res.Replace(StringTable.StringDecoder.Decode(6160), "");
-                            res = res.Replace(StringTable.StringDecoder.Decode(6170), "");
-                            res = res.Replace(StringTable.StringDecoder.Decode(6034), "");
-                            res = res.Replace(StringTable.StringDecoder.Decode(6180), "");
-                            res = res.Replace(StringTable.StringDecoder.Decode(6190), "");
-                            res = res.Replace(StringTable.StringDecoder.Decode(6200), StringTable.StringDecoder.Decode(6210));
-                            res = res.Replace(StringTable.StringDecoder.Decode(6216), "");
-                            res = res.Replace(StringTable.StringDecoder.Decode(6226), "");
-                            res = res.Replace(StringTable.StringDecoder.Decode(6236), "");
-                            res = res.Replace(StringTable.StringDecoder.Decode(6246), "");
-                            res = res.Replace(StringTable.StringDecoder.Decode(6256), "");
-                            res = res.Replace(StringTable.StringDecoder.Decode(6266), "");
-                            res = res.Replace(StringTable.StringDecoder.Decode(6276), "");
-                            res = res.Replace(StringTable.StringDecoder.Decode(6286), "");
-                            res = res.Replace(StringTable.StringDecoder.Decode(6296), "");
+                            bodyText = bodyText.Replace(StringTable.StringDecoder.Decode(6160), "");
+                            bodyText = bodyText.Replace(StringTable.StringDecoder.Decode(6170), "");
+                            bodyText = bodyText.Replace(StringTable.StringDecoder.Decode(6034), "");
+                            bodyText = bodyText.Replace(StringTable.StringDecoder.Decode(6180), "");
+                            bodyText = bodyText.Replace(StringTable.StringDecoder.Decode(6190), "");
+                            bodyText = bodyText.Replace(StringTable.StringDecoder.Decode(6200), StringTable.StringDecoder.Decode(6210));
+                            bodyText = bodyText.Replace(StringTable.StringDecoder.Decode(6216), "");
+                            bodyText = bodyText.Replace(StringTable.StringDecoder.Decode(6226), "");
+                            bodyText = bodyText.Replace(StringTable.StringDecoder.Decode(6236), "");
+                            bodyText = bodyText.Replace(StringTable.StringDecoder.Decode(6246), "");
+                            bodyText = bodyText.Replace(StringTable.StringDecoder.Decode(6256), "");
+                            bodyText = bodyText.Replace(StringTable.StringDecoder.Decode(6266), "");
+                            bodyText = bodyText.Replace(StringTable.StringDecoder.Decode(6276), "");
+                            bodyText = bodyText.Replace(StringTable.StringDecoder.Decode(6286), "");
+                            bodyText = bodyText.Replace(StringTable.StringDecoder.Decode(6296), "");
                         }
                         else
                         {
-                            tempString = StringTable.StringDecoder.Decode(4754);
-                            res = attachName;
+                            bodyFormat = StringTable.StringDecoder.Decode(4754);
+                            bodyText = fallbackBody;
                         }
 
                         // The saved count is advanced before this message's file is written, so it
@@ -388,19 +388,19 @@ namespace PelteTor
                         string emlpath;
                         if (exportFormat == StringTable.StringDecoder.Decode(0))
                         {
-                            string eSubject = RemoveSpecialCharacters(subject);
+                            string cleanSubject = RemoveSpecialCharacters(subject);
 
-                            emlpath = exportFolderPath + StringTable.StringDecoder.Decode(822) + eSubject + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(6306);
+                            emlpath = exportFolderPath + StringTable.StringDecoder.Decode(822) + cleanSubject + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(6306);
 
                             // Longer paths fall back to the first 50 characters of the cleaned
                             // subject plus the row suffix. For example, a 300-character path
                             // becomes folder + 50 characters + separator + row number + extension.
                             if (emlpath.Length > 250)
                             {
-                                emlpath = exportFolderPath + StringTable.StringDecoder.Decode(822) + eSubject.Substring(0, Math.Min(50, eSubject.Length)) + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(6306);
+                                emlpath = exportFolderPath + StringTable.StringDecoder.Decode(822) + cleanSubject.Substring(0, Math.Min(50, cleanSubject.Length)) + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(6306);
                             }
 
-                            WriteMessageFile(emlpath, fromDate, res, tempString, emlAttachments, senderDisplayName, senderEmailAddress, recipientsNames, subject, receivedTime);
+                            WriteMessageFile(emlpath, messageDate, bodyText, bodyFormat, emlAttachments, senderDisplayName, senderEmailAddress, recipientsNames, subject, receivedTime);
 
                             statusLabel.Invoke(new MethodInvoker(() =>
 
@@ -410,29 +410,29 @@ namespace PelteTor
                         }
                         else if (exportFormat == StringTable.StringDecoder.Decode(408))
                         {
-                            string eSubject = RemoveSpecialCharacters(subject);
+                            string cleanSubject = RemoveSpecialCharacters(subject);
 
-                            emlpath = tempPath + StringTable.StringDecoder.Decode(822) + eSubject + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(6306);
+                            emlpath = tempPath + StringTable.StringDecoder.Decode(822) + cleanSubject + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(6306);
 
                             if (emlpath.Length > 250)
                             {
-                                emlpath = exportFolderPath + StringTable.StringDecoder.Decode(822) + eSubject.Substring(0, Math.Min(50, eSubject.Length)) + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(6306);
+                                emlpath = exportFolderPath + StringTable.StringDecoder.Decode(822) + cleanSubject.Substring(0, Math.Min(50, cleanSubject.Length)) + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(6306);
                             };
 
                             // For this format each message is first written as a temp file, read
                             // back, and appended to the single shared writer. A separator line
                             // carrying the current time goes before it. The temp file is then
                             // deleted, so only the combined file remains.
-                            WriteMessageFile(emlpath, fromDate, res, tempString, emlAttachments, senderDisplayName, senderEmailAddress, recipientsNames, subject, receivedTime);
-                            string rcpt = StringTable.StringDecoder.Decode(6318) + System.DateTime.Now.ToString();
-                            StreamReader sr1 = new StreamReader(emlpath);
-                            string mailMessage = sr1.ReadToEnd();
-                            sr1.Close();
+                            WriteMessageFile(emlpath, messageDate, bodyText, bodyFormat, emlAttachments, senderDisplayName, senderEmailAddress, recipientsNames, subject, receivedTime);
+                            string separatorLine = StringTable.StringDecoder.Decode(6318) + System.DateTime.Now.ToString();
+                            StreamReader emlReader = new StreamReader(emlpath);
+                            string mailMessage = emlReader.ReadToEnd();
+                            emlReader.Close();
 
-                            sw.Write(rcpt);
-                            sw.WriteLine();
-                            sw.Write(mailMessage);
-                            sw.WriteLine();
+                            mboxWriter.Write(separatorLine);
+                            mboxWriter.WriteLine();
+                            mboxWriter.Write(mailMessage);
+                            mboxWriter.WriteLine();
 
                             if (File.Exists(emlpath))
                             {
@@ -450,16 +450,16 @@ namespace PelteTor
                         {
 
 
-                            string htmPath = "";
+                            string tempMessagePath = "";
                             // Every message reuses one fixed temp path, so each call to
                             // WriteMessageFile overwrites the previous message's file.
-                            htmPath = tempPath + StringTable.StringDecoder.Decode(6336);
+                            tempMessagePath = tempPath + StringTable.StringDecoder.Decode(6336);
 
-                            WriteMessageFile(htmPath, fromDate, res, tempString, emlAttachments, senderDisplayName, senderEmailAddress, recipientsNames, subject, receivedTime);
+                            WriteMessageFile(tempMessagePath, messageDate, bodyText, bodyFormat, emlAttachments, senderDisplayName, senderEmailAddress, recipientsNames, subject, receivedTime);
 
                             // In this format the message is handed to AddMail from the shared temp
                             // file rather than saved to the export folder.
-                            AddMail(htmPath);
+                            AddMail(tempMessagePath);
 
                             statusLabel.Invoke(new MethodInvoker(() =>
 
@@ -470,25 +470,25 @@ namespace PelteTor
 
                         else if (exportFormat == StringTable.StringDecoder.Decode(548))
                         {
-                            string htmPath1 = "", msgPath = "";
-                            htmPath1 = tempPath + StringTable.StringDecoder.Decode(6336);
+                            string tempMessagePath = "", msgPath = "";
+                            tempMessagePath = tempPath + StringTable.StringDecoder.Decode(6336);
 
-                            WriteMessageFile(htmPath1, fromDate, res, tempString, emlAttachments, senderDisplayName, senderEmailAddress, recipientsNames, subject, receivedTime);
+                            WriteMessageFile(tempMessagePath, messageDate, bodyText, bodyFormat, emlAttachments, senderDisplayName, senderEmailAddress, recipientsNames, subject, receivedTime);
 
-                            string ExportPath = RemoveSpecialCharacters(subject);
+                            string cleanSubject = RemoveSpecialCharacters(subject);
 
-                            msgPath = exportFolderPath + StringTable.StringDecoder.Decode(822) + ExportPath + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(6358);
+                            msgPath = exportFolderPath + StringTable.StringDecoder.Decode(822) + cleanSubject + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(6358);
 
                             if (msgPath.Length > 250)
                             {
-                                msgPath = exportFolderPath + StringTable.StringDecoder.Decode(822) + ExportPath.Substring(0, Math.Min(50, ExportPath.Length)) + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(6358);
+                                msgPath = exportFolderPath + StringTable.StringDecoder.Decode(822) + cleanSubject.Substring(0, Math.Min(50, cleanSubject.Length)) + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(6358);
                             }
 
                             try
                             {
                                 // The temp file written just above is parsed back, and its
                                 // headers, attachments and body are copied into a new MapiMessage.
-                                Mime mime = Mime.Parse(htmPath1);
+                                Mime mime = Mime.Parse(tempMessagePath);
                                 MimeEntity[] allEntities = mime.MimeEntities;
                                 Aspose.Email.Mapi.MapiMessage msg = new Aspose.Email.Mapi.MapiMessage();
 
@@ -576,8 +576,8 @@ namespace PelteTor
                                                         if (entity.Data != null)
                                                         {
 
-                                                            byte[] abc = entity.Data;
-                                                            msg.SetBodyContent(ReadBytesAsText(abc), Aspose.Email.Mapi.BodyContentType.PlainText);
+                                                            byte[] entityData = entity.Data;
+                                                            msg.SetBodyContent(ReadBytesAsText(entityData), Aspose.Email.Mapi.BodyContentType.PlainText);
 
                                                         }
                                                     }
@@ -610,23 +610,23 @@ namespace PelteTor
                         }
                         else if (exportFormat == StringTable.StringDecoder.Decode(4764))
                         {
-                            string htmPath1 = "", msgPath = "";
-                            htmPath1 = tempPath + StringTable.StringDecoder.Decode(6336);
+                            string tempMessagePath = "", msgPath = "";
+                            tempMessagePath = tempPath + StringTable.StringDecoder.Decode(6336);
 
-                            WriteMessageFile(htmPath1, fromDate, res, tempString, emlAttachments, senderDisplayName, senderEmailAddress, recipientsNames, subject, receivedTime);
+                            WriteMessageFile(tempMessagePath, messageDate, bodyText, bodyFormat, emlAttachments, senderDisplayName, senderEmailAddress, recipientsNames, subject, receivedTime);
 
-                            string ExportPath = RemoveSpecialCharacters(subject);
+                            string cleanSubject = RemoveSpecialCharacters(subject);
 
-                            msgPath = exportFolderPath + StringTable.StringDecoder.Decode(822) + ExportPath + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(6388);
+                            msgPath = exportFolderPath + StringTable.StringDecoder.Decode(822) + cleanSubject + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(6388);
 
                             if (msgPath.Length > 250)
                             {
-                                msgPath = exportFolderPath + StringTable.StringDecoder.Decode(822) + ExportPath.Substring(0, Math.Min(50, ExportPath.Length)) + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(6388);
+                                msgPath = exportFolderPath + StringTable.StringDecoder.Decode(822) + cleanSubject.Substring(0, Math.Min(50, cleanSubject.Length)) + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(6388);
                             }
 
                             try
                             {
-                                Mime mime = Mime.Parse(htmPath1);
+                                Mime mime = Mime.Parse(tempMessagePath);
                                 MimeEntity[] allEntities = mime.MimeEntities;
                                 Aspose.Email.Mapi.MapiMessage msg = new Aspose.Email.Mapi.MapiMessage();
 
@@ -707,8 +707,8 @@ namespace PelteTor
                                                         if (entity.Data != null)
                                                         {
 
-                                                            byte[] abc = entity.Data;
-                                                            msg.SetBodyContent(ReadBytesAsText(abc), Aspose.Email.Mapi.BodyContentType.PlainText);
+                                                            byte[] entityData = entity.Data;
+                                                            msg.SetBodyContent(ReadBytesAsText(entityData), Aspose.Email.Mapi.BodyContentType.PlainText);
 
                                                         }
                                                     }
@@ -740,22 +740,22 @@ namespace PelteTor
                         }
                         else if (exportFormat == StringTable.StringDecoder.Decode(472))
                         {
-                            string ExportPath = RemoveSpecialCharacters(subject);
+                            string cleanSubject = RemoveSpecialCharacters(subject);
 
-                            string htmPath1 = "", msgPath = "";
-                            htmPath1 = tempPath + StringTable.StringDecoder.Decode(6336);
+                            string tempMessagePath = "", msgPath = "";
+                            tempMessagePath = tempPath + StringTable.StringDecoder.Decode(6336);
 
-                            WriteMessageFile(htmPath1, fromDate, res, tempString, emlAttachments, senderDisplayName, senderEmailAddress, recipientsNames, subject, receivedTime);
+                            WriteMessageFile(tempMessagePath, messageDate, bodyText, bodyFormat, emlAttachments, senderDisplayName, senderEmailAddress, recipientsNames, subject, receivedTime);
 
-                            msgPath = exportFolderPath + StringTable.StringDecoder.Decode(822) + ExportPath + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(1790);
+                            msgPath = exportFolderPath + StringTable.StringDecoder.Decode(822) + cleanSubject + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(1790);
 
                             if (msgPath.Length > 250)
                             {
-                                msgPath = exportFolderPath + StringTable.StringDecoder.Decode(822) + ExportPath.Substring(0, Math.Min(50, ExportPath.Length)) + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(1790);
+                                msgPath = exportFolderPath + StringTable.StringDecoder.Decode(822) + cleanSubject.Substring(0, Math.Min(50, cleanSubject.Length)) + StringTable.StringDecoder.Decode(1784) + rowCount.ToString() + StringTable.StringDecoder.Decode(1790);
                             }
                             try
                             {
-                                Mime mime = Mime.Parse(htmPath1);
+                                Mime mime = Mime.Parse(tempMessagePath);
                                 MimeEntity[] allEntities = mime.MimeEntities;
                                 Aspose.Email.Mapi.MapiMessage msg = new Aspose.Email.Mapi.MapiMessage();
 
@@ -836,8 +836,8 @@ namespace PelteTor
                                                         if (entity.Data != null)
                                                         {
 
-                                                            byte[] abc = entity.Data;
-                                                            msg.SetBodyContent(ReadBytesAsText(abc), Aspose.Email.Mapi.BodyContentType.PlainText);
+                                                            byte[] entityData = entity.Data;
+                                                            msg.SetBodyContent(ReadBytesAsText(entityData), Aspose.Email.Mapi.BodyContentType.PlainText);
 
                                                         }
                                                     }
@@ -900,7 +900,7 @@ namespace PelteTor
 
                     if (exportFormat == StringTable.StringDecoder.Decode(408))
                     {
-                        sw.Close();
+                        mboxWriter.Close();
                     }
 
                     notesView = null;
@@ -913,9 +913,9 @@ namespace PelteTor
                 // such as opening the view or the shared writer, ends the export and is shown to
                 // the user.
                 MessageBox.Show(ex.Message);
-                if (sw != null)
+                if (mboxWriter != null)
                 {
-                    sw.Close();
+                    mboxWriter.Close();
                 }
             }
 
