@@ -29,21 +29,21 @@ namespace PelteTor
             }
         }
 
-        public void GetMessageHeader(Mime tempmime, MapiMessage msg)
+        public void GetMessageHeader(Mime mime, MapiMessage msg)
         {
-            MimeEntity[] MimeEntities = tempmime.MimeEntities;
-            if (MimeEntities != null)
+            MimeEntity[] allEntities = mime.MimeEntities;
+            if (allEntities != null)
             {
-                int ecount = MimeEntities.Length;
+                int entityCount = allEntities.Length;
                 // Every entity is visited, so a later entity's sender and subject overwrite an
                 // earlier one's, while recipients from all entities accumulate.
-                for (int k = 0; k < ecount; k++)
+                for (int k = 0; k < entityCount; k++)
                 {
-                    if (MimeEntities[k].From != null)
+                    if (allEntities[k].From != null)
                     {
                         try
                         {
-                            AddressList from = MimeEntities[k].From;
+                            AddressList from = allEntities[k].From;
                             for (int i = 0; i < from.Count; i++)
                             {
                                 if (from[i] != null)
@@ -53,13 +53,13 @@ namespace PelteTor
                                         // The cast throws for address entries that are not single
                                         // mailboxes; the empty catch skips that entry and goes on
                                         // with the rest of the list.
-                                        MailboxAddress m = (MailboxAddress)from[i];
-                                        if (m != null)
+                                        MailboxAddress mailbox = (MailboxAddress)from[i];
+                                        if (mailbox != null)
                                         {
                                             // Each mailbox in the list overwrites the sender, so
                                             // the last readable From address wins.
-                                            msg.SenderName = m.DisplayName;
-                                            msg.SenderEmailAddress = m.EmailAddress;
+                                            msg.SenderName = mailbox.DisplayName;
+                                            msg.SenderEmailAddress = mailbox.EmailAddress;
                                         }
                                     }
                                     catch (Exception ex)
@@ -74,21 +74,21 @@ namespace PelteTor
 
                         }
                     }
-                    if (MimeEntities[k].Cc != null)
+                    if (allEntities[k].Cc != null)
                     {
                         try
                         {
-                            AddressList Cc = MimeEntities[k].Cc;
-                            for (int i = 0; i < Cc.Count; i++)
+                            AddressList cc = allEntities[k].Cc;
+                            for (int i = 0; i < cc.Count; i++)
                             {
-                                if (Cc[i] != null)
+                                if (cc[i] != null)
                                 {
                                     try
                                     {
-                                        MailboxAddress m = (MailboxAddress)Cc[i];
-                                        if (m != null)
+                                        MailboxAddress mailbox = (MailboxAddress)cc[i];
+                                        if (mailbox != null)
                                         {
-                                            msg.Recipients.Add(m.EmailAddress, m.DisplayName, MapiRecipientType.MAPI_CC);
+                                            msg.Recipients.Add(mailbox.EmailAddress, mailbox.DisplayName, MapiRecipientType.MAPI_CC);
                                         }
                                     }
                                     catch (Exception ex)
@@ -103,21 +103,21 @@ namespace PelteTor
 
                         }
                     }
-                    if (MimeEntities[k].Bcc != null)
+                    if (allEntities[k].Bcc != null)
                     {
                         try
                         {
-                            AddressList Bcc = MimeEntities[k].Bcc;
-                            for (int i = 0; i < Bcc.Count; i++)
+                            AddressList bcc = allEntities[k].Bcc;
+                            for (int i = 0; i < bcc.Count; i++)
                             {
-                                if (Bcc[i] != null)
+                                if (bcc[i] != null)
                                 {
                                     try
                                     {
-                                        MailboxAddress m = (MailboxAddress)Bcc[i];
-                                        if (m != null)
+                                        MailboxAddress mailbox = (MailboxAddress)bcc[i];
+                                        if (mailbox != null)
                                         {
-                                            msg.Recipients.Add(m.EmailAddress, m.DisplayName, MapiRecipientType.MAPI_BCC);
+                                            msg.Recipients.Add(mailbox.EmailAddress, mailbox.DisplayName, MapiRecipientType.MAPI_BCC);
                                         }
                                     }
                                     catch (Exception ex)
@@ -132,21 +132,21 @@ namespace PelteTor
 
                         }
                     }
-                    if (MimeEntities[k].To != null)
+                    if (allEntities[k].To != null)
                     {
                         try
                         {
-                            AddressList To = MimeEntities[k].To;
-                            for (int i = 0; i < To.Count; i++)
+                            AddressList to = allEntities[k].To;
+                            for (int i = 0; i < to.Count; i++)
                             {
-                                if (To[i] != null)
+                                if (to[i] != null)
                                 {
                                     try
                                     {
-                                        MailboxAddress m = (MailboxAddress)To[i];
-                                        if (m != null)
+                                        MailboxAddress mailbox = (MailboxAddress)to[i];
+                                        if (mailbox != null)
                                         {
-                                            msg.Recipients.Add(m.EmailAddress, m.DisplayName, MapiRecipientType.MAPI_TO);
+                                            msg.Recipients.Add(mailbox.EmailAddress, mailbox.DisplayName, MapiRecipientType.MAPI_TO);
                                         }
                                     }
                                     catch (Exception ex)
@@ -161,15 +161,15 @@ namespace PelteTor
 
                         }
                     }
-                    if (MimeEntities[k].Subject != null)
+                    if (allEntities[k].Subject != null)
                     {
-                        msg.Subject = MimeEntities[k].Subject;
+                        msg.Subject = allEntities[k].Subject;
                     }
                 }
                 // Both the delivery and submit times take the main entity's date, and they are set
                 // only when the entity array is not null.
-                msg.DeliveryTime = tempmime.MainEntity.Date;
-                msg.ClientSubmitTime = tempmime.MainEntity.Date;
+                msg.DeliveryTime = mime.MainEntity.Date;
+                msg.ClientSubmitTime = mime.MainEntity.Date;
             }
         }
 
@@ -180,40 +180,40 @@ namespace PelteTor
             // does nothing.
             if (lastFolder != null)
             {
-                Mime tempmime = Mime.Parse(emlPath);
-                MimeEntity[] MimeEntities = tempmime.MimeEntities;
+                Mime mime = Mime.Parse(emlPath);
+                MimeEntity[] allEntities = mime.MimeEntities;
                 MapiMessage msg = new MapiMessage();
-                if (MimeEntities != null)
+                if (allEntities != null)
                 {
                     // Header copying and the read flag are best effort: any exception leaves the
                     // message with whatever fields were set before the failure.
                     try
                     {
-                        GetMessageHeader(tempmime, msg);
+                        GetMessageHeader(mime, msg);
                         msg.SetMessageFlags(MapiMessageFlags.MSGFLAG_READ);
                     }
                     catch
                     {
 
                     }
-                    int acount = tempmime.Attachments.Length;
-                    for (int i = 0; i < acount; i++)
+                    int attachmentCount = mime.Attachments.Length;
+                    for (int i = 0; i < attachmentCount; i++)
                     {
                         // Attachments without a content-disposition file name are skipped.
-                        if (tempmime.Attachments[i].ContentDisposition_FileName != null)
+                        if (mime.Attachments[i].ContentDisposition_FileName != null)
                         {
                             try
                             {
                                 // If adding the decoded data throws, the encoded form is tried
                                 // under the same file name; if both fail, the attachment is
                                 // dropped and the remaining ones are still processed.
-                                msg.Attachments.Add(tempmime.Attachments[i].ContentDisposition_FileName, tempmime.Attachments[i].Data);
+                                msg.Attachments.Add(mime.Attachments[i].ContentDisposition_FileName, mime.Attachments[i].Data);
                             }
                             catch
                             {
                                 try
                                 {
-                                    msg.Attachments.Add(tempmime.Attachments[i].ContentDisposition_FileName, tempmime.Attachments[i].DataEncoded);
+                                    msg.Attachments.Add(mime.Attachments[i].ContentDisposition_FileName, mime.Attachments[i].DataEncoded);
                                 }
                                 catch
                                 {
@@ -224,22 +224,22 @@ namespace PelteTor
                     }
                     try
                     {
-                        if (tempmime.BodyHtml != null)
+                        if (mime.BodyHtml != null)
                         {
-                            msg.SetBodyContent(tempmime.BodyHtml, BodyContentType.Html);
+                            msg.SetBodyContent(mime.BodyHtml, BodyContentType.Html);
                         }
-                        else if (tempmime.BodyText != null)
+                        else if (mime.BodyText != null)
                         {
                             // Text that has no HTML part but contains a closing-tag marker is
                             // markup, stored as HTML rather than plain text, so the test only
                             // decides which body type the text is passed as.
-                            if (tempmime.BodyText.Contains("</"))
+                            if (mime.BodyText.Contains("</"))
                             {
-                                msg.SetBodyContent(tempmime.BodyText, BodyContentType.Html);
+                                msg.SetBodyContent(mime.BodyText, BodyContentType.Html);
                             }
                             else
                             {
-                                msg.SetBodyContent(tempmime.BodyText, BodyContentType.PlainText);
+                                msg.SetBodyContent(mime.BodyText, BodyContentType.PlainText);
                             }
                         }
                         else
@@ -247,16 +247,16 @@ namespace PelteTor
                             // With neither an HTML nor a text body, every entity that carries data
                             // is read as text and set as an RTF body in turn, so the last entity
                             // with data decides the final body.
-                            int kcount = tempmime.MimeEntities.Length;
-                            if (kcount > 0)
+                            int entityCount = mime.MimeEntities.Length;
+                            if (entityCount > 0)
                             {
-                                for (int i = 0; i < kcount; i++)
+                                for (int i = 0; i < entityCount; i++)
                                 {
-                                    MimeEntity mime = tempmime.MimeEntities[i];
-                                    if (mime.Data != null)
+                                    MimeEntity entity = mime.MimeEntities[i];
+                                    if (entity.Data != null)
                                     {
-                                        byte[] b = mime.Data;
-                                        msg.SetBodyContent(ReadBytesAsText(b), BodyContentType.Rtf);
+                                        byte[] entityData = entity.Data;
+                                        msg.SetBodyContent(ReadBytesAsText(entityData), BodyContentType.Rtf);
                                     }
                                 }
                             }
@@ -273,21 +273,21 @@ namespace PelteTor
             }
         }
 
-        public string RemoveSpecialCharacters(string str)
+        public string RemoveSpecialCharacters(string input)
         {
             // Runs of backslash, quote, angle bracket, ampersand, slash, percent and hash become
             // one space each; for example "a<>b/c" gives "a b c".
-            return Regex.Replace(str, "[\\\\'\"<>&/%#]+", " ", RegexOptions.Compiled);
+            return Regex.Replace(input, "[\\\\'\"<>&/%#]+", " ", RegexOptions.Compiled);
         }
 
         internal static string DecodeBase64Text(string value)
         {
-            var keyBytes = Convert.FromBase64String(value);
-            return Encoding.UTF8.GetString(keyBytes);
+            var textBytes = Convert.FromBase64String(value);
+            return Encoding.UTF8.GetString(textBytes);
         }
-        internal static string FirstElementToString(object x)
+        internal static string FirstElementToString(object value)
         {
-            if (x == null)
+            if (value == null)
             {
                 // A null argument returns an empty string instead of throwing.
                 return "";
@@ -296,28 +296,28 @@ namespace PelteTor
             {
                 // A non-null argument must be an object array with at least one element, or the
                 // cast or index throws.
-                return ((object[])x)[0].ToString();
+                return ((object[])value)[0].ToString();
             }
         }
 
         public TreeNode GetNodeFromPath(TreeNodeCollection nodes, string path)
         {
-            TreeNode aNode = null;
+            TreeNode foundNode = null;
 
-            foreach (TreeNode tn in nodes)
+            foreach (TreeNode node in nodes)
             {
                 // The match is on the full path, which is joined with the tree's path separator,
                 // so the path must use that separator.
-                if (tn.FullPath == path)  //this is the base case, the node's full path matches, we return it and break the recursion
-                    return tn;
+                if (node.FullPath == path)  //this is the base case, the node's full path matches, we return it and break the recursion
+                    return node;
 
                 // The search is depth-first in order, returning the first node whose full path
                 // matches.
-                if (tn.Nodes.Count > 0)   //if the node has children, send the recursion down a level for its children               
-                    aNode = GetNodeFromPath(tn.Nodes, path);
+                if (node.Nodes.Count > 0)   //if the node has children, send the recursion down a level for its children               
+                    foundNode = GetNodeFromPath(node.Nodes, path);
 
-                if (aNode != null) //if the recursive call returns any non null value, break the recursion and return the found node, recursion trickles up
-                    return aNode;
+                if (foundNode != null) //if the recursive call returns any non null value, break the recursion and return the found node, recursion trickles up
+                    return foundNode;
             }
 
             return null; //the node can't be found, we have exhausted all the children levels already, return null
@@ -450,8 +450,8 @@ namespace PelteTor
             // The matching entry is selected at load, which raises the selection handler and sets
             // the format and control visibility; if no entry matches, the index is -1 and the
             // handler returns early.
-            int i = formatComboBox.FindString(DecodeBase64Text("UFNU"));
-            formatComboBox.SelectedIndex = i;
+            int formatIndex = formatComboBox.FindString(DecodeBase64Text("UFNU"));
+            formatComboBox.SelectedIndex = formatIndex;
             
             // The label text is appended to, so each run of the load handler adds the text again.
             pathLabel.Text = pathLabel.Text + DecodeBase64Text("RG9taW5vIE5TRiB0byA=") + SoftwareAs + DecodeBase64Text("IENvbnZlcnRlciBJbmZvcm1hdGlvbgo=");

@@ -146,36 +146,36 @@ namespace PelteTor
         {
             try
             {
-                String stemp = formatComboBox.Text;
-                if (stemp == StringTable.StringDecoder.Decode(344))
+                String selectedFormat = formatComboBox.Text;
+                if (selectedFormat == StringTable.StringDecoder.Decode(344))
                 {
                     exportFormat = StringTable.StringDecoder.Decode(370);
                 }
-                else if (stemp == StringTable.StringDecoder.Decode(380))
+                else if (selectedFormat == StringTable.StringDecoder.Decode(380))
                 {
                     exportFormat = StringTable.StringDecoder.Decode(408);
                 }
-                else if (stemp == StringTable.StringDecoder.Decode(420))
+                else if (selectedFormat == StringTable.StringDecoder.Decode(420))
                 {
                     exportFormat = StringTable.StringDecoder.Decode(0);
                 }
-                else if (stemp == StringTable.StringDecoder.Decode(446))
+                else if (selectedFormat == StringTable.StringDecoder.Decode(446))
                 {
                     exportFormat = StringTable.StringDecoder.Decode(472);
                 }
-                else if (stemp == StringTable.StringDecoder.Decode(482))
+                else if (selectedFormat == StringTable.StringDecoder.Decode(482))
                 {
                     exportFormat = StringTable.StringDecoder.Decode(510);
                 }
-                else if (stemp == StringTable.StringDecoder.Decode(520))
+                else if (selectedFormat == StringTable.StringDecoder.Decode(520))
                 {
                     exportFormat = StringTable.StringDecoder.Decode(548);
                 }
-                else if (stemp == StringTable.StringDecoder.Decode(560))
+                else if (selectedFormat == StringTable.StringDecoder.Decode(560))
                 {
                     exportFormat = StringTable.StringDecoder.Decode(590);
                 }
-                else if (stemp == StringTable.StringDecoder.Decode(600))
+                else if (selectedFormat == StringTable.StringDecoder.Decode(600))
                 {
                     exportFormat = StringTable.StringDecoder.Decode(626);
                 }
@@ -337,7 +337,7 @@ namespace PelteTor
             progressLog = new List<savingLogProgress>();
 
             pstFileName = "";
-            TreeNode tn;
+            TreeNode folderNode;
             try
             {
                 // For this format the first output file is opened before any folder is exported,
@@ -366,7 +366,7 @@ namespace PelteTor
                 }
                 if (NSFFolderList != null)
                 {
-                    foreach (FolderList fileFolderN in NSFFolderList)
+                    foreach (FolderList folderEntry in NSFFolderList)
                     {
                         // Cancel is checked once per folder, so a stop takes effect only after the
                         // current folder has finished exporting.
@@ -374,16 +374,16 @@ namespace PelteTor
                         {
                             break;
                         }
-                        string FileDestination = fileFolderN.folderpath;
-                        FileDestination = FileDestination.Replace(StringTable.StringDecoder.Decode(798), "");
-                        FileDestination = FileDestination.Replace(StringTable.StringDecoder.Decode(804), "");
-                        FileDestination = FileDestination.Replace(StringTable.StringDecoder.Decode(968), "");
+                        string folderPath = folderEntry.folderpath;
+                        folderPath = folderPath.Replace(StringTable.StringDecoder.Decode(798), "");
+                        folderPath = folderPath.Replace(StringTable.StringDecoder.Decode(804), "");
+                        folderPath = folderPath.Replace(StringTable.StringDecoder.Decode(968), "");
                         // Only folders whose tree node exists and is checked are exported; the
                         // rest are skipped silently.
-                        tn = fileFolderN.currentNode;
-                        if (tn != null)
+                        folderNode = folderEntry.currentNode;
+                        if (folderNode != null)
                         {
-                            if (tn.Checked)
+                            if (folderNode.Checked)
                             {
                                 if (exportFormat == StringTable.StringDecoder.Decode(370))
                                 {
@@ -416,17 +416,17 @@ namespace PelteTor
                                     catch (Exception ex)
                                     { }
 
-                                    exportFolderPath = outputFolder + StringTable.StringDecoder.Decode(822) + FileDestination;
+                                    exportFolderPath = outputFolder + StringTable.StringDecoder.Decode(822) + folderPath;
                                     exportFolderPath = exportFolderPath.Replace(StringTable.StringDecoder.Decode(974), "");
 
-                                    Export_Data(fileFolderN.foldername);
+                                    Export_Data(folderEntry.foldername);
                                 }
                                 else
                                 {
-                                    exportFolderPath = outputFolder + StringTable.StringDecoder.Decode(822) + FileDestination;
+                                    exportFolderPath = outputFolder + StringTable.StringDecoder.Decode(822) + folderPath;
                                     exportFolderPath = exportFolderPath.Replace(StringTable.StringDecoder.Decode(974), "");
 
-                                    Export_Data(fileFolderN.foldername);
+                                    Export_Data(folderEntry.foldername);
                                 }
                             }
                         }
@@ -496,7 +496,7 @@ namespace PelteTor
             path = path1;
             // Segments are split on the platform directory separator, so the path is expected to
             // use that separator.
-            string[] pathdir = path.Split(Path.DirectorySeparatorChar);
+            string[] segments = path.Split(Path.DirectorySeparatorChar);
 
             // Known folder names are mapped to a container class here; any other name leaves the
             // class as given, and an empty class is then chosen per segment further down.
@@ -521,55 +521,55 @@ namespace PelteTor
                 folder = StringTable.StringDecoder.Decode(1446);
             }
 
-            FolderInfo tempdir2 = pstStorage.RootFolder;
-            foreach (string g in pathdir)
+            FolderInfo currentFolder = pstStorage.RootFolder;
+            foreach (string segment in segments)
             {
-                string folderName = g.Replace(StringTable.StringDecoder.Decode(968), "");
+                string folderName = segment.Replace(StringTable.StringDecoder.Decode(968), "");
                 folderName = folderName.Replace(StringTable.StringDecoder.Decode(798), "");
                 folderName = folderName.Replace(StringTable.StringDecoder.Decode(804), "");
                 if (pstStorage != null)
                 {
                     try
                     {
-                        IEnumerable<FolderInfo> myfolders = tempdir2.EnumerateFolders();
-                        bool TT = false;
-                        foreach (FolderInfo f in myfolders)
+                        IEnumerable<FolderInfo> subfolders = currentFolder.EnumerateFolders();
+                        bool found = false;
+                        foreach (FolderInfo subfolder in subfolders)
                         {
                             // The raw segment is compared here, not the cleaned name above, so the
                             // cleaned name has no effect in this method.
-                            if (f.DisplayName == g)
+                            if (subfolder.DisplayName == segment)
                             {
-                                TT = true;
+                                found = true;
                                 // If several subfolders share the name, the last one enumerated
                                 // wins.
-                                tempdir2 = f;
+                                currentFolder = subfolder;
                             }
                         }
-                        if (TT == false)
+                        if (found == false)
                         {
                             if (folder == "")
                             {
-                                if (g == StringTable.StringDecoder.Decode(898))
+                                if (segment == StringTable.StringDecoder.Decode(898))
                                 {
                                     folder = StringTable.StringDecoder.Decode(1472);
                                 }
-                                else if (g == StringTable.StringDecoder.Decode(860))
+                                else if (segment == StringTable.StringDecoder.Decode(860))
                                 {
                                     folder = StringTable.StringDecoder.Decode(1446);
                                 }
-                                else if (g == StringTable.StringDecoder.Decode(840))
+                                else if (segment == StringTable.StringDecoder.Decode(840))
                                 {
                                     folder = StringTable.StringDecoder.Decode(1208);
                                 }
-                                else if (g == StringTable.StringDecoder.Decode(880))
+                                else if (segment == StringTable.StringDecoder.Decode(880))
                                 {
                                     folder = StringTable.StringDecoder.Decode(1280);
                                 }
-                                else if (g == StringTable.StringDecoder.Decode(1352))
+                                else if (segment == StringTable.StringDecoder.Decode(1352))
                                 {
                                     folder = StringTable.StringDecoder.Decode(1378);
                                 }
-                                else if (g == StringTable.StringDecoder.Decode(1492))
+                                else if (segment == StringTable.StringDecoder.Decode(1492))
                                 {
                                     folder = StringTable.StringDecoder.Decode(1332);
                                 }
@@ -581,7 +581,7 @@ namespace PelteTor
 
                             // A missing segment is created under the current folder, and the walk
                             // continues inside it so deeper segments nest correctly.
-                            tempdir2 = tempdir2.AddSubFolder(g, folder);
+                            currentFolder = currentFolder.AddSubFolder(segment, folder);
                         }
                     }
                     catch { }
@@ -599,36 +599,36 @@ namespace PelteTor
         {
             try
             {
-                string[] pathdir = path.Split(Path.DirectorySeparatorChar);
+                string[] segments = path.Split(Path.DirectorySeparatorChar);
 
                 //For the first root folder
-                FolderInfo tempdir1 = pstStorage.RootFolder;
+                FolderInfo currentFolder = pstStorage.RootFolder;
 
-                foreach (string g in pathdir)
+                foreach (string segment in segments)
                 {
-                    string folderName = g.Replace(StringTable.StringDecoder.Decode(968), "");
+                    string folderName = segment.Replace(StringTable.StringDecoder.Decode(968), "");
                     folderName = folderName.Replace(StringTable.StringDecoder.Decode(798), "");
                     folderName = folderName.Replace(StringTable.StringDecoder.Decode(804), "");
                     if (pstStorage != null)
                     {
                         try
                         {
-                            IEnumerable<FolderInfo> myfolders = tempdir1.EnumerateFolders();
-                            bool TT = false;
-                            foreach (FolderInfo f in myfolders)
+                            IEnumerable<FolderInfo> subfolders = currentFolder.EnumerateFolders();
+                            bool found = false;
+                            foreach (FolderInfo subfolder in subfolders)
                             {
-                                if (f.DisplayName == folderName)
+                                if (subfolder.DisplayName == folderName)
                                 {
-                                    TT = true;
-                                    tempdir1 = f;
+                                    found = true;
+                                    currentFolder = subfolder;
                                 }
                             }
-                            if (TT == false)
+                            if (found == false)
                             {
                                 // The cleaned name is used both to match and to create, so a
                                 // repeated call with the same path finds the folders made the
                                 // first time and adds no duplicates.
-                                tempdir1 = tempdir1.AddSubFolder(folderName);
+                                currentFolder = currentFolder.AddSubFolder(folderName);
                             }
                         }
                         catch
@@ -639,7 +639,7 @@ namespace PelteTor
 
                 // lastFolder keeps its previous value when an exception is thrown before this
                 // line, so the path returned may belong to an earlier call.
-                lastFolder = tempdir1;
+                lastFolder = currentFolder;
             }
             catch { }
             return lastFolder.RetrieveFullPath();
