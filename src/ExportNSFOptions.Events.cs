@@ -347,7 +347,7 @@ namespace PelteTor
             DialogResult result = folderBrowserDialog.ShowDialog();
             if (result == DialogResult.OK)
             {
-                outputFolder = folderBrowserDialog.SelectedPath.ToString();
+                outputFolder = folderBrowserDialog.SelectedPath;
 
                 // The path is shown only when not empty; the output folder is updated even when
                 // empty.

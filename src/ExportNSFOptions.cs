@@ -490,10 +490,9 @@ namespace PelteTor
         /// </summary>
         private string AddPstFolder(string path, string folder)
         {
-            string path1 = path.Replace(StringTable.StringDecoder.Decode(968), "");
-            path1 = path1.Replace(StringTable.StringDecoder.Decode(798), "");
-            path1 = path1.Replace(StringTable.StringDecoder.Decode(804), "");
-            path = path1;
+            path = path.Replace(StringTable.StringDecoder.Decode(968), "");
+            path = path.Replace(StringTable.StringDecoder.Decode(798), "");
+            path = path.Replace(StringTable.StringDecoder.Decode(804), "");
             // Segments are split on the platform directory separator, so the path is expected to
             // use that separator.
             string[] segments = path.Split(Path.DirectorySeparatorChar);
