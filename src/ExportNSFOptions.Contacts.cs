@@ -91,11 +91,11 @@ namespace PelteTor
                     }
 
                     // Controls may only be touched on the thread that created them. From another
-                    // thread the work is handed to AddItemToMessageList through Invoke. On the UI
+                    // thread the work is handed to AddPendingItemToList through Invoke. On the UI
                     // thread, currentProgress is added to the list directly, refreshed, and the
                     // last row is scrolled into view.
                     if (exportProgressBar.InvokeRequired)
-                        exportProgressBar.Invoke(new MethodInvoker(AddItemToMessageList));
+                        exportProgressBar.Invoke(new MethodInvoker(AddPendingItemToList));
                     else
                         if (currentProgress != null)
                         {

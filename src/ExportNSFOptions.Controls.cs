@@ -286,16 +286,6 @@ namespace PelteTor
 			exportProgressBar.Value = 0;
 		}
 
-		private void ResetStartButtonLabel()
-		{
-			exportButton.Text = StringTable.StringDecoder.Decode(13160);
-		}
-
-		private void ResetProgressValue()
-		{
-			exportProgressBar.Value = 0;
-		}
-
 		private void ShowStatusMessage()
 		{
 			statusLabel.Text = StringTable.StringDecoder.Decode(13182);
@@ -326,11 +316,6 @@ namespace PelteTor
 			browseButton2.Enabled = true;
 		}
 
-		private void ClearProgressBar()
-		{
-			exportProgressBar.Value = 0;
-		}
-
 		private void CloseIfStopRequested()
 		{
 			// The worker's last step, on the UI thread: the form is let go of, so a stop confirmed
@@ -352,36 +337,6 @@ namespace PelteTor
 				messageList.RefreshObject(currentProgress);
 				// Scrolls to the last row, assuming the item just added lands at the end of the
 				// list.
-				messageList.EnsureVisible(messageList.GetItemCount() - 1);
-			}
-		}
-
-		private void AppendPendingItemAndScroll()
-		{
-			if (currentProgress != null)
-			{
-				messageList.AddObject(currentProgress);
-				messageList.RefreshObject(currentProgress);
-				messageList.EnsureVisible(messageList.GetItemCount() - 1);
-			}
-		}
-
-		private void AddItemToMessageList()
-		{
-			if (currentProgress != null)
-			{
-				messageList.AddObject(currentProgress);
-				messageList.RefreshObject(currentProgress);
-				messageList.EnsureVisible(messageList.GetItemCount() - 1);
-			}
-		}
-
-		private void ShowLatestPendingItem()
-		{
-			if (currentProgress != null)
-			{
-				messageList.AddObject(currentProgress);
-				messageList.RefreshObject(currentProgress);
 				messageList.EnsureVisible(messageList.GetItemCount() - 1);
 			}
 		}

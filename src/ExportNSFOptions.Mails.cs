@@ -65,7 +65,7 @@ namespace PelteTor
                     // method runs on it.
                     if (exportProgressBar.InvokeRequired)
                     {
-                        exportProgressBar.Invoke(new MethodInvoker(ShowLatestPendingItem));
+                        exportProgressBar.Invoke(new MethodInvoker(AddPendingItemToList));
                     }
                     else
                     {

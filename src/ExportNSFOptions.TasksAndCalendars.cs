@@ -337,7 +337,7 @@ namespace PelteTor
 					}
 					if (exportProgressBar.InvokeRequired)
 					{
-						exportProgressBar.Invoke((MethodInvoker)AppendPendingItemAndScroll);
+						exportProgressBar.Invoke((MethodInvoker)AddPendingItemToList);
 					}
 					else if (currentProgress != null)
 					{

@@ -461,8 +461,8 @@ namespace PelteTor
             }
             else
             {
-                this.exportButton.Invoke(new MethodInvoker(ResetStartButtonLabel));
-                this.exportProgressBar.Invoke(new MethodInvoker(ResetProgressValue));
+                this.exportButton.Invoke(new MethodInvoker(ResetStartButtonText));
+                this.exportProgressBar.Invoke(new MethodInvoker(ResetProgressBar));
                 this.statusLabel.Invoke(new MethodInvoker(ShowStatusMessage));
 
                 System.Windows.Forms.MessageBox.Show(StringTable.StringDecoder.Decode(1082), StringTable.StringDecoder.Decode(1144));
@@ -474,7 +474,7 @@ namespace PelteTor
                 numberTextBox.Invoke(new MethodInvoker(EnableSizeLimitBox));
                 folderPathTextBox.Invoke(new MethodInvoker(EnableOutputFolderBox));
                 browseButton2.Invoke(new MethodInvoker(EnableBrowseButton));
-                exportProgressBar.Invoke(new MethodInvoker(ClearProgressBar));
+                exportProgressBar.Invoke(new MethodInvoker(ResetProgressBar));
                 // A stop confirmed after the check above, or a close asked for while the worker
                 // finished, closes the form now.
                 this.Invoke(new MethodInvoker(CloseIfStopRequested));
