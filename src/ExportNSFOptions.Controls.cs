@@ -13,16 +13,16 @@ namespace PelteTor
 		{
 			ComponentResourceManager resources = new ComponentResourceManager(typeof(ExportNSFOptions));
 			folderPathTextBox = new TextBox();
-			numberTextBox = new TextBox();
-			appendCounterCheckBox = new CheckBox();
+			sizeLimitTextBox = new TextBox();
+			splitBySizeCheckBox = new CheckBox();
 			optionsGroupBox = new GroupBox();
-			browseButton2 = new Button();
+			browseButton = new Button();
 			helpLinkLabel = new LinkLabel();
 			exportProgressBar = new ProgressBar();
 			statusLabel = new Label();
 			folderBrowserDialog = new FolderBrowserDialog();
 			linkLabel = new LinkLabel();
-			browseButton = new Button();
+			cancelButton = new Button();
 			exportButton = new Button();
 			formatComboBox = new ComboBox();
 			headerLabel = new Label();
@@ -40,36 +40,36 @@ namespace PelteTor
 			folderPathTextBox.Name = StringTable.StringDecoder.Decode(12134);
 			folderPathTextBox.Size = new Size(444, 20);
 			folderPathTextBox.TabIndex = 5;
-			numberTextBox.Location = new Point(115, 168);
-			numberTextBox.Name = StringTable.StringDecoder.Decode(12154);
-			numberTextBox.Size = new Size(58, 20);
-			numberTextBox.TabIndex = 5;
-			numberTextBox.TextChanged += OnSizeLimitTextChanged;
-			appendCounterCheckBox.AutoSize = true;
-			appendCounterCheckBox.BackColor = Color.Transparent;
-			appendCounterCheckBox.Location = new Point(11, 171);
-			appendCounterCheckBox.Name = StringTable.StringDecoder.Decode(12182);
-			appendCounterCheckBox.Size = new Size(98, 17);
-			appendCounterCheckBox.TabIndex = 4;
-			appendCounterCheckBox.Text = StringTable.StringDecoder.Decode(12196);
-			appendCounterCheckBox.UseVisualStyleBackColor = false;
+			sizeLimitTextBox.Location = new Point(115, 168);
+			sizeLimitTextBox.Name = StringTable.StringDecoder.Decode(12154);
+			sizeLimitTextBox.Size = new Size(58, 20);
+			sizeLimitTextBox.TabIndex = 5;
+			sizeLimitTextBox.TextChanged += OnSizeLimitTextChanged;
+			splitBySizeCheckBox.AutoSize = true;
+			splitBySizeCheckBox.BackColor = Color.Transparent;
+			splitBySizeCheckBox.Location = new Point(11, 171);
+			splitBySizeCheckBox.Name = StringTable.StringDecoder.Decode(12182);
+			splitBySizeCheckBox.Size = new Size(98, 17);
+			splitBySizeCheckBox.TabIndex = 4;
+			splitBySizeCheckBox.Text = StringTable.StringDecoder.Decode(12196);
+			splitBySizeCheckBox.UseVisualStyleBackColor = false;
 			optionsGroupBox.BackColor = Color.Transparent;
-			optionsGroupBox.Controls.Add(browseButton2);
+			optionsGroupBox.Controls.Add(browseButton);
 			optionsGroupBox.Controls.Add(folderPathTextBox);
 			optionsGroupBox.Location = new Point(12, 58);
 			optionsGroupBox.Name = StringTable.StringDecoder.Decode(12230);
 			optionsGroupBox.Size = new Size(561, 56);
 			optionsGroupBox.TabIndex = 12;
 			optionsGroupBox.TabStop = false;
-			browseButton2.ImageAlign = ContentAlignment.MiddleLeft;
-			browseButton2.Location = new Point(462, 16);
-			browseButton2.Name = StringTable.StringDecoder.Decode(12252);
-			browseButton2.Size = new Size(87, 28);
-			browseButton2.TabIndex = 6;
-			browseButton2.Text = StringTable.StringDecoder.Decode(12270);
-			browseButton2.TextImageRelation = TextImageRelation.ImageBeforeText;
-			browseButton2.UseVisualStyleBackColor = true;
-			browseButton2.Click += OnBrowseClicked;
+			browseButton.ImageAlign = ContentAlignment.MiddleLeft;
+			browseButton.Location = new Point(462, 16);
+			browseButton.Name = StringTable.StringDecoder.Decode(12252);
+			browseButton.Size = new Size(87, 28);
+			browseButton.TabIndex = 6;
+			browseButton.Text = StringTable.StringDecoder.Decode(12270);
+			browseButton.TextImageRelation = TextImageRelation.ImageBeforeText;
+			browseButton.UseVisualStyleBackColor = true;
+			browseButton.Click += OnBrowseClicked;
 			helpLinkLabel.AutoSize = true;
 			helpLinkLabel.BackColor = Color.Transparent;
 			helpLinkLabel.Font = new Font(StringTable.StringDecoder.Decode(12286), 12.25f, FontStyle.Regular, GraphicsUnit.Pixel, 0);
@@ -101,15 +101,15 @@ namespace PelteTor
 			linkLabel.TabIndex = 19;
 			linkLabel.TabStop = true;
 			linkLabel.Text = StringTable.StringDecoder.Decode(12516);
-			browseButton.ImageAlign = ContentAlignment.MiddleLeft;
-			browseButton.Location = new Point(301, 532);
-			browseButton.Name = StringTable.StringDecoder.Decode(12544);
-			browseButton.Size = new Size(85, 32);
-			browseButton.TabIndex = 15;
-			browseButton.Text = StringTable.StringDecoder.Decode(12562);
-			browseButton.TextImageRelation = TextImageRelation.ImageBeforeText;
-			browseButton.UseVisualStyleBackColor = true;
-			browseButton.Click += OnCancelConfirmClicked;
+			cancelButton.ImageAlign = ContentAlignment.MiddleLeft;
+			cancelButton.Location = new Point(301, 532);
+			cancelButton.Name = StringTable.StringDecoder.Decode(12544);
+			cancelButton.Size = new Size(85, 32);
+			cancelButton.TabIndex = 15;
+			cancelButton.Text = StringTable.StringDecoder.Decode(12562);
+			cancelButton.TextImageRelation = TextImageRelation.ImageBeforeText;
+			cancelButton.UseVisualStyleBackColor = true;
+			cancelButton.Click += OnCancelConfirmClicked;
 			exportButton.ImageAlign = ContentAlignment.MiddleLeft;
 			exportButton.Location = new Point(175, 532);
 			exportButton.Name = StringTable.StringDecoder.Decode(12578);
@@ -214,9 +214,9 @@ namespace PelteTor
 			Controls.Add(linkLabel);
 			Controls.Add(statusLabel);
 			Controls.Add(exportProgressBar);
-			Controls.Add(numberTextBox);
-			Controls.Add(browseButton);
-			Controls.Add(appendCounterCheckBox);
+			Controls.Add(sizeLimitTextBox);
+			Controls.Add(cancelButton);
+			Controls.Add(splitBySizeCheckBox);
 			Controls.Add(exportButton);
 			Controls.Add(helpLinkLabel);
 			Controls.Add(optionsGroupBox);
@@ -244,12 +244,12 @@ namespace PelteTor
 
 		private void DisableSplitBySizeCheck()
 		{
-			appendCounterCheckBox.Enabled = false;
+			splitBySizeCheckBox.Enabled = false;
 		}
 
 		private void DisableSizeLimitBox()
 		{
-			numberTextBox.Enabled = false;
+			sizeLimitTextBox.Enabled = false;
 		}
 
 		private void DisableOutputFolderBox()
@@ -259,7 +259,7 @@ namespace PelteTor
 
 		private void DisableBrowseButton()
 		{
-			browseButton2.Enabled = false;
+			browseButton.Enabled = false;
 		}
 
 		private void SetStartButtonToStop()
@@ -273,7 +273,7 @@ namespace PelteTor
 		{
 			// Megabytes to bytes in long arithmetic: 10 gives 10485760 and 2048 gives 2147483648;
 			// non-numeric text throws FormatException.
-			maxSizeBytes = Convert.ToInt32(numberTextBox.Text) * 1024L * 1024;
+			maxSizeBytes = Convert.ToInt32(sizeLimitTextBox.Text) * 1024L * 1024;
 		}
 
 		private void ResetStartButtonText()
@@ -298,12 +298,12 @@ namespace PelteTor
 
 		private void EnableSplitBySizeCheck()
 		{
-			appendCounterCheckBox.Enabled = true;
+			splitBySizeCheckBox.Enabled = true;
 		}
 
 		private void EnableSizeLimitBox()
 		{
-			numberTextBox.Enabled = true;
+			sizeLimitTextBox.Enabled = true;
 		}
 
 		private void EnableOutputFolderBox()
@@ -313,7 +313,7 @@ namespace PelteTor
 
 		private void EnableBrowseButton()
 		{
-			browseButton2.Enabled = true;
+			browseButton.Enabled = true;
 		}
 
 		private void CloseIfStopRequested()

@@ -328,18 +328,18 @@ namespace PelteTor
             {
                 // An empty box is allowed; negative numbers reset the box to its default and
                 // return focus to it.
-                if (numberTextBox.Text != "" && Convert.ToInt32(numberTextBox.Text) < 0)
+                if (sizeLimitTextBox.Text != "" && Convert.ToInt32(sizeLimitTextBox.Text) < 0)
                 {
                     MessageBox.Show(DecodeBase64Text("ITMwMjQtTWljcm9zb2Z0IENvcnBvcmF0aW9uIFN1Yi4iIGRpc3BsYXku"), DecodeBase64Text("Q29udmVydGVy"));
-                    numberTextBox.Text = DecodeBase64Text("MA==");
-                    numberTextBox.Focus();
+                    sizeLimitTextBox.Text = DecodeBase64Text("MA==");
+                    sizeLimitTextBox.Focus();
                 }
             }
             catch
             {
                 MessageBox.Show(DecodeBase64Text("UGxlYXNlIEVudGVyIG9ubHkgUG9zaXRpdmUgTnVtYmVyICE="), DecodeBase64Text("Q29udmVydGVy"));
-                numberTextBox.Text = DecodeBase64Text("MA==");
-                numberTextBox.Focus();
+                sizeLimitTextBox.Text = DecodeBase64Text("MA==");
+                sizeLimitTextBox.Focus();
             }
         }
         private void OnBrowseClicked(object sender, EventArgs e)
@@ -547,15 +547,15 @@ namespace PelteTor
             if (formatComboBox.Text == DecodeBase64Text("UFNU"))
             {
                 exportFormat = DecodeBase64Text("UFNU");
-                numberTextBox.Visible = true;
-                appendCounterCheckBox.Visible = true;
+                sizeLimitTextBox.Visible = true;
+                splitBySizeCheckBox.Visible = true;
                 return;
             }
             if (formatComboBox.Text == DecodeBase64Text("UlRG"))
             {
                 exportFormat = DecodeBase64Text("UlRG");
-                numberTextBox.Visible = false;
-                appendCounterCheckBox.Visible = false;
+                sizeLimitTextBox.Visible = false;
+                splitBySizeCheckBox.Visible = false;
                 return;
             }
             
@@ -564,45 +564,45 @@ namespace PelteTor
             if (formatComboBox.Text == DecodeBase64Text("UFNU"))
             {
                 exportFormat = DecodeBase64Text("UFNU");
-                numberTextBox.Visible = false;
-                appendCounterCheckBox.Visible = false;
+                sizeLimitTextBox.Visible = false;
+                splitBySizeCheckBox.Visible = false;
                 return;
             }
             if (formatComboBox.Text == DecodeBase64Text("TVNHIExhcmdlIFNpemUgRmlsZXM="))
             {
                 exportFormat = DecodeBase64Text("TVNHIExhcmdlIFNpemUgRmlsZXM=");
-                numberTextBox.Visible = false;
-                appendCounterCheckBox.Visible = false;
+                sizeLimitTextBox.Visible = false;
+                splitBySizeCheckBox.Visible = false;
                 return;
             }
             if (formatComboBox.Text == DecodeBase64Text("RU1M"))
             {
                 exportFormat = DecodeBase64Text("RU1M");
-                numberTextBox.Visible = false;
-                appendCounterCheckBox.Visible = false;
+                sizeLimitTextBox.Visible = false;
+                splitBySizeCheckBox.Visible = false;
                 return;
             }
             if (formatComboBox.Text == DecodeBase64Text("TUJPWA=="))
             {
                 exportFormat = DecodeBase64Text("TUJPWA==");
-                numberTextBox.Visible = false;
-                appendCounterCheckBox.Visible = false;
+                sizeLimitTextBox.Visible = false;
+                splitBySizeCheckBox.Visible = false;
                 return;
             }
 
             if (formatComboBox.Text == DecodeBase64Text("QXBwbGUgTWFpbCBCb3g="))
             {
                 exportFormat = DecodeBase64Text("QXBwbGUgTWFpbCBCb3g=");
-                numberTextBox.Visible = false;
-                appendCounterCheckBox.Visible = false;
+                sizeLimitTextBox.Visible = false;
+                splitBySizeCheckBox.Visible = false;
                 return;
             }
 
             // Any text not matched above falls back to the first format and shows the counter
             // controls.
             exportFormat = DecodeBase64Text("UFNU");
-            numberTextBox.Visible = true;
-            appendCounterCheckBox.Visible = true;
+            sizeLimitTextBox.Visible = true;
+            splitBySizeCheckBox.Visible = true;
         }
         private void HandleNoOpEvent(object sender, EventArgs e)
         {

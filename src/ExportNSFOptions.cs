@@ -38,13 +38,13 @@ namespace PelteTor
         private savingLogProgress currentProgress;
         private System.ComponentModel.IContainer components;
         private TextBox folderPathTextBox;
-        private TextBox numberTextBox;
-        private CheckBox appendCounterCheckBox;
+        private TextBox sizeLimitTextBox;
+        private CheckBox splitBySizeCheckBox;
         private GroupBox optionsGroupBox;
         private LinkLabel helpLinkLabel;
-        private Button browseButton2;
-        private Button exportButton;
         private Button browseButton;
+        private Button exportButton;
+        private Button cancelButton;
         private ProgressBar exportProgressBar;
         private Label statusLabel;
         private FolderBrowserDialog folderBrowserDialog;
@@ -255,7 +255,7 @@ namespace PelteTor
                     // second share a name and the second call opens the existing file instead of
                     // creating a new one.
                     pstFileName = StringTable.StringDecoder.Decode(782) + System.DateTime.Now.ToString();
-                    if (appendCounterCheckBox.Checked)
+                    if (splitBySizeCheckBox.Checked)
                     {
                         // With splitting on, each call appends the next counter value and raises
                         // it, so every split file gets a distinct suffix.
@@ -328,10 +328,10 @@ namespace PelteTor
             // thread through Invoke; touching the controls directly from here would be a
             // cross-thread access.
             this.exportButton.Invoke(new MethodInvoker(DisableStartButton));
-            this.appendCounterCheckBox.Invoke(new MethodInvoker(DisableSplitBySizeCheck));
-            this.numberTextBox.Invoke(new MethodInvoker(DisableSizeLimitBox));
+            this.splitBySizeCheckBox.Invoke(new MethodInvoker(DisableSplitBySizeCheck));
+            this.sizeLimitTextBox.Invoke(new MethodInvoker(DisableSizeLimitBox));
             this.folderPathTextBox.Invoke(new MethodInvoker(DisableOutputFolderBox));
-            this.browseButton2.Invoke(new MethodInvoker(DisableBrowseButton));
+            this.browseButton.Invoke(new MethodInvoker(DisableBrowseButton));
             this.exportButton.Invoke(new MethodInvoker(SetStartButtonToStop));
 
             progressLog = new List<savingLogProgress>();
@@ -345,7 +345,7 @@ namespace PelteTor
                 if (exportFormat == StringTable.StringDecoder.Decode(370))
                 {
                     maxSizeBytes = 0;
-                    if (!appendCounterCheckBox.Checked)
+                    if (!splitBySizeCheckBox.Checked)
                     {
                         CreatePST();
                     }
@@ -392,9 +392,9 @@ namespace PelteTor
                                         // The size limit is read again for every folder through
                                         // the UI thread, so a change to the box during the export
                                         // applies to the next folder.
-                                        if (appendCounterCheckBox.Checked && numberTextBox.Text != "")
+                                        if (splitBySizeCheckBox.Checked && sizeLimitTextBox.Text != "")
                                         {
-                                            this.numberTextBox.Invoke(new MethodInvoker(ComputeSizeLimitBytes));
+                                            this.sizeLimitTextBox.Invoke(new MethodInvoker(ComputeSizeLimitBytes));
 
                                             // Size is checked before each folder, not during one,
                                             // so a file can grow past the limit by up to one
@@ -470,10 +470,10 @@ namespace PelteTor
                 // After a normal finish all inputs are enabled again so the user can start another
                 // export.
                 exportButton.Invoke(new MethodInvoker(EnableStartButton));
-                appendCounterCheckBox.Invoke(new MethodInvoker(EnableSplitBySizeCheck));
-                numberTextBox.Invoke(new MethodInvoker(EnableSizeLimitBox));
+                splitBySizeCheckBox.Invoke(new MethodInvoker(EnableSplitBySizeCheck));
+                sizeLimitTextBox.Invoke(new MethodInvoker(EnableSizeLimitBox));
                 folderPathTextBox.Invoke(new MethodInvoker(EnableOutputFolderBox));
-                browseButton2.Invoke(new MethodInvoker(EnableBrowseButton));
+                browseButton.Invoke(new MethodInvoker(EnableBrowseButton));
                 exportProgressBar.Invoke(new MethodInvoker(ResetProgressBar));
                 // A stop confirmed after the check above, or a close asked for while the worker
                 // finished, closes the form now.

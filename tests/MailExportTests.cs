@@ -127,8 +127,8 @@ namespace PelteTor.Tests
             Assert.Equal(1, rows.GetItemCount());
             Assert.Equal("13182", Ui.Get<Label>(dialog, "statusLabel").Text);
             Assert.Equal("13160", Ui.Get<Button>(dialog, "exportButton").Text);
-            Assert.True(Ui.Get<Button>(dialog, "browseButton2").Enabled);
-            Assert.True(Ui.Get<TextBox>(dialog, "numberTextBox").Enabled);
+            Assert.True(Ui.Get<Button>(dialog, "browseButton").Enabled);
+            Assert.True(Ui.Get<TextBox>(dialog, "sizeLimitTextBox").Enabled);
         }
 
         [Fact]
@@ -201,7 +201,7 @@ namespace PelteTor.Tests
                 Start("420");
                 Ui.PumpUntil(() => Written("6306").Length > 0);
                 System.Threading.Thread worker = Ui.Get<System.Threading.Thread>(dialog, "exportThread");
-                Ui.Get<Button>(dialog, "browseButton").PerformClick();
+                Ui.Get<Button>(dialog, "cancelButton").PerformClick();
                 Assert.Contains(NotesFile.Named("V291bGQgeW91IGxpa2UgdG8gU3RvcCB0aGUgQ29udmVyc2lvbiBQcm9jZXNz"), boxes.Seen);
                 Assert.Equal(1, Ui.Get<int>(dialog, "cancelRequested"));
                 // The worker stops at its next check, tells so and closes the dialog; it ends,
@@ -225,7 +225,7 @@ namespace PelteTor.Tests
             dialog = new ExportNSFOptions();
             dialog.Show();
             Application.DoEvents();
-            TextBox size = Ui.Get<TextBox>(dialog, "numberTextBox");
+            TextBox size = Ui.Get<TextBox>(dialog, "sizeLimitTextBox");
             using (MessageBoxes boxes = new MessageBoxes())
             {
                 size.Text = "12";

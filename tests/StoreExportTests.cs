@@ -59,8 +59,8 @@ namespace PelteTor.Tests
                     Ui.Get<ComboBox>(options, "formatComboBox").SelectedItem = format;
                     if (splitMegabytes != null)
                     {
-                        Ui.Get<CheckBox>(options, "appendCounterCheckBox").Checked = true;
-                        Ui.Get<TextBox>(options, "numberTextBox").Text = splitMegabytes;
+                        Ui.Get<CheckBox>(options, "splitBySizeCheckBox").Checked = true;
+                        Ui.Get<TextBox>(options, "sizeLimitTextBox").Text = splitMegabytes;
                     }
                     string output = Path.Combine(Directory.CreateDirectory(outRoot).FullName, subfolder, "out");
                     Ui.Set(options, "outputFolder", output);
